@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace QuaveTro.Infrastructure.Services
+{
+    /// <summary>
+    /// 静态工具类获取MAC地址
+    /// </summary>
+    public class GetMac
+    {
+        public static List<string> GetMacList()
+        {
+            return ComputerMessage.GetMacByIpConfig();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace QuaveTro.Infrastructure.Services
+{
+    /// <summary>
+    /// Empty class with only a no-argument constructor; it holds no state or behaviour.
+    /// </summary>
+    public class UIJobs
+    {
+        public UIJobs()
+        {
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using LockScreen.Commons;
+using LockScreen.Utils;
+
+namespace LockScreen.Services;
+
+internal class ReportLogService
+{
+    public static async System.Threading.Tasks.Task<bool> SendReportAsync()
+    {
+        try
+        {
+            string url = Constant.ApiBaseUrl + "/api/v1/bizEquipmentControlLog";
+
+            // Only the first Login row is used.
+            object[]? firstRow = SQLiteHelper.GetFirstRowAsArray("SELECT equipmentId, orgId FROM Login;");
+
+            if (firstRow != null)
+            {
+                string commandType = "23";
+                // A null column becomes null and is concatenated as an empty string.
+                string equipmentId = firstRow[0]?.ToString()!;
+                string orgId = firstRow[1]?.ToString()!;
+
+                string requestBody = @"{""commandType"":""" + commandType+ @""",""equipmentId"":""" + equipmentId + @""",""orgId"":""" + orgId + @"""}";
+
+                CancellationTokenSource cts = new CancellationTokenSource();
+                // The 2000 ms cap keeps the report from holding up the unlock for long.
+                cts.CancelAfter(2000);
+
+                try
+                {
+                    await HttpRequest.SendPostAsync(url, requestBody, cts.Token);
+                    return true;
+                }
+                catch (OperationCanceledException)
+                {
+                    return false;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+
+            // With no Login row, nothing is sent and false is returned.
+            return false;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using log4net;
+using System;
+using System.IO;
+
+namespace WelriVan.Infrastructure.Services
+{
+    /* 日志记录分级：
+       1. Debug 用于辅助DEBUG程序流程之类的调试
+       2. Info 用于系统运行到某个阶段里程碑(例如：关键的控制流，授权操作等)
+       3. Warn 用于系统运行中，遇到的没设置属性的情况或者非致命性的问题，以便于加强有警觉的行为。
+       4. Error 用于代码中包裹的但是又不想影响程序继续运行的异常 （隐患）
+     */
+    public class LogerHelper
+    {
+        //日志
+        private static ILog _LoggerInfo;
+        static LogerHelper() { 
+        
+        }
+        private static ILog LogInfo
+        {
+            get
+            {
+                // The first call creates the "loginfo" logger only when no instance constructor
+                // has already replaced it.
+                if (_LoggerInfo == null)
+                {
+                    _LoggerInfo = LogManager.GetLogger("loginfo");
+                }
+                return _LoggerInfo;
+            }
+            set { _LoggerInfo = value; }
+        }
+        /// <summary>
+        /// Constructing any instance replaces the shared static logger for every caller, not only
+        /// this instance.
+        /// </summary>
+        public LogerHelper(Type type)
+        {
+            LogInfo = LogManager.GetLogger(type);
+        }
+
+        /// <summary>
+        /// Log4net的配置文件必须配置于应用程序XXX.exe.config
+        /// Web环境为：Web.config
+        /// </summary>
+        public static void SetConfig()
+        {
+            // Reads log4net settings from the application's own config file, so logging stays
+            // silent until this runs.
+            log4net.Config.XmlConfigurator.Configure();
+        }
+
+        public static void SetConfig(FileInfo configFile)
+        {
+        }
+
+        /**出现异常记录*/
+        public static void Error(Exception ex = null)
+        {
+            Error("出现异常！", ex);
+        }
+
+        /// <summary>
+        /// Logging failures are swallowed so an error path never throws a second exception.
+        /// </summary>
+        public static void Error(string msg = "出现异常", Exception ex = null)
+        {
+            try
+            {
+                if (LogInfo.IsErrorEnabled)
+                {
+                    LogInfo.Error(msg, ex);
+                }
+            }
+
+            catch { }
+
+        }
+
+
+        /// <summary>
+        /// Unlike Error, these calls are not wrapped, so a failing logger propagates to the caller.
+        /// </summary>
+        public static void Warn(string msg)
+        {
+            LogInfo.Warn(msg);
+        }
+        public static void Info(string msg)
+        {
+            LogInfo.Info(msg);
+        }
+        public static void Debug(string msg)
+        {
+            LogInfo.Debug(msg);
+        }
+    }
+
+}

@@ -1,0 +1,124 @@
+using Newtonsoft.Json;
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace SecurityManger.model
+{
+    /// <summary>
+    /// Plain TCP listener that shows the main window when a client sends JSON code 101.
+    /// </summary>
+    class SocketServer
+    {
+        private static Socket listenerSocket;
+
+        public static void StartListening(string ipAddress, int port)
+        {
+            // 创建监听 IP 和端口的 socket
+            IPEndPoint listenEndPoint = new IPEndPoint(IPAddress.Parse(ipAddress), port);
+            // Held in a static field so StopListening can close it; a second StartListening
+            // overwrites the first socket.
+            listenerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+            try
+            {
+                listenerSocket.Bind(listenEndPoint);
+                // 10 is the pending-connection backlog, not a cap on concurrent clients; each
+                // accepted client gets its own thread.
+                listenerSocket.Listen(10); // 最大连接数
+
+                Console.WriteLine("等待客户端连接...");
+                // Blocks forever; closing the socket from StopListening makes Accept throw, which
+                // ends the loop through the catch.
+                while (true)
+                {
+                    Socket clientSocket = listenerSocket.Accept();
+                    Console.WriteLine("客户端已连接！");
+
+                    // 使用线程处理客户端请求
+                    Thread clientThread = new Thread(() => HandleClient(clientSocket));
+                    clientThread.Start();
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Server Exception: " + ex.Message);
+            }
+        }
+
+        private static void HandleClient(Socket clientSocket)
+        {
+            try
+            {
+                byte[] buffer = new byte[1024];
+                int bytesRead;
+
+                // Each Receive is taken as one whole JSON message; a message split across reads or
+                // two glued into one fails to parse and ends the connection.
+                while ((bytesRead = clientSocket.Receive(buffer)) > 0)
+                {
+                    string message = Encoding.UTF8.GetString(buffer, 0, bytesRead);
+                    Console.WriteLine("收到消息: " + message);
+
+                    // 尝试将接收到的 JSON 数据解析为对象
+                    CommandData commandData = JsonConvert.DeserializeObject<CommandData>(message);
+
+                    // 打印解析后的数据
+                    Console.WriteLine($"解析后的数据 - Code: {commandData.Code}, Message: {commandData.Message}");
+
+                    // 执行命令
+                    dosomething(commandData.Code);
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("HandleClient Exception: " + ex.Message);
+            }
+            finally
+            {
+                // Shutdown can throw on an already reset socket, and that exception escapes the
+                // finally on the client thread.
+                clientSocket.Shutdown(SocketShutdown.Both);
+                clientSocket.Close();
+                Console.WriteLine("客户端连接已关闭。");
+            }
+        }
+
+        /// <summary>
+        /// Runs on the client thread; 101 calls isWindowState on the UI object from there, other
+        /// codes are ignored.
+        /// </summary>
+        public static void dosomething(int code)
+        {
+                switch (code)
+                {
+                    case 101:
+                        {
+                            Console.WriteLine("显示安全管理");
+                            MainWindow.Instance.isWindowState(true);
+
+                            break;
+                        }
+                    default:
+                        break;
+                }
+            
+        }
+
+  
+
+        // 停止监听并关闭服务
+        public static void StopListening()
+        {
+            listenerSocket.Close();
+            Console.WriteLine("服务器已停止监听。");
+        }
+    }
+    public class CommandData
+    {
+        public int Code { get; set; }
+        public string Message { get; set; }
+    }
+}
