@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using WelriVan.Infrastructure.Services;
 
 namespace QuaveTro.Infrastructure.Services
 {

@@ -331,3 +331,13 @@ CREATE TABLE IF NOT EXISTS SoftwareUsage (
     isReported INTEGER DEFAULT 0,
     updatedAt TEXT
 );
+
+-- Power on/off log: written by 009 PowerLogRepository (PowerHeartbeatService), uploaded and marked
+-- by DataReportService.ReportPowerLog. onOffType 1 = on, 0 = off; dateTimestamp in ms.
+CREATE TABLE IF NOT EXISTS BizEquipmentOnOffLog (
+    id INTEGER PRIMARY KEY AUTOINCREMENT,
+    onOffType INTEGER,
+    dateTimestamp INTEGER,
+    createTime TEXT,
+    isUp TEXT DEFAULT 'NO'
+);

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
-using LockScreen.Commons;
-using LockScreen.Helpers;
+using WelriVan.Infrastructure.Utils;
 using LockScreen.Startup;
 
 namespace LockScreen

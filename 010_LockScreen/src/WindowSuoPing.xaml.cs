@@ -5,7 +5,8 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using Microsoft.Win32;
 using System.Windows.Media.Imaging;
-using LockScreen.Helpers;
+using WelriVan.Infrastructure.Services.SQLite;
+using WelriVan.Infrastructure.Utils;
 using LockScreen.Services;
 using System.Windows.Threading;
 

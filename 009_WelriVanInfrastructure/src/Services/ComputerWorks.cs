@@ -8,6 +8,7 @@ using WelriVan.Infrastructure.Services.Queen;
 using WelriVan.Infrastructure.Services.Activation;
 using System.Windows.Forms;
 using System.IO;
+using WelriVan.Infrastructure.Utils;
 
 namespace WelriVan.Infrastructure.Services
 {
@@ -157,7 +158,7 @@ namespace WelriVan.Infrastructure.Services
                 if (!myQueueLink1.msg.Contains("-") || myQueueLink1.msg.Length < 20)
                 {
                     // 指令出现差错，直接销毁指令
-                    string sql = $"update DownCommands set isFinish='YES' where id={GlobalStatics.idnow};";
+                    string sql = $"update DownCommands set isFinish='YES' where id={myQueueLink1.id};";
                     GlobalQueue2.Enqueue(new MyQueueLink2
                     {
                         sql = sql,
@@ -203,6 +204,7 @@ namespace WelriVan.Infrastructure.Services
                 //解锁电脑
                 try
                 {
+                    LockConfigManager.SetLocked(false);
                     Exework.CloseExe("LockScreen");
                 }
                 catch (Exception ex)
@@ -413,7 +415,7 @@ namespace WelriVan.Infrastructure.Services
                 if (!myQueueLink1.msg.Contains("/") || myQueueLink1.msg.Length < 20)
                 {
                     // 指令出现差错，直接销毁指令
-                    string sql = $"update DownCommands set isFinish='YES' where id={GlobalStatics.idnow};";
+                    string sql = $"update DownCommands set isFinish='YES' where id={myQueueLink1.id};";
                     GlobalQueue2.Enqueue(new MyQueueLink2
                     {
                         sql = sql,
@@ -649,11 +651,7 @@ namespace WelriVan.Infrastructure.Services
             if (myQueueLink1.Code == "501")
             {
                 string sql = $"update DownCommands set isFinish='YES' where id={myQueueLink1.id};";
-                GlobalQueue2.Enqueue(new MyQueueLink2
-                {
-                    sql = sql,
-                    sqljobnumber = "Setsqldata"
-                });
+                SqlJobs.Setsqldata(sql);
 
                 AppLog.Warn("[501指令] 收到服务端设备已被删除指令 (501)，执行本地重置与全进程重启！", LogPrefix);
                 // 触发本地自动重置并平滑重启所有终端与后台线程

@@ -60,7 +60,7 @@ namespace WelriVan.Infrastructure.Services
 
         private static async Task<(bool isSuccess, List<string> result)> QueryProcessBlockListAsync(string orgId)
         {
-            string url = Commons.Constant.ApiBaseUrl + "/api/v1/program-interception/pc/list";
+            string url = Commons.Constant.ApiBaseUrl + "api/v1/program-interception/pc/list";
 
             // 构建带超时的取消令牌（5秒）
             using (var cts = new CancellationTokenSource())

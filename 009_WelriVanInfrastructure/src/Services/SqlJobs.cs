@@ -804,7 +804,7 @@ namespace WelriVan.Infrastructure.Services
                             // Column 0 is read as an integer, so date must be stored as a numeric
                             // timestamp. A text value throws and the method returns false.
                             WebsiteCount.dateTimestamplast = SQLdr.GetInt64(0);
-                            WebsiteCount.datelast = SQLdr.GetString(1);
+                            WebsiteCount.datelast = SQLdr.GetInt64(0).ToString();
                             WebsiteCount.edgesql.Add(new WebsiteItem { Name = SQLdr.GetString(1), Count = SQLdr.GetInt32(2) });
                         }
                     }
@@ -1051,8 +1051,8 @@ namespace WelriVan.Infrastructure.Services
                         }
 
                         // 转换为 GB 并保留两位小数
-                        item.dataOutTotal = Math.Round(item.dataOutTotal / 10737418240m, 2);
-                        item.dataInTotal = Math.Round(item.dataInTotal / 10737418240m, 2);
+                        item.dataOutTotal = Math.Round(item.dataOutTotal / 1073741824m, 2);
+                        item.dataInTotal = Math.Round(item.dataInTotal / 1073741824m, 2);
 
                         // 保留速度数据为两位数
                         item.UpSpeed = Math.Round(item.UpSpeed / 1000, 2);

@@ -568,6 +568,31 @@ namespace WelriVan.Infrastructure.Utils
 
 
         /// <summary>
+        /// POST JSON; the token abandons the wait for the response with OperationCanceledException,
+        /// and a non-success status throws WebException.
+        /// </summary>
+        public static async Task<string> SendPostAsync(string url, string jsonData, CancellationToken cancellationToken)
+        {
+            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
+            webRequest.Method = "POST";
+            webRequest.ServicePoint.Expect100Continue = false;
+            webRequest.ContentType = "application/json;charset=utf-8";
+            webRequest.Accept = "*/*";
+            byte[] data = Encoding.UTF8.GetBytes(jsonData ?? "");
+            webRequest.ContentLength = data.Length;
+
+            using (Stream requestStream = await webRequest.GetRequestStreamAsync().WithCancellation(cancellationToken))
+            {
+                await requestStream.WriteAsync(data, 0, data.Length, cancellationToken);
+            }
+            using (HttpWebResponse webResponse = (HttpWebResponse)await webRequest.GetResponseAsync().WithCancellation(cancellationToken))
+            using (StreamReader reader = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8))
+            {
+                return await reader.ReadToEndAsync();
+            }
+        }
+
+        /// <summary>
         /// token is sent as the Authorization header value exactly as given, so any scheme prefix
         /// such as "Bearer " must be included by the caller.
         /// </summary>

@@ -1,8 +1,9 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using LockScreen.Commons;
-using LockScreen.Utils;
+using WelriVan.Infrastructure.Commons;
+using WelriVan.Infrastructure.Services.SQLite;
+using WelriVan.Infrastructure.Utils;
 
 namespace LockScreen.Services;
 

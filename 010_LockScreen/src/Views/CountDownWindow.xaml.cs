@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using LockScreen.Helpers;
+using WelriVan.Infrastructure.Utils;
 
 namespace LockScreen.Views
 {

@@ -78,9 +78,9 @@ namespace QuaveTro.Shell.ViewModels
             // The hide event is published before the music is stopped, so subscribers react to the
             // close even if stopping the music throws.
             _ea.GetEvent<IsNotice>().Publish(noticeTypes);
-            QuaveTro.Infrastructure.Services.Mp3Play.StopMusic();
+            WelriVan.Infrastructure.Services.Mp3Play.StopMusic();
             // Both StopMusic and StopMusicCount are called on close.
-            QuaveTro.Infrastructure.Services.Mp3Play.StopMusicCount();
+            WelriVan.Infrastructure.Services.Mp3Play.StopMusicCount();
         }
     }
 }

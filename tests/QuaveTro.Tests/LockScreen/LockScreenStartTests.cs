@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using LockScreen.Commons;
+using WelriVan.Infrastructure.Commons;
+using WelriVan.Infrastructure.Utils;
 using LockScreen.Core;
-using LockScreen.Helpers;
 using LockScreen.Startup;
 using Xunit;
 

@@ -11,6 +11,9 @@ using WelriVan.Infrastructure.Services.Bluetooth;
 using WelriVan.Infrastructure.Utils;
 namespace WelriVan.Infrastructure.Services.DeviceMonitor
 {
+    // Services.NativeMethods (DiskMsgHelp.cs) would otherwise hide the Native.Interop class here.
+    using NativeMethods = WelriVan.Infrastructure.Native.Interop.NativeMethods;
+
     public sealed class DeviceMonitorService : IDisposable
     {
         private static readonly Lazy<DeviceMonitorService> MonitorInstance = new Lazy<DeviceMonitorService>(() => new DeviceMonitorService());

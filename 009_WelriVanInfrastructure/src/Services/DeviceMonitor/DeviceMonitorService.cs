@@ -1,6 +1,4 @@
 using System.Management;
-using WelriVan.Infrastructure.Services.Socket;
-using WelriVan.Infrastructure.Services.BizData;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using WelriVan.Infrastructure.Models;

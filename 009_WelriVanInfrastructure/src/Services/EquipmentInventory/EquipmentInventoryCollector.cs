@@ -182,13 +182,15 @@ namespace WelriVan.Infrastructure.Services.EquipmentInventory
                 string[] instanceNames = category.GetInstanceNames();
 
                 // 逐个匹配实例名
+                // Instance names write the description's ( ) # / \ as [ ] _ _ _.
+                string description = nic.Description.Replace('(', '[').Replace(')', ']').Replace('#', '_').Replace('/', '_').Replace('\\', '_');
                 foreach (var inst in instanceNames)
                 {
                     // Substring match, so the first listed instance containing the adapter's
                     // description or name wins. If nothing matches, it falls back to any instance
                     // whose name contains wlan or wireless, even when the selected adapter is
                     // wired.
-                    if (inst.Contains(nic.Description) || inst.Contains(nic.Name))
+                    if (inst.Contains(description) || inst.Contains(nic.Name))
                     {
                         Console.WriteLine("Matched instance name: " + inst);
                         return inst;
@@ -430,7 +432,8 @@ namespace WelriVan.Infrastructure.Services.EquipmentInventory
                     // matches before Windows 8, and both map to 8. An unknown product name
                     // defaults to 10.
                     string productName = registryKey.GetValue("ProductName").ToString();
-                    if (productName.Contains("Windows 10")) return 10;
+                    // Windows 11 still names itself "Windows 10" here; its build number is 22000 or higher.
+                    if (productName.Contains("Windows 10")) return Convert.ToInt32(registryKey.GetValue("CurrentBuildNumber") ?? 0) >= 22000 ? 11 : 10;
                     if (productName.Contains("Windows 11")) return 11;
                     if (productName.Contains("Windows 8.1")) return 8;
                     if (productName.Contains("Windows 8")) return 8;

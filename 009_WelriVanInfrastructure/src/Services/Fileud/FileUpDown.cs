@@ -148,7 +148,7 @@ namespace WelriVan.Infrastructure.Services.Fileud
         /// <returns></returns>
         public static async Task<string> FileIdByUpload(string filePath,string userId,string equipmentId,string inspectionPlanName)
         {
-            string url = GlobalStatics.Shttp + "/api/v1/bizFile/upload/watermark";
+            string url = GlobalStatics.Shttp + "api/v1/bizFile/upload/watermark";
             try 
             {
                 using (var client = new HttpClient())
@@ -196,7 +196,7 @@ namespace WelriVan.Infrastructure.Services.Fileud
         /// <returns></returns>
         public static async Task<string> FileIdByUploadCommon(string filePath)
         {
-            string url = GlobalStatics.Shttp + "/api/v1/bizFile/upload";
+            string url = GlobalStatics.Shttp + "api/v1/bizFile/upload";
             try
             {
                 using (var client = new HttpClient())

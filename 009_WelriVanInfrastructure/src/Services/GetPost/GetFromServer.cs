@@ -270,7 +270,7 @@ namespace WelriVan.Infrastructure.Services.GetPost
         {
             try
             {
-                string screenProSettingUrl = GlobalStatics.Shttp + "/api/v1/bizSysConfigScreensaver/";
+                string screenProSettingUrl = GlobalStatics.Shttp + "api/v1/bizSysConfigScreensaver/";
                 string hqscreenProSettingUrl = screenProSettingUrl + equipmentId;
 
                 HttpHelper http = new HttpHelper();
@@ -340,18 +340,10 @@ namespace WelriVan.Infrastructure.Services.GetPost
                     link1.sendId = "";
                     link1.receiveId = "";
 
-                    // The row is written to DownCommands every time, while the in-memory queue
-                    // below is fed only once per id.
+                    // The row is written to DownCommands every time; the command poll
+                    // (SqlJobs.GetCommandsnow) hands it to GlobalQueue1 with the row's own id.
                     string sql = "INSERT INTO DownCommands (code, msg, sendId, receiveId) VALUES ('215','" + EscapeSql(link1.msg) + "','" + GlobalStatics.sendId + "','" + GlobalStatics.receiveId + "');";
                     GlobalQueue2.Enqueue(new MyQueueLink2() { sql = sql, sqljobnumber = "InSertSql" });
-
-                    // DownCommandsQueueList keeps the same id from being pushed onto GlobalQueue1
-                    // twice.
-                    if (!GlobalStatics.DownCommandsQueueList.Contains(link1.id))
-                    {
-                        GlobalStatics.DownCommandsQueueList.Add(link1.id);
-                        GlobalQueue1.Enqueue(link1);
-                    }
                     // The loop stops after the first element, so only the first screensaver entry
                     // is ever used.
                     break;
@@ -487,7 +479,7 @@ namespace WelriVan.Infrastructure.Services.GetPost
         {
             try
             {
-                string url = GlobalStatics.Shttp + "/api/v1/bizSchool/";
+                string url = GlobalStatics.Shttp + "api/v1/bizSchool/";
                 string Equipmentcardurl = url + orgId;
 
                 HttpHelper http = new HttpHelper();
@@ -546,7 +538,7 @@ namespace WelriVan.Infrastructure.Services.GetPost
 
             try
             {
-                string url = GlobalStatics.Shttp + "/api/v1/bizSysConfig/version2/" + orgId;
+                string url = GlobalStatics.Shttp + "api/v1/bizSysConfig/version2/" + orgId;
                 HttpHelper http = new HttpHelper();
                 string raw = http.GetHttpResponse(url, 5000, maxRetryCount, retryInterval);
                 if (isdebug) Console.WriteLine(raw);
@@ -679,7 +671,7 @@ namespace WelriVan.Infrastructure.Services.GetPost
                     return;
                 }
                 
-                string url = GlobalStatics.Shttp + "/api/v1/diskInformation/unauthenticated/";
+                string url = GlobalStatics.Shttp + "api/v1/diskInformation/unauthenticated/";
                 string Equipmentblockurl = url + equipmentId;
 
                 HttpHelper http = new HttpHelper();
@@ -768,7 +760,7 @@ namespace WelriVan.Infrastructure.Services.GetPost
                 }
 
                 //比较本地磁盘和服务端磁盘是否相同,不用修改
-                var isEquals = AreArraysEquivalent(DiskName, onoff1s.ToArray());
+                var isEquals = AreArraysEquivalent(DiskName ?? new string[0], onoff1s.ToArray());
                 if (isEquals)
                 {
                     Console.WriteLine("与数据库相同数据，无需更改");

@@ -398,7 +398,7 @@ namespace WelriVan.Infrastructure.Services.Report
                     // 游标推进
                     lastProcessedId = id;
                 }
-                string apiPath = Constant.ApiBaseUrl + "/api/v1/risk-monitoring/records/equipment/report/";
+                string apiPath = Constant.ApiBaseUrl + "api/v1/risk-monitoring/records/equipment/report/";
                 string url = $"{apiPath}{equipId}";
                 bool success = PostJsonToApi(url, batchPayload, logPrefix);
 
@@ -737,7 +737,7 @@ namespace WelriVan.Infrastructure.Services.Report
                 bluetoothValue = dynamicInfo.IsBluetoothEnabled
             };
 
-            string url = $"{Constant.ApiBaseUrl}/api/v1/bizEquipment/pc/informationOfEquipment";
+            string url = $"{Constant.ApiBaseUrl}api/v1/bizEquipment/pc/informationOfEquipment";
             string logPrefix = "[设备动态信息上报]";
 
             // This method returns isSuccess from the post; the value it was first given is always
@@ -783,7 +783,7 @@ namespace WelriVan.Infrastructure.Services.Report
                 snCode = staticInfo.OpsSerialNumber
             };
 
-            string url = $"{Constant.ApiBaseUrl}/api/v1/bizEquipment/pc/reportFixedInformationFrom";
+            string url = $"{Constant.ApiBaseUrl}api/v1/bizEquipment/pc/reportFixedInformationFrom";
             string logPrefix = "[设备静态信息上报]";
 
             isSuccess = PostJsonToApi(url, payload, logPrefix);
@@ -938,7 +938,7 @@ namespace WelriVan.Infrastructure.Services.Report
                     lastProcessedId = id; // 游标推进
                 }
 
-                string apiPath = Constant.ApiBaseUrl + "/api/v1/bizProgramActivityLog";
+                string apiPath = Constant.ApiBaseUrl + "api/v1/bizProgramActivityLog";
                 string url = apiPath;
                 bool success = PostJsonToApi(url, batchPayload, logPrefix);
 
@@ -1050,7 +1050,7 @@ namespace WelriVan.Infrastructure.Services.Report
             var flags = EvaluateStandardFlags(metrics, th);
             var payload = BuildInventoryPayload(equipId, metrics, flags);
 
-            string apiPath = Constant.ApiBaseUrl + "/api/v1/equipment-inventory/pc/report";
+            string apiPath = Constant.ApiBaseUrl + "api/v1/equipment-inventory/pc/report";
             string url = apiPath;
             string logPrefix = "[设备资产盘点上报]";
 
@@ -1065,7 +1065,7 @@ namespace WelriVan.Infrastructure.Services.Report
         private static bool TryLoadThresholds(string orgId, out EquipmentThresholdSettings th)
         {
             th = new EquipmentThresholdSettings();
-            string thresholdApi = Constant.ApiBaseUrl + "/api/v1/equipment/threshold-setting/";
+            string thresholdApi = Constant.ApiBaseUrl + "api/v1/equipment/threshold-setting/";
             string url = thresholdApi + orgId;
             // A blank reply means the threshold service is unavailable; false sends the inventory
             // task back for retry.
@@ -1259,6 +1259,8 @@ namespace WelriVan.Infrastructure.Services.Report
         {
             ExecuteOrQueue(() =>
             {
+                // 未激活时不上报，留在重试队列（否则服务端的“设备不存在”会被当作成功而标记已上报）
+                if (string.IsNullOrEmpty(GlobalStatics.equipmentId) || GlobalStatics.equipmentId == "NO") return false;
                 // 获取待上报日志（最多 50 条）
                 var logs = PowerLogRepository.GetPendingLogs(50);
                 // A null or empty result counts as success, so nothing is queued.
@@ -1266,7 +1268,7 @@ namespace WelriVan.Infrastructure.Services.Report
 
                 AppLog.Info($"[{TaskPowerLog}] 发现 {logs.Count} 条待上报开关机日志...", LogPrefix);
 
-                string apiPath = GlobalStatics.Shttp + "/api/v1/bizEquipmentOnOffLog";
+                string apiPath = GlobalStatics.Shttp + "api/v1/bizEquipmentOnOffLog";
                 string url = apiPath;
 
                 var successIds = new List<int>();

@@ -149,6 +149,8 @@ namespace WelriVan.Infrastructure.Services.SoftwareInstaller
 
         private async Task<DownloadResult> ProcessResponseStreamAsync(HttpWebRequest request, HttpWebResponse response, SoftwareDownloadRecord record, string fileId, string defaultFileName, string saveDir, long startBytes, CancellationToken token)
         {
+            // 服务端未按 Range 续传（非 206）时返回的是整个文件，从头写
+            if (response.StatusCode != HttpStatusCode.PartialContent) startBytes = 0;
             long totalBytes = GetTotalFileSize(response);
             string serverFileName = ToLocalFileName(GetFileNameFromResponse(response) ?? defaultFileName);
             string finalFileName = $"{fileId}-{serverFileName}";

@@ -5,8 +5,9 @@ using System.Threading.Tasks;
 using System.IO;
 using NAudio.Wave;
 using System.Threading;
+using WelriVan.Infrastructure.Commons;
 
-namespace QuaveTro.Infrastructure.Services
+namespace WelriVan.Infrastructure.Services
 {
     public class Mp3Play
     {
@@ -195,18 +196,22 @@ namespace QuaveTro.Infrastructure.Services
         }
         #endregion
 
-        #region 按照列表播放
-        public static string[] GetFileNames(string[] fileIDs)
+        #region 播放喊话
+        /// <summary>
+        /// 播放一次喊话文件（位于 Constant.ShoutFileStorageDir），播放结束后返回
+        /// </summary>
+        public static async Task PlayShoutMP3(string fileName)
         {
-            List<string> fileNames = new List<string>();
-            foreach (string fileID in fileIDs)
+            using (Mp3FileReader mp3FileReader = new Mp3FileReader(Path.Combine(Constant.ShoutFileStorageDir, fileName)))
+            using (WaveOutEvent waveOut = new WaveOutEvent())
             {
-                // Each ID becomes a full path under the download folder, in input order, one entry
-                // per ID.
-                string filePath = Path.Combine("C:\\MG\\MG文件下载", SQLUIJobs.Getmp3(fileID));
-                fileNames.Add(filePath);
+                waveOut.Init(mp3FileReader);
+                waveOut.Play();
+                while (waveOut.PlaybackState == PlaybackState.Playing)
+                {
+                    await Task.Delay(200);
+                }
             }
-            return fileNames.ToArray();
         }
         #endregion
     }

@@ -1,7 +1,7 @@
+using System;
 using System.IO;
-using LockScreen.Helpers;
 
-namespace LockScreen.Commons
+namespace WelriVan.Infrastructure.Commons
 {
     public class Constant
     {
@@ -12,6 +12,13 @@ namespace LockScreen.Commons
         public const string UnLookApi = "/api/v1/bizEquipmentControlLog";
         public const string BaseDownloadDir = @"C:\MG\PCJK\fileStorage\runtime";
         public const string PcjkDataDir = @"C:\MG\PCJK\Data";
+
+        /// <summary>
+        /// 文件存储根目录：FileDownloadManager 按类别建子目录（runtime 即 BaseDownloadDir），喊话与自定义文件各有子目录。
+        /// </summary>
+        public const string FileStorageDir = @"C:\MG\PCJK\fileStorage";
+        public const string CustomFileStorageDir = FileStorageDir + @"\custom";
+        public const string ShoutFileStorageDir = FileStorageDir + @"\shout";
 
         public static string BaseDomain => EndpointConfig.BaseDomain;
         public static string ApiBaseUrl => $"https://{BaseDomain}/prod-api/";
@@ -24,5 +31,12 @@ namespace LockScreen.Commons
         /// 主数据库连接字符串
         /// </summary>
         public static readonly string MainDbConnectionString = $"Data Source={MainDbFilePath};";
+
+        /// <summary>
+        /// 模板数据库（随程序发布在输出目录），DatabaseMigrator 据此创建或补齐主数据库
+        /// </summary>
+        public static readonly string TemplateDbFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QuaveTroGuanLi_template.db");
+
+        public static readonly string TemplateDbConnectionString = $"Data Source={TemplateDbFilePath};";
     }
 }

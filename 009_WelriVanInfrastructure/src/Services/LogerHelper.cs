@@ -1,4 +1,5 @@
 using log4net;
+using log4net.Config;
 using System;
 using System.IO;
 
@@ -14,8 +15,27 @@ namespace WelriVan.Infrastructure.Services
     {
         //日志
         private static ILog _LoggerInfo;
-        static LogerHelper() { 
-        
+        /// <summary>
+        /// log4net is configured once, before the first log call: LogDir is log\&lt;exe&gt; under the
+        /// program folder (its parent when the folder ends in "UI", so the UI and the engine share
+        /// one tree), read by log4net.config in the program folder, which is watched for edits;
+        /// without that file the application config is read.
+        /// </summary>
+        static LogerHelper()
+        {
+            try
+            {
+                string baseDir = AppDomain.CurrentDomain.BaseDirectory;
+                string appDir = baseDir.TrimEnd('\\', '/');
+                if (appDir.EndsWith("UI", StringComparison.OrdinalIgnoreCase))
+                    appDir = Directory.GetParent(appDir)?.FullName ?? appDir;
+                log4net.GlobalContext.Properties["LogDir"] = Path.Combine(appDir, "log", System.Diagnostics.Process.GetCurrentProcess().ProcessName);
+
+                var configFile = new FileInfo(Path.Combine(baseDir, "log4net.config"));
+                if (configFile.Exists) XmlConfigurator.ConfigureAndWatch(configFile);
+                else XmlConfigurator.Configure();
+            }
+            catch { }
         }
         private static ILog LogInfo
         {
@@ -38,21 +58,6 @@ namespace WelriVan.Infrastructure.Services
         public LogerHelper(Type type)
         {
             LogInfo = LogManager.GetLogger(type);
-        }
-
-        /// <summary>
-        /// Log4net的配置文件必须配置于应用程序XXX.exe.config
-        /// Web环境为：Web.config
-        /// </summary>
-        public static void SetConfig()
-        {
-            // Reads log4net settings from the application's own config file, so logging stays
-            // silent until this runs.
-            log4net.Config.XmlConfigurator.Configure();
-        }
-
-        public static void SetConfig(FileInfo configFile)
-        {
         }
 
         /**出现异常记录*/

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace QuaveTro.Infrastructure.Services
+namespace WelriVan.Infrastructure.Services
 {
     public class ComputerMessage
     {
@@ -168,7 +168,7 @@ namespace QuaveTro.Infrastructure.Services
 
         public static string GetMd5(string input)//md5加密，返回16进制加密后字符（结合cid,bid）
         {
-            MD5 md5 = MD5.Create();
+            System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
             byte[] inputBytes = Encoding.ASCII.GetBytes(input);
             byte[] hashBytes = md5.ComputeHash(inputBytes);
             StringBuilder sb = new StringBuilder();

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-namespace LockScreen.Commons
+namespace WelriVan.Infrastructure.Commons
 {
     public static class EndpointConfig
     {

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace LockScreen.Extensions
+namespace WelriVan.Infrastructure.Extension
 {
     /// <summary>
     /// Task 扩展方法

@@ -1,9 +1,9 @@
 using System;
 using System.Data;
 using System.Data.SQLite;
-using LockScreen.Commons;
+using WelriVan.Infrastructure.Commons;
 
-namespace LockScreen
+namespace WelriVan.Infrastructure.Services.SQLite
 {
     /// <summary>
     /// Static SQLite helpers. Every call opens and disposes its own connection, so no connection is

@@ -1,10 +1,10 @@
-using QuaveTro.Infrastructure.Helpers;
-using QuaveTro.Infrastructure.Logging;
+using WelriVan.Infrastructure.Utils;
+using WelriVan.Infrastructure.Logging;
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 
-namespace QuaveTro.Infrastructure.Services
+namespace WelriVan.Infrastructure.Services
 {
     public class Exework
     {

@@ -1,0 +1,7 @@
+namespace WelriVan.Infrastructure.Services
+{
+    public class RemoteControl
+    {
+        public static bool isdebug = false;
+    }
+}

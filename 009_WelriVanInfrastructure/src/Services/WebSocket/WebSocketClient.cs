@@ -1,0 +1,7 @@
+namespace WelriVan.Infrastructure.Services.WebSocket
+{
+    public class WebSocketClient
+    {
+        public static bool isdebug = false;
+    }
+}
