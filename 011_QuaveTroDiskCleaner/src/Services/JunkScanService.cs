@@ -155,9 +155,10 @@ namespace QuaveTro.DiskCleaner.Services
 
                 if (Directory.Exists(recyclePath))
                 {
-                    // The subdirectory callback is empty, so only the entries passed to the file
-                    // callback are listed.
-                    Win32FileScanner.EnumerateDirectory(recyclePath, (fileInfo) =>
+                    // Deleted items lie in per-user (SID) subfolders, so subfolders are walked too; a
+                    // deleted folder ($R...) is listed file by file.
+                    Action<string> enumerate = null;
+                    enumerate = (dir) => Win32FileScanner.EnumerateDirectory(dir, (fileInfo) =>
                     {
                         if (cancellationToken.IsCancellationRequested)
                         {
@@ -191,9 +192,8 @@ namespace QuaveTro.DiskCleaner.Services
                         accumulatedReport.ScannedItemsCount++;
                         progressReport?.Report(accumulatedReport);
 
-                    }, (subDir) =>
-                    {
-                    });
+                    }, enumerate);
+                    enumerate(recyclePath);
                 }
 
                 // This runs when enumeration found nothing, for example when the folder could not
@@ -201,13 +201,7 @@ namespace QuaveTro.DiskCleaner.Services
                 if (category.Items.Count == 0)
                 {
                     var queryInfo = new Win32Native.SHQUERYRBINFO { cbSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Win32Native.SHQUERYRBINFO)) };
-                    int hr = Win32Native.SHQueryRecycleBin(drivePath, ref queryInfo);
-                    // If the query for C: fails or reports no items, it is repeated with a null
-                    // root, which asks about the bins on all drives.
-                    if (hr != Win32Native.S_OK || queryInfo.i64NumItems == 0)
-                    {
-                        Win32Native.SHQueryRecycleBin(null, ref queryInfo);
-                    }
+                    Win32Native.SHQueryRecycleBin(drivePath, ref queryInfo);
 
                     if (queryInfo.i64NumItems > 0 && queryInfo.i64Size > 0)
                     {
@@ -241,7 +235,7 @@ namespace QuaveTro.DiskCleaner.Services
             try
             {
                 var queryInfo = new Win32Native.SHQUERYRBINFO { cbSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Win32Native.SHQUERYRBINFO)) };
-                int hr = Win32Native.SHQueryRecycleBin(null, ref queryInfo);
+                int hr = Win32Native.SHQueryRecycleBin("C:\\", ref queryInfo);
                 if (hr == Win32Native.S_OK && queryInfo.i64Size > 0)
                 {
                     freedSize = queryInfo.i64Size;
@@ -249,7 +243,7 @@ namespace QuaveTro.DiskCleaner.Services
 
                 // The flags suppress the confirmation dialog, the progress window and the sound,
                 // so this runs unattended on the pool thread.
-                Win32Native.SHEmptyRecycleBin(IntPtr.Zero, null, Win32Native.SHERB_NOCONFIRMATION | Win32Native.SHERB_NOPROGRESSUI | Win32Native.SHERB_NOSOUND);
+                Win32Native.SHEmptyRecycleBin(IntPtr.Zero, "C:\\", Win32Native.SHERB_NOCONFIRMATION | Win32Native.SHERB_NOPROGRESSUI | Win32Native.SHERB_NOSOUND);
             }
             catch (Exception)
             {
