@@ -4,8 +4,8 @@
 -- Every table and column that a part reads or writes, with the types its code implies.
 -- DatabaseMigrator (009 Services/DataBaseMigrator.cs) copies the template database made from
 -- this file when the main database is missing, and otherwise adds missing tables and columns.
--- Note: columns added by the migrator to an existing table get only their type (and
--- NOT NULL DEFAULT '' when NOT NULL), not the DEFAULT written here.
+-- Columns added by the migrator to an existing table keep their type and the DEFAULT written
+-- here (a NOT NULL column without one gets DEFAULT '').
 --
 -- Make the template (run from the repository root; sqlite3 is Debian's sqlite3 CLI):
 --   rm -f 009_WelriVanInfrastructure/Data/QuaveTroGuanLi_template.db && sqlite3 009_WelriVanInfrastructure/Data/QuaveTroGuanLi_template.db < 009_WelriVanInfrastructure/Data/QuaveTroGuanLi.sql

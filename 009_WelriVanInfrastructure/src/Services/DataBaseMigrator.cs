@@ -114,9 +114,10 @@ namespace WelriVan.Infrastructure.Services
                                 {
                                     if (!mainCols.Any(m => m.Name.Equals(col.Name, StringComparison.OrdinalIgnoreCase)))
                                     {
-                                        // SQLite 补充列必须带默认值或允许为空
+                                        // SQLite 补充列必须带默认值或允许为空；模板列的默认值一并带上（轮询按 isFinish='NO' 等默认值取行）
                                         string addColSql = $"{QuoteIdentifier(col.Name)} {col.Type}";
-                                        if (col.NotNull) addColSql += " NOT NULL DEFAULT ''"; // 确保缺省值一致性
+                                        if (col.NotNull) addColSql += " NOT NULL";
+                                        if (col.NotNull || col.Default != null) addColSql += " DEFAULT " + (col.Default ?? "''");
                                         
                                         string sql = $"ALTER TABLE {QuoteIdentifier(tableName)} ADD COLUMN {addColSql}";
                                         ExecuteNonQuery(mainConn, sql);
@@ -164,7 +165,7 @@ namespace WelriVan.Infrastructure.Services
             }
         }
 
-        private class ColumnInfo { public string Name { get; set; } public string Type { get; set; } public bool NotNull { get; set; } }
+        private class ColumnInfo { public string Name { get; set; } public string Type { get; set; } public bool NotNull { get; set; } public string Default { get; set; } }
 
         private static List<ColumnInfo> GetColumns(SQLiteConnection conn, string tableName)
         {
@@ -179,7 +180,8 @@ namespace WelriVan.Infrastructure.Services
                     {
                         Name = reader["name"].ToString(),
                         Type = reader["type"].ToString(),
-                        NotNull = Convert.ToInt32(reader["notnull"]) == 1
+                        NotNull = Convert.ToInt32(reader["notnull"]) == 1,
+                        Default = reader["dflt_value"] as string
                     });
                 }
             }

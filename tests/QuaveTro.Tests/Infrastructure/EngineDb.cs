@@ -1,0 +1,58 @@
+using System.Data.SQLite;
+using System.IO;
+using WelriVan.Infrastructure.Commons;
+using WelriVan.Infrastructure.Models;
+using WelriVan.Infrastructure.Services;
+using WelriVan.Infrastructure.Services.Queen;
+using WelriVan.Infrastructure.Services.SQLite;
+using Xunit;
+
+namespace QuaveTro.Tests.Infrastructure
+{
+    /// <summary>The engine's database and shared state, reset for each test.</summary>
+    internal static class EngineDb
+    {
+        /// <summary>ComputerWorks' download folder (relative here, like every C:\ path on Linux).</summary>
+        public const string FileDir = @"C:\MG\MG文件下载";
+
+        public static void Reset()
+        {
+            if (File.Exists(Constant.MainDbFilePath)) File.Delete(Constant.MainDbFilePath);
+            DatabaseMigrator.EnsureDatabaseUpToDate();
+            while (GlobalQueue1.Dequeue() != null) { }
+            while (GlobalQueue2.Dequeue() != null) { }
+            while (GlobalQueue3.Dequeue() != null) { }
+            while (GlobalQueue4.Dequeue() != null) { }
+            GlobalStatics.DownCommandsQueueList.Clear();
+            MyQueueLink4.myQueueLink4List.Clear();
+            MyQueueLink4.myQueueLink4ListAll.Clear();
+            if (Directory.Exists(FileDir)) Directory.Delete(FileDir, true);
+            Directory.CreateDirectory(FileDir);
+        }
+
+        /// <summary>The engine's GlobalQueue2 consumer: every queued job runs through sqlwork.</summary>
+        public static void RunSqlQueue()
+        {
+            for (MyQueueLink2 job; (job = GlobalQueue2.Dequeue()) != null;)
+                Assert.True(SqlJobs.sqlwork(job.sql, job.sqljobnumber), job.sql);
+        }
+
+        /// <summary>A Filedownload row for a finished download whose file is on disk.</summary>
+        public static void ReadyFile(string downid, string fileName)
+        {
+            Exec("INSERT INTO Filedownload (downid, filename, isexist, isDownFinsh) VALUES (@p0, @p1, 'NO', 'YES')", downid, fileName);
+            File.WriteAllText(Path.Combine(FileDir, fileName), "data");
+        }
+
+        public static void Exec(string sql, params object[] values) => SQLiteHelper.ExecuteNonQuery(sql, Parameters(values));
+
+        public static object Scalar(string sql, params object[] values) => SQLiteHelper.ExecuteScalar(sql, Parameters(values));
+
+        private static SQLiteParameter[] Parameters(object[] values)
+        {
+            var parameters = new SQLiteParameter[values.Length];
+            for (int i = 0; i < values.Length; i++) parameters[i] = new SQLiteParameter("@p" + i, values[i]);
+            return parameters;
+        }
+    }
+}
