@@ -72,7 +72,7 @@ namespace SecurityManger
                     SelectedIconSource = "/images/主页(2).svg",
                     IconSource = "/images/主页(2).svg",
                     Text = "安全首页",
-                    PageUri = "Pages/MianCrols.xaml"
+                    PageUri = "Controls/MianCrols.xaml"
                 },
 
                 new RadioButtonViewModel
@@ -81,7 +81,7 @@ namespace SecurityManger
                     SelectedIconSource = "/images/防护(1).svg",
                     IconSource = "/images/防护.svg",
                     Text = "系统防护",
-                    PageUri = "Pages/GuardCrols.xaml"
+                    PageUri = "Controls/GuardCrols.xaml"
                 },
                   new RadioButtonViewModel
                 {

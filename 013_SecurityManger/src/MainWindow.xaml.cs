@@ -51,7 +51,7 @@ namespace SecurityManger
         public void ChagePage()
         {
             // Changing SelectedPage navigates the bound Frame.
-            mainViewModel.SelectedPage = "Pages/ScanVirusPage.xaml";
+            mainViewModel.SelectedPage = "Pages/VirusScan.xaml";
         }
 
         public void ShowVulnerabilityPage()

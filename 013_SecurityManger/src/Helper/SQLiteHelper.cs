@@ -12,7 +12,7 @@ namespace SecurityManger.Helper
     public class SQLiteHelper
     {
         //连接字符串
-        public static string connStr = "data source=C:\\FENTEDOR\\PCJK\\Data\\QuaveTroGuanLi.db";
+        public static string connStr = "data source=C:\\MG\\PCJK\\Data\\QuaveTroGuanLi.db";
 
         /// <summary>
         ///  创建数据库文件，如果目标数据库存在则不创建
@@ -44,7 +44,7 @@ namespace SecurityManger.Helper
             // Every helper builds the string here; the connStr field is not read by them.
             var sqlConn = new SQLiteConnectionStringBuilder
             {
-                DataSource = @"C:\FENTEDOR\PCJK\Data\QuaveTroGuanLi.db"
+                DataSource = @"C:\MG\PCJK\Data\QuaveTroGuanLi.db"
             };
 
             var connStr = sqlConn.ToString();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using System.Windows.Threading;
 
 namespace SecurityManger.fileSwitch
@@ -22,6 +21,8 @@ namespace SecurityManger.fileSwitch
         }
         private readonly FileSystemWatcher _fileWatcher;
         private readonly DispatcherTimer _debounceTimer;
+        /// <summary>The dispatcher of the thread that built the service, where EventsLog is changed.</summary>
+        private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
         /// <summary>
         /// Holds only one path, so changes to different files in quick succession keep only the
         /// last one in the log.
@@ -106,9 +107,7 @@ namespace SecurityManger.fileSwitch
         // 当文件类型匹配时执行的操作
         private void OnFileTypeDetected(FileSystemEventArgs e)
         {
-            // Adds directly from a watcher thread, without the dispatcher hop that AddEventToLog
-            // makes.
-            EventsLog.Add($"文件匹配: {e.FullPath} ({Path.GetExtension(e.FullPath)})");
+            AddEventToLog($"文件匹配: {e.FullPath} ({Path.GetExtension(e.FullPath)})");
             Console.WriteLine($"文件匹配: {e.FullPath}");
         }
 
@@ -140,10 +139,10 @@ namespace SecurityManger.fileSwitch
 
         private void AddEventToLog(string message)
         {
-            Application.Current.Dispatcher.Invoke(() =>
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 EventsLog.Add($"{DateTime.Now}: {message}");
-            });
+            }));
         }
 
         // 停止监控

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows;
 
 namespace SecurityManger.model
 {
@@ -87,8 +88,7 @@ namespace SecurityManger.model
         }
 
         /// <summary>
-        /// Runs on the client thread; 101 calls isWindowState on the UI object from there, other
-        /// codes are ignored.
+        /// Runs on the client thread; 101 shows the window, other codes are ignored.
         /// </summary>
         public static void dosomething(int code)
         {
@@ -97,7 +97,7 @@ namespace SecurityManger.model
                     case 101:
                         {
                             Console.WriteLine("显示安全管理");
-                            MainWindow.Instance.isWindowState(true);
+                            ShowMainWindow();
 
                             break;
                         }
@@ -107,7 +107,13 @@ namespace SecurityManger.model
             
         }
 
-  
+        /// <summary>
+        /// The window may only be touched on the UI thread, so the call is handed to its dispatcher.
+        /// </summary>
+        private static void ShowMainWindow()
+        {
+            Application.Current.Dispatcher.Invoke(() => MainWindow.Instance.isWindowState(true));
+        }
 
         // 停止监听并关闭服务
         public static void StopListening()
