@@ -3,7 +3,7 @@ using Prism.Modularity;
 using QuaveTro.PopupBlocker.Core;
 using QuaveTro.PopupBlocker.Domain.Interfaces;
 using QuaveTro.PopupBlocker.Services;
-using QuaveTro.Infrastructure.Logging;
+using WelriVan.Infrastructure.Logging;
 
 namespace QuaveTro.PopupBlocker
 {

@@ -8,7 +8,8 @@ using System.Text;
 using System.Threading;
 using Microsoft.Win32;
 using QuaveTro.Infrastructure.Models;
-using QuaveTro.Infrastructure.Models.Globaldata;
+using static QuaveTro.Infrastructure.Models.Globaldata;
+using WelriVan.Infrastructure.Services;
 
 namespace QuaveTro.Infrastructure.Services
 {
@@ -245,7 +246,7 @@ namespace QuaveTro.Infrastructure.Services
                     else
                     {
                         sbDiskList.Append(disk + @":0" + ";");
-                        sbPassDir.Append(disk + @":\Program Files(x86)" + ";" + disk + @":\Program Files" + ";" + disk + @":\Program" + ";");
+                        sbPassDir.Append(disk + @":\Program Files (x86)" + ";" + disk + @":\Program Files" + ";" + disk + @":\Program" + ";");
                     }
 
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Data.SQLite;
 using Newtonsoft.Json.Linq;
+using WelriVan.Infrastructure.Services;
 
 namespace QuaveTro.Infrastructure.Services
 {
@@ -16,7 +17,7 @@ namespace QuaveTro.Infrastructure.Services
         public static string mac1;
 
         /// <summary>
-        /// [主界面专用] 从 LockScreen.exe 的 IPC 响应 JObject 中同步状态到内存缓存
+        /// [主界面专用] 从引擎（WelriVan.Service）的 IPC 响应 JObject 中同步状态到内存缓存
         /// </summary>
         public static void UpdateFromIpc(JObject? payload)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using WelriVan.Infrastructure.Services;
 
 namespace QuaveTro.Infrastructure.Services
 {

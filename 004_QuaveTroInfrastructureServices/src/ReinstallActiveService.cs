@@ -1,4 +1,3 @@
-using QuaveTro.Infrastructure.Exceptions;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services.IPC;
 using Newtonsoft.Json.Linq;
@@ -29,23 +28,22 @@ namespace QuaveTro.Infrastructure.Services
                 case "ALREADY_ACTIVATED":
                     return ReInstallStatus.AlreadyActivated;
                 case "REINSTALL_SUCCESS":
-                    return ReInstallStatus.AutoActivatedSuccess;
-                // Pending states are reported as a failed auto-activation, not as a separate
-                // state.
+                    return ReInstallStatus.ReinstallSuccess;
                 case "REINSTALL_PENDING":
                 case "PENDING":
-                    return ReInstallStatus.AutoActivateFailed;
+                    return ReInstallStatus.ReinstallPending;
                 case "NOT_FOUND":
                 case "REINSTALL_FAIL":
-                    return ReInstallStatus.DeviceNotExist;
+                    return ReInstallStatus.NoRecord;
                 case "NETWORK":
                 case "NETWORK_ERROR":
                     return ReInstallStatus.NetworkError;
                 case "SERVER_NOT_RUNNING":
-                    return ReInstallStatus.OtherError;
-                // Any unknown status also maps to AutoActivateFailed.
+                    return ReInstallStatus.ServiceNotRunning;
+                // Any unknown status (e.g. FAILED when the engine's handler threw) is treated as no
+                // usable record, so the user binds the device by hand.
                 default:
-                    return ReInstallStatus.AutoActivateFailed;
+                    return ReInstallStatus.NoRecord;
             }
         }
     }

@@ -1,4 +1,5 @@
 using QuaveTro.Infrastructure.Models;
+using WelriVan.Infrastructure.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -6,6 +7,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.Linq;
 using System.Text;
+using WelriVan.Infrastructure.Services;
 
 namespace QuaveTro.Infrastructure.Services
 {
@@ -148,7 +150,7 @@ namespace QuaveTro.Infrastructure.Services
                     connection.Open();
 
                     // 修改对应列的值
-                    string updateSql = "UPDATE IceMsg SET IceDiskList = @newValue,IsUpIceMsg=@isUpIceMsg LIMIT 1 OFFSET 0;";
+                    string updateSql = "UPDATE IceMsg SET IceDiskList = @newValue,IsUpIceMsg=@isUpIceMsg WHERE rowid = (SELECT rowid FROM IceMsg LIMIT 1);";
                     using (SQLiteCommand updateCmd = new SQLiteCommand(updateSql, connection))
                     {
                         updateCmd.Parameters.AddWithValue("@newValue", newValue);
@@ -411,11 +413,10 @@ namespace QuaveTro.Infrastructure.Services
                 SQLiteParameter parameter7 = new SQLiteParameter("@type7Size", RecycleSizes[10]);
                 SQLiteParameter parameter8 = new SQLiteParameter("@type8Size", RecycleSizes[8]);
                 SQLiteParameter parameter9 = new SQLiteParameter("@type9Size", RecycleSizes[11]);
-                // These three are built with the (name, DbType) constructor, so they carry a type
-                // but no value.
-                SQLiteParameter parameter10 = new SQLiteParameter("@type10Size", DbType.AnsiString);
-                SQLiteParameter parameter11 = new SQLiteParameter("@type11Size", DbType.AnsiString);
-                SQLiteParameter parameter12 = new SQLiteParameter("@type12Size", DbType.AnsiString);
+                // The three sizes not stored above.
+                SQLiteParameter parameter10 = new SQLiteParameter("@type10Size", RecycleSizes[5]);
+                SQLiteParameter parameter11 = new SQLiteParameter("@type11Size", RecycleSizes[6]);
+                SQLiteParameter parameter12 = new SQLiteParameter("@type12Size", RecycleSizes[9]);
                 SQLiteParameter parameter13 = new SQLiteParameter("@Recycle", 1);
                 SQLiteParameter parameter14 = new SQLiteParameter("@isUp", "NO");
                 // Returns true only when a row was changed, so a missing Recycleid=1 row gives

@@ -1,7 +1,8 @@
-using QuaveTro.Infrastructure.Constants;
+using WelriVan.Infrastructure.Commons;
 using System;
 using System.Data;
 using System.Data.SQLite;
+using WelriVan.Infrastructure.Services;
 
 namespace QuaveTro.Infrastructure.Services
 {

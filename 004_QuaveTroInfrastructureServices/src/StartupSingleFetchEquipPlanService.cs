@@ -3,7 +3,9 @@ using System.Data.SQLite;
 using System.Threading;
 using System.Threading.Tasks;
 using QuaveTro.Infrastructure.Models;
+using WelriVan.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services;
+using WelriVan.Infrastructure.Services;
 
 namespace QuaveTro.Infrastructure.Services
 {

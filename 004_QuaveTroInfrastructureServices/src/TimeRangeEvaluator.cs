@@ -5,6 +5,7 @@
 using System;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Utils;
+using WelriVan.Infrastructure.Services;
 
 namespace QuaveTro.Infrastructure.Services
 {
@@ -45,12 +46,12 @@ namespace QuaveTro.Infrastructure.Services
                         case 2: // 按周
                         case 3: // 按月
                             // 循环计划（Cron）判断
-                            inRange = TimeRangeUtils.IsTimeWithinCronRange(cronOrDate, duration);
+                            inRange = new TimeRangeService().IsTimeWithinCronRange(cronOrDate, duration);
                             break;
 
                         case 4: // 指定日期
                             // 单次执行判断
-                            inRange = TimeRangeUtils.IsTimeWithinTaskTimeRange(cronOrDate, duration);
+                            inRange = new TimeRangeService().IsTimeWithinTaskTimeRange(cronOrDate, duration);
                             break;
 
                         // Unknown loop types never match, so such plans never count as in range.

@@ -2,6 +2,7 @@ using QuaveTro.DeepFreeze.Services;
 using QuaveTro.DeepFreeze.ViewModels;
 using QuaveTro.DeepFreeze.Views;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using Prism.Ioc;
 using Prism.Modularity;
 

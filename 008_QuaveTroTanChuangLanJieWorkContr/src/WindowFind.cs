@@ -1,4 +1,5 @@
 using QuaveTro.Infrastructure.Services;
+using WelriVan.Infrastructure.Services;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -167,8 +168,8 @@ namespace QuaveTro.TanChuangLanJie.WorkControl
 		private const int MAX_PATH = 260;
 
 		/// <summary>
-		/// Fills appName with the process name and appIcon with the shell icon for the extension of
-		/// the process file. Both start as empty and null, so a throw part-way leaves those values.
+		/// Fills appName with the process name and appIcon with the shell icon of the process file.
+		/// Both start as empty and null, so a throw part-way leaves those values.
 		/// </summary>
 		public static void GetAppInfoFromWindow(IntPtr hWnd, out string appName, out Bitmap? appIcon)
 		{
@@ -190,16 +191,15 @@ namespace QuaveTro.TanChuangLanJie.WorkControl
 			Process process = Process.GetProcessById((int)processId);
 			string processPath = process.MainModule.FileName;
 
-			string ext = Path.GetExtension(processPath);
-
 			SHFILEINFO sfi = new SHFILEINFO();
 			uint flags = SHGFI_ICON;
 
-			// Only the extension, such as ".exe", is passed, so the icon is looked up by file
-			// type.
-			SHGetFileInfo(ext, 0, ref sfi, (uint)Marshal.SizeOf(sfi), flags);
+			// The full path is passed, so the icon is the program's own; FromHicon copies it and the
+			// handle is then destroyed.
+			SHGetFileInfo(processPath, 0, ref sfi, (uint)Marshal.SizeOf(sfi), flags);
 
 			appIcon = System.Drawing.Bitmap.FromHicon(sfi.hIcon);
+			NativeMethods.DestroyIcon(sfi.hIcon);
 
 			// 获取应用程序的名字  
 			appName = process.ProcessName;
@@ -208,8 +208,9 @@ namespace QuaveTro.TanChuangLanJie.WorkControl
 
 		/// <summary>
 		/// Runs one matching pass. Rules are read in table order and windows in enumeration order.
-		/// At most one window is handled per pass, because IsAgree ends both loops after the first
-		/// match.
+		/// At most one window is handled per pass: the first window that a rule matches
+		/// (IsRuleMatch) is hidden, closed or its process ended, and the rule's count and the day
+		/// log are written.
 		/// </summary>
 		public static void ArrayCompare()
 		{
@@ -223,6 +224,8 @@ namespace QuaveTro.TanChuangLanJie.WorkControl
 
 			string sqlLogin = "SELECT * FROM TChungInterceptor";
 			DataTable dtLogin = SQLiteHelper.GetDataTable(sqlLogin);
+			// GetDataTable gives null when the database cannot be read; the pass then does nothing.
+			if (dtLogin == null) return;
 			// One date string is used for the whole pass, so every log row written here is for the
 			// same day.
 			string dateToday = DateTime.Now.ToString("yyyy-MM-dd");
@@ -233,25 +236,11 @@ namespace QuaveTro.TanChuangLanJie.WorkControl
 				try
 				{
                     // Row columns used below: 0 ID, 1 title, 2 class, 3 size, 4 exe name, 5 block
-                    // count, 9 status text. A rule acts only when column 9 equals "取消拦截".
+                    // count, 9 status text.
                     for(var i =0;i< matchList.Count;i++)
 					{          //真实程序的size=模拟器上的size
-						float getGrap = mouseFindWindows.getGraphics();
                         var item = matchList[i];
-						// The size is scaled down by the factor from getGraphics so it compares
-						// with stored sizes. For example, 1500x900 at 1.5 gives "1000*600".
-						// Math.Round on a double uses banker's rounding, so 2.5 becomes "2".
-						string newWidthHeight = Math.Round((double)(item.Bounds.Width / getGrap)).ToString() + "*" + Math.Round((double)(item.Bounds.Height / getGrap)).ToString();
-						// A window with no size matches a stored "*" size, because "*" is the
-						// wildcard in the rule columns.
-						if (newWidthHeight == "0*0") newWidthHeight = "*";
-						// An empty title is turned into "*", so it matches rules with a wildcard
-						// title.
-						string itemTitle = item.Title == "" ? "*" : item.Title;
-						// The exact match on title, class and size is checked first. The else
-						// branches apply only when that fails, and each one treats a single "*"
-						// column as matching anything.
-						if (itemTitle == (string)rows[1] && item.ClassName == (string)rows[2] && newWidthHeight == Convert.ToString(rows[3]) && "取消拦截" == Convert.ToString(rows[9]))//这个弹窗匹配成功
+						if (IsRuleMatch(rows, item, mouseFindWindows.getGraphics()))//这个弹窗匹配成功
 						{
 							try
 							{
@@ -290,79 +279,6 @@ namespace QuaveTro.TanChuangLanJie.WorkControl
 							IsAgree = true;
 							break;//直接跳出循环
 						}
-						else if ((string)rows[1] == "*")
-						{
-							if (item.ClassName == (string)rows[2] && newWidthHeight == (string)rows[3] && "取消拦截" == Convert.ToString(rows[9]))//这个弹窗匹配成功
-							{
-                                //获取到进程的描述
-                                string app = GetChuangDescritions(item.Hwnd);
-                                mouseFindWindows.ShowWindow(item.Hwnd, SW_HIDE);
-                                SendMessage(item.Hwnd, WM_CLOSE, 0, 0);
-                                if (IsWindowVisible(item.Hwnd))
-                                {
-                                    mouseFindWindows.killProcess(item.Hwnd);
-                                }
-                                //创建更新SQL语句
-                                string updateSql = "UPDATE TChungInterceptor SET  InterceptNum = @InterceptNum WHERE ID = @ID";
-                                SQLiteParameter parameterGoalCoin = new SQLiteParameter("@InterceptNum", Convert.ToInt32(rows[5]) + 1);
-                                SQLiteParameter parameterIdcoin = new SQLiteParameter("@ID", Convert.ToInt32(rows[0]));
-								//执行修改增加选择区域
-								if (SQLiteHelper.ExecuteNonQuery(updateSql, parameterGoalCoin, parameterIdcoin) > 0) Console.WriteLine("拦截次数加1");
-                                WriteLanJieLogs(Convert.ToInt32(rows[0]), dateToday, Convert.ToString(rows[1]), Convert.ToString(rows[2]), Convert.ToString(rows[4]), app);
-                                changeCount();
-                                IsAgree = true;
-								break;
-							}
-						}
-						else if ((string)rows[2] == "*")
-						{
-							if (itemTitle == (string)rows[1] && newWidthHeight == (string)rows[3] && "取消拦截" == Convert.ToString(rows[9]))//这个弹窗匹配成功
-							{
-                                //获取到进程的描述
-                                string app = GetChuangDescritions(item.Hwnd);
-                                mouseFindWindows.ShowWindow(item.Hwnd, SW_HIDE);
-                                SendMessage(item.Hwnd, WM_CLOSE, 0, 0);
-                                if (IsWindowVisible(item.Hwnd))
-                                {
-                                    mouseFindWindows.killProcess(item.Hwnd);
-                                }
-                                //创建更新SQL语句
-                                string updateSql = "UPDATE TChungInterceptor SET  InterceptNum = @InterceptNum WHERE ID = @ID";
-                                SQLiteParameter parameterGoalCoin = new SQLiteParameter("@InterceptNum", Convert.ToInt32(rows[5]) + 1);
-                                SQLiteParameter parameterIdcoin = new SQLiteParameter("@ID", Convert.ToInt32(rows[0]));
-                                //执行修改增加选择区域
-                                if (SQLiteHelper.ExecuteNonQuery(updateSql, parameterGoalCoin, parameterIdcoin) > 0) Console.WriteLine("拦截次数加1");
-                                WriteLanJieLogs(Convert.ToInt32(rows[0]), dateToday, Convert.ToString(rows[1]), Convert.ToString(rows[2]), Convert.ToString(rows[4]), app);
-                                changeCount();
-                                IsAgree = true;
-								break;
-							}
-						}
-						else if ((string)rows[3] == "*")
-						{
-							if (itemTitle == (string)rows[1] && item.ClassName == (string)rows[2] && "取消拦截" == Convert.ToString(rows[9]))//这个弹窗匹配成功
-							{
-                                //获取到进程的描述
-                                string app = GetChuangDescritions(item.Hwnd);
-                                mouseFindWindows.ShowWindow(item.Hwnd, SW_HIDE);
-                                SendMessage(item.Hwnd, WM_CLOSE, 0, 0);
-                                if (IsWindowVisible(item.Hwnd))
-                                {
-                                    mouseFindWindows.killProcess(item.Hwnd);
-                                }
-                                //创建更新SQL语句
-                                string updateSql = "UPDATE TChungInterceptor SET  InterceptNum = @InterceptNum WHERE ID = @ID";
-                                SQLiteParameter parameterGoalCoin = new SQLiteParameter("@InterceptNum", Convert.ToInt32(rows[5]) + 1);
-                                SQLiteParameter parameterIdcoin = new SQLiteParameter("@ID", Convert.ToInt32(rows[0]));
-                                //执行修改增加选择区域
-                                if (SQLiteHelper.ExecuteNonQuery(updateSql, parameterGoalCoin, parameterIdcoin) > 0) Console.WriteLine("拦截次数加1");
-                                WriteLanJieLogs(Convert.ToInt32(rows[0]), dateToday, Convert.ToString(rows[1]), Convert.ToString(rows[2]), Convert.ToString(rows[4]), app);
-                                IsAgree = true;
-                                changeCount();
-                                break;
-							}
-						}
-						if (IsAgree) { break; }
 					}
 					// A throw for one rule is logged, and the loop moves on to the next rule.
 					if (IsAgree) { break; }
@@ -377,6 +293,30 @@ namespace QuaveTro.TanChuangLanJie.WorkControl
 
 		}
 
+		/// <summary>
+		/// Whether a TChungInterceptor row (columns 1 title, 2 class, 3 size, 9 status) matches a
+		/// window. Only a rule whose column 9 is "取消拦截" acts. The size is scaled down by getGrap
+		/// (mouseFindWindows.getGraphics) so it compares with stored sizes: 1500x900 at 1.5 gives
+		/// "1000*600" (Math.Round on a double uses banker's rounding, so 2.5 becomes "2"). A window
+		/// with no size compares as "*", and so does an empty title. The exact match on title, class
+		/// and size is checked first; otherwise a rule with a single "*" column matches anything in
+		/// that column.
+		/// </summary>
+		public static bool IsRuleMatch(DataRow rows, WindowInfo item, float getGrap)
+		{
+			string newWidthHeight = Math.Round((double)(item.Bounds.Width / getGrap)).ToString() + "*" + Math.Round((double)(item.Bounds.Height / getGrap)).ToString();
+			if (newWidthHeight == "0*0") newWidthHeight = "*";
+			string itemTitle = item.Title == "" ? "*" : item.Title;
+			if (itemTitle == (string)rows[1] && item.ClassName == (string)rows[2] && newWidthHeight == Convert.ToString(rows[3]) && "取消拦截" == Convert.ToString(rows[9]))
+				return true;
+			else if ((string)rows[1] == "*")
+				return item.ClassName == (string)rows[2] && newWidthHeight == (string)rows[3] && "取消拦截" == Convert.ToString(rows[9]);
+			else if ((string)rows[2] == "*")
+				return itemTitle == (string)rows[1] && newWidthHeight == (string)rows[3] && "取消拦截" == Convert.ToString(rows[9]);
+			else if ((string)rows[3] == "*")
+				return itemTitle == (string)rows[1] && item.ClassName == (string)rows[2] && "取消拦截" == Convert.ToString(rows[9]);
+			return false;
+		}
 
 		/// <summary>
 		/// 异步刷新次数

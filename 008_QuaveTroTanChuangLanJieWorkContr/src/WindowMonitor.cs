@@ -5,56 +5,57 @@ using System.Text;
 namespace QuaveTro.TanChuangLanJie.WorkControl
 {
 	/// <summary>
-	/// Installs a shell hook on construction and removes it in Dispose. New windows are only
-	/// written to the console.
+	/// Watches for new top-level windows from construction until Dispose and writes their titles to
+	/// the console. It uses an out-of-context WinEvent hook, which works from managed code without a
+	/// native hook DLL (a global WH_SHELL hook needs one); the creating thread must pump messages,
+	/// as a UI thread does.
 	/// </summary>
-	public class WindowMonitor
+	public class WindowMonitor : IDisposable
 	{
-		private delegate IntPtr ShellProc(int nCode, IntPtr wParam, IntPtr lParam);
+		private delegate void WinEventProc(IntPtr hWinEventHook, uint eventType, IntPtr hWnd, int idObject, int idChild, uint eventThread, uint eventTime);
 
 		[DllImport("user32.dll")]
-		private static extern IntPtr SetWindowsHookEx(int idHook, ShellProc lpfn, IntPtr hInstance, uint threadId);
+		private static extern IntPtr SetWinEventHook(uint eventMin, uint eventMax, IntPtr hmodWinEventProc, WinEventProc lpfnWinEventProc, uint idProcess, uint idThread, uint dwFlags);
 
 		[DllImport("user32.dll")]
-		private static extern bool UnhookWindowsHookEx(IntPtr hhk);
+		private static extern bool UnhookWinEvent(IntPtr hWinEventHook);
 
 		[DllImport("user32.dll")]
-		private static extern IntPtr CallNextHookEx(IntPtr hhk, int nCode, IntPtr wParam, IntPtr lParam);
+		private static extern IntPtr GetParent(IntPtr hWnd);
 
 		[DllImport("user32.dll")]
 		private static extern int GetWindowText(
 			IntPtr hWnd,
 			StringBuilder text, int count);
 
-		private const int WH_SHELL = 10; // 监听Shell消息
-		private const int HSHELL_WINDOWCREATED = 1; // 当有新窗口创建时
+		private const uint EVENT_OBJECT_SHOW = 0x8002; // 窗口显示
+		private const uint WINEVENT_OUTOFCONTEXT = 0, WINEVENT_SKIPOWNPROCESS = 2;
+		private const int OBJID_WINDOW = 0;
 
 		private IntPtr _hook;
+		// Kept in a field so the delegate handed to user32 lives as long as the hook.
+		private readonly WinEventProc _proc;
 
 		public WindowMonitor()
 		{
-			_hook = SetWindowsHookEx(WH_SHELL, ShellProcedure, IntPtr.Zero, 0);
+			_proc = ShellProcedure;
+			_hook = SetWinEventHook(EVENT_OBJECT_SHOW, EVENT_OBJECT_SHOW, IntPtr.Zero, _proc, 0, 0, WINEVENT_OUTOFCONTEXT | WINEVENT_SKIPOWNPROCESS);
 		}
 
 		public void Dispose()
 		{
-			UnhookWindowsHookEx(_hook);
+			if (_hook != IntPtr.Zero) UnhookWinEvent(_hook);
+			_hook = IntPtr.Zero;
 		}
 
 		/// <summary>
-		/// When nCode is HSHELL_WINDOWCREATED, wParam is the new window's handle. Every call is
-		/// passed on to the next hook.
+		/// A shown window counts as new when the event is about a whole window (OBJID_WINDOW) that
+		/// has no parent or owner, like the top-level windows the shell reports.
 		/// </summary>
-		private IntPtr ShellProcedure(int nCode, IntPtr wParam, IntPtr lParam)
+		private void ShellProcedure(IntPtr hWinEventHook, uint eventType, IntPtr hWnd, int idObject, int idChild, uint eventThread, uint eventTime)
 		{
-			if (nCode == HSHELL_WINDOWCREATED)
-			{
-				IntPtr windowHandle = wParam;
-				string windowTitle = GetWindowTitle(windowHandle);
-				Console.WriteLine("新窗口被创建：" + windowTitle);
-			}
-
-			return CallNextHookEx(_hook, nCode, wParam, lParam);
+			if (idObject != OBJID_WINDOW || idChild != 0 || GetParent(hWnd) != IntPtr.Zero) return;
+			Console.WriteLine("新窗口被创建：" + GetWindowTitle(hWnd));
 		}
 
 		/// <summary>

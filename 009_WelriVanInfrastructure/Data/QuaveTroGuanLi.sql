@@ -41,15 +41,16 @@ CREATE TABLE IF NOT EXISTS Login (
     orgId TEXT
 );
 
--- Single row, only UPDATEd (004 SQLUIJobs.UpdateSystemPassword); no part inserts it.
--- Read by 004 (icePassword, managerExitPassword), 010 and 012 (lockScreenPassword);
--- a blank or missing value means the code default "888888".
+-- Single row, only UPDATEd (004 SQLUIJobs.UpdateSystemPassword); no part inserts it, so the
+-- template holds the row. Read by 004 (icePassword, managerExitPassword), 010 and 012
+-- (lockScreenPassword); a blank or missing value means the code default "888888".
 CREATE TABLE IF NOT EXISTS SystemPassword (
     managerExitPassword TEXT,
     lockScreenPassword TEXT,
     icePassword TEXT,
     updateTime TEXT
 );
+INSERT INTO SystemPassword (updateTime) VALUES ('');
 
 -- Read by 004 SQLUIJobs.GetTeacherUserIdFromDb (parsed as long); emptied by 010. Nothing inserts it.
 CREATE TABLE IF NOT EXISTS TeacherTempInfo (
@@ -154,12 +155,14 @@ CREATE TABLE IF NOT EXISTS FileDownloadRecord (
 
 -- ===== Deep freeze, disk cleaning =====
 
--- Single row, only UPDATEd (004 SQLUIJobs.InsertIceDiskName); read by 004 and 009 DiskMsgHelp.
+-- Single row, only UPDATEd (004 SQLUIJobs.InsertIceDiskName), so the template holds the row;
+-- read by 004 and 009 DiskMsgHelp.
 -- IceDiskList: "C;D;" style list, ";" means empty. IsUpIceMsg: 0 = not yet reported.
 CREATE TABLE IF NOT EXISTS IceMsg (
     IceDiskList TEXT,
     IsUpIceMsg INTEGER DEFAULT 0
 );
+INSERT INTO IceMsg (IceDiskList) VALUES (';');
 
 -- Row Recycleid = 1, written by 004 SQLUIJobs. 009 SqlJobs reads SELECT * by position
 -- (columns 1..9 = type1Size..type9Size), so the column order matters.

@@ -32,10 +32,10 @@ namespace QuaveTro.CPanSouShen.Views
             QingLiViewModel.data1.Clear();
             foreach (var item in qingLiList.Items)
             {
-                if ((item as Infrastructure.Models.fileTypeSize).IsSelected)
+                if ((item as Models.filesTypeSize).IsSelected)
                 {
                     double size;
-                    string tempa = (item as Infrastructure.Models.fileTypeSize).typeSize;
+                    string tempa = (item as Models.filesTypeSize).typeSize;
                     // Sizes are normalised to MB. "1.50G" drops one character and becomes 1536,
                     // while "300.00MB" drops two and becomes 300. This matches the UnitStr format.
                     if (tempa.Contains("G"))
@@ -47,7 +47,7 @@ namespace QuaveTro.CPanSouShen.Views
                         size = Convert.ToDouble(tempa.Substring(0, tempa.Length - 2));
 
                     }
-                    QingLiViewModel.data1.Add(new Item { fileType = Convert.ToInt32((item as Infrastructure.Models.fileTypeSize).fileType), size = size });
+                    QingLiViewModel.data1.Add(new Item { fileType = Convert.ToInt32((item as Models.filesTypeSize).fileType), size = size });
                 }
             }
 
@@ -61,10 +61,10 @@ namespace QuaveTro.CPanSouShen.Views
             QingLiViewModel.data1.Clear();
             foreach (var item in qingLiList.Items)
             {
-                if ((item as Infrastructure.Models.fileTypeSize).IsSelected)
+                if ((item as Models.filesTypeSize).IsSelected)
                 {
                     double size;
-                    string tempa = (item as Infrastructure.Models.fileTypeSize).typeSize;
+                    string tempa = (item as Models.filesTypeSize).typeSize;
                     if (tempa.Contains("G"))
                     {
                         size = Convert.ToDouble(tempa.Substring(0, tempa.Length - 1)) * 1024;
@@ -74,7 +74,7 @@ namespace QuaveTro.CPanSouShen.Views
                         size = Convert.ToDouble(tempa.Substring(0, tempa.Length - 2));
 
                     }
-                    QingLiViewModel.data1.Add(new Item { fileType = Convert.ToInt32((item as Infrastructure.Models.fileTypeSize).fileType), size = size });
+                    QingLiViewModel.data1.Add(new Item { fileType = Convert.ToInt32((item as Models.filesTypeSize).fileType), size = size });
                 }
             }
 
@@ -91,10 +91,10 @@ namespace QuaveTro.CPanSouShen.Views
             QingLiViewModel.dataMove.Clear();
             foreach (var item in MoveFilesList.Items)
             {
-                if ((item as Infrastructure.Models.fileTypeSize).IsSelected)
+                if ((item as Models.filesTypeSize).IsSelected)
                 {
                     double size;
-                    string tempa = (item as Infrastructure.Models.fileTypeSize).typeSize;
+                    string tempa = (item as Models.filesTypeSize).typeSize;
                     if (tempa.Contains("G"))
                     {
                         size = Convert.ToDouble(tempa.Substring(0, tempa.Length - 1)) * 1024;
@@ -104,7 +104,7 @@ namespace QuaveTro.CPanSouShen.Views
                         size = Convert.ToDouble(tempa.Substring(0, tempa.Length - 2));
 
                     }
-                    QingLiViewModel.dataMove.Add(new Item { fileType = Convert.ToInt32((item as Infrastructure.Models.fileTypeSize).fileType), size = size });
+                    QingLiViewModel.dataMove.Add(new Item { fileType = Convert.ToInt32((item as Models.filesTypeSize).fileType), size = size });
                 }
             }
 
@@ -118,10 +118,10 @@ namespace QuaveTro.CPanSouShen.Views
             QingLiViewModel.dataMove.Clear();
             foreach (var item in MoveFilesList.Items)
             {
-                if ((item as Infrastructure.Models.fileTypeSize).IsSelected)
+                if ((item as Models.filesTypeSize).IsSelected)
                 {
                     double size;
-                    string tempa = (item as Infrastructure.Models.fileTypeSize).typeSize;
+                    string tempa = (item as Models.filesTypeSize).typeSize;
                     if (tempa.Contains("G"))
                     {
                         size = Convert.ToDouble(tempa.Substring(0, tempa.Length - 1)) * 1024;
@@ -131,7 +131,7 @@ namespace QuaveTro.CPanSouShen.Views
                         size = Convert.ToDouble(tempa.Substring(0, tempa.Length - 2));
 
                     }
-                    QingLiViewModel.dataMove.Add(new Item { fileType = Convert.ToInt32((item as Infrastructure.Models.fileTypeSize).fileType), size = size });
+                    QingLiViewModel.dataMove.Add(new Item { fileType = Convert.ToInt32((item as Models.filesTypeSize).fileType), size = size });
                 }
             }
 

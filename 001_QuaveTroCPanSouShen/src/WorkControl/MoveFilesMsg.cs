@@ -46,7 +46,7 @@ namespace QuaveTro.CPanSouShen.WorkControl
 
                         // A failing item is logged and skipped, so the remaining items are still
                         // listed.
-                        Infrastructure.Services.LogerHelper.Error("添加文件具体信息错误" + ex.ToString());
+                        WelriVan.Infrastructure.Services.LogerHelper.Error("添加文件具体信息错误" + ex.ToString());
                     }
 
                 }

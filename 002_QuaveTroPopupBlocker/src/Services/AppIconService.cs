@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using QuaveTro.Infrastructure.Logging;
+using WelriVan.Infrastructure.Logging;
 using QuaveTro.PopupBlocker.Core;
 using QuaveTro.PopupBlocker.Domain.Interfaces;
 

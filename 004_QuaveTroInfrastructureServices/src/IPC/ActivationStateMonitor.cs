@@ -3,13 +3,13 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 
 using Newtonsoft.Json.Linq;
-using QuaveTro.Infrastructure.Logging;
+using WelriVan.Infrastructure.Logging;
 
 namespace QuaveTro.Infrastructure.Services.IPC
 {
     /// <summary>
     /// 主界面后台静默激活状态监控器。
-    /// 通过 Dispatcher 定时器，静默向 LockScreen 查询最新激活状态。
+    /// 通过 Dispatcher 定时器，静默向引擎（WelriVan.Service）查询最新激活状态。
     /// </summary>
     public static class ActivationStateMonitor
     {
@@ -111,7 +111,7 @@ namespace QuaveTro.Infrastructure.Services.IPC
             }
             catch (Exception ex)
             {
-                QuaveTro.Infrastructure.Logging.AppLog.Error($"ActivationStateMonitor CheckNowAsync 异常: {ex.Message}", ex, "[ActivationStateMonitor]");
+                AppLog.Error($"ActivationStateMonitor CheckNowAsync 异常: {ex.Message}", ex, "[ActivationStateMonitor]");
             }
             finally
             {

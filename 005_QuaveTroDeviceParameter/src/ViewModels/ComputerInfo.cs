@@ -1,4 +1,4 @@
-using QuaveTro.Infrastructure.Logging;
+using WelriVan.Infrastructure.Logging;
 using QuaveTro.Infrastructure.Utils;
 using Microsoft.Win32;
 using System;
@@ -7,6 +7,7 @@ using System.IO;
 using System.Management;
 using System.Runtime.InteropServices;
 using QuaveTro.Infrastructure.Helpers;
+using WelriVan.Infrastructure.Services.EquipmentInventory;
 
 namespace QuaveTro.DeviceParameter.ViewModels
 {

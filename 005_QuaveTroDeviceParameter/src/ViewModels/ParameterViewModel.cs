@@ -2,6 +2,7 @@ using QuaveTro.DeviceParameter.Models;
 using QuaveTro.Infrastructure.Helpers;
 using QuaveTro.Infrastructure.Services;
 using QuaveTro.Infrastructure.Utils;
+using WelriVan.Infrastructure.Utils;
 using Prism.Mvvm;
 using Prism.Regions;
 using System;

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Win32;
 using QuaveTro.DeepFreeze.Services;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 
 namespace QuaveTro.DeepFreeze.Helpers
 {

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using QuaveTro.Infrastructure.Constants;
+using WelriVan.Infrastructure.Commons;
 
 namespace QuaveTro.DeepFreeze.Services
 {
@@ -20,9 +20,9 @@ namespace QuaveTro.DeepFreeze.Services
 
         public bool EnsureDriverInstalled()
         {
-            if (Infrastructure.Helpers.DevModeHelper.IsDevMode)
+            if (WelriVan.Infrastructure.Commons.DevModeHelper.IsDevMode)
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 检测到物理机开发环境，已拦截驱动安装，模拟返回已就绪。");
+                WelriVan.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 检测到物理机开发环境，已拦截驱动安装，模拟返回已就绪。");
                 return true;
             }
 
@@ -31,7 +31,7 @@ namespace QuaveTro.DeepFreeze.Services
                 return true;
             }
 
-            QuaveTro.Infrastructure.Services.LogerHelper.Warn("[冰点服务] 检查到未安装驱动，即将拦截流程并请求安装。");
+            WelriVan.Infrastructure.Services.LogerHelper.Warn("[冰点服务] 检查到未安装驱动，即将拦截流程并请求安装。");
 
             bool userAgreed = false;
             // Dispatcher.Invoke keeps the prompt on the UI thread and blocks until the user
@@ -43,7 +43,7 @@ namespace QuaveTro.DeepFreeze.Services
 
             if (!userAgreed)
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Info("[冰点服务] 用户取消了驱动安装。");
+                WelriVan.Infrastructure.Services.LogerHelper.Info("[冰点服务] 用户取消了驱动安装。");
                 return false;
             }
 
@@ -72,13 +72,13 @@ namespace QuaveTro.DeepFreeze.Services
                 // 10, 200 GB gives 20.
                 int allocSpaceGB = (int)Math.Max(2, Math.Min(20, Math.Round(availableSpaceGB * 0.2)));
 
-                QuaveTro.Infrastructure.Services.LogerHelper.Info($"{LogPrefix}开始安装驱动，解冻空间分配: {allocSpaceGB}GB");
+                WelriVan.Infrastructure.Services.LogerHelper.Info($"{LogPrefix}开始安装驱动，解冻空间分配: {allocSpaceGB}GB");
 
                 bool success = NativeMethods.InstallDriver(67, allocSpaceGB);
 
                 if (success)
                 {
-                    QuaveTro.Infrastructure.Services.LogerHelper.Info("[冰点服务] 驱动安装成功，准备隐藏 Z 盘并重启。");
+                    WelriVan.Infrastructure.Services.LogerHelper.Info("[冰点服务] 驱动安装成功，准备隐藏 Z 盘并重启。");
                     // Drive Z is hidden before the reboot so it is gone when the machine comes
                     // back.
                     QuaveTro.DeepFreeze.Helpers.DriveVisibilityHelper.HideDrive('Z');
@@ -100,9 +100,9 @@ namespace QuaveTro.DeepFreeze.Services
 
         public List<string> GetProtectedDrives()
         {
-            if (Infrastructure.Helpers.DevModeHelper.IsDevMode)
+            if (WelriVan.Infrastructure.Commons.DevModeHelper.IsDevMode)
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Info("[开发模式-安全信标] 已拦截底层保护状态读取。");
+                WelriVan.Infrastructure.Services.LogerHelper.Info("[开发模式-安全信标] 已拦截底层保护状态读取。");
                 return new List<string>();
             }
 
@@ -122,9 +122,9 @@ namespace QuaveTro.DeepFreeze.Services
 
         public void FreezeAndReboot(IEnumerable<string> driveLetters)
         {
-            if (Infrastructure.Helpers.DevModeHelper.IsDevMode)
+            if (WelriVan.Infrastructure.Commons.DevModeHelper.IsDevMode)
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的冻结与重启操作，目标盘符: " + string.Join(",", driveLetters));
+                WelriVan.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的冻结与重启操作，目标盘符: " + string.Join(",", driveLetters));
                 return;
             }
 
@@ -135,11 +135,11 @@ namespace QuaveTro.DeepFreeze.Services
 
             if (!toFreeze.Any())
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Info("[冰点服务] 目标磁盘均已处于冻结状态，触发防重入机制，取消重启。");
+                WelriVan.Infrastructure.Services.LogerHelper.Info("[冰点服务] 目标磁盘均已处于冻结状态，触发防重入机制，取消重启。");
                 return;
             }
 
-            QuaveTro.Infrastructure.Services.LogerHelper.Info("[冰点服务] 执行底层冻结调用，目标: " + string.Join(",", toFreeze));
+            WelriVan.Infrastructure.Services.LogerHelper.Info("[冰点服务] 执行底层冻结调用，目标: " + string.Join(",", toFreeze));
 
             // Stops at the first failure without undoing drives already marked, and skips the
             // reboot so the error stays visible.
@@ -153,7 +153,7 @@ namespace QuaveTro.DeepFreeze.Services
                 }
             }
 
-            QuaveTro.Infrastructure.Services.LogerHelper.Info("[冰点服务] 冻结标记写入成功，强制重启设备。");
+            WelriVan.Infrastructure.Services.LogerHelper.Info("[冰点服务] 冻结标记写入成功，强制重启设备。");
 
             // Pending states are cleared before the reboot because the process ends with it.
             ClearPenetrationPendingStates();
@@ -163,9 +163,9 @@ namespace QuaveTro.DeepFreeze.Services
 
         public void UnfreezeAndReboot(IEnumerable<string> driveLetters)
         {
-            if (Infrastructure.Helpers.DevModeHelper.IsDevMode)
+            if (WelriVan.Infrastructure.Commons.DevModeHelper.IsDevMode)
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的解冻与重启操作，目标盘符: " + string.Join(",", driveLetters));
+                WelriVan.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的解冻与重启操作，目标盘符: " + string.Join(",", driveLetters));
                 return;
             }
 
@@ -175,11 +175,11 @@ namespace QuaveTro.DeepFreeze.Services
 
             if (!toUnfreeze.Any())
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Info("[冰点服务] 目标磁盘均已处于解冻状态，触发防重入机制，取消重启。");
+                WelriVan.Infrastructure.Services.LogerHelper.Info("[冰点服务] 目标磁盘均已处于解冻状态，触发防重入机制，取消重启。");
                 return;
             }
 
-            QuaveTro.Infrastructure.Services.LogerHelper.Info("[冰点服务] 执行底层解冻调用，目标: " + string.Join(",", toUnfreeze));
+            WelriVan.Infrastructure.Services.LogerHelper.Info("[冰点服务] 执行底层解冻调用，目标: " + string.Join(",", toUnfreeze));
 
             // Stops at the first failure without undoing earlier drives, and skips the reboot.
             foreach (var drive in toUnfreeze)
@@ -191,7 +191,7 @@ namespace QuaveTro.DeepFreeze.Services
                 }
             }
 
-            QuaveTro.Infrastructure.Services.LogerHelper.Info("[冰点服务] 解冻标记写入成功，强制重启设备。");
+            WelriVan.Infrastructure.Services.LogerHelper.Info("[冰点服务] 解冻标记写入成功，强制重启设备。");
 
             ClearPenetrationPendingStates();
 
@@ -200,9 +200,9 @@ namespace QuaveTro.DeepFreeze.Services
 
         public bool AddSaveData(string driveLetter)
         {
-            if (Infrastructure.Helpers.DevModeHelper.IsDevMode)
+            if (WelriVan.Infrastructure.Commons.DevModeHelper.IsDevMode)
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的开启冰点保存数据操作，目标盘符: " + driveLetter);
+                WelriVan.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的开启冰点保存数据操作，目标盘符: " + driveLetter);
                 return true;
             }
             // Only the first character of the letter is sent, as a byte.
@@ -211,9 +211,9 @@ namespace QuaveTro.DeepFreeze.Services
 
         public bool RemoveSaveData(string driveLetter)
         {
-            if (Infrastructure.Helpers.DevModeHelper.IsDevMode)
+            if (WelriVan.Infrastructure.Commons.DevModeHelper.IsDevMode)
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的关闭冰点保存数据操作，目标盘符: " + driveLetter);
+                WelriVan.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的关闭冰点保存数据操作，目标盘符: " + driveLetter);
                 return true;
             }
             return NativeMethods.RemoveSaveData((byte)driveLetter[0]);
@@ -221,19 +221,19 @@ namespace QuaveTro.DeepFreeze.Services
 
         public void UninstallDriverAndReboot()
         {
-            if (Infrastructure.Helpers.DevModeHelper.IsDevMode)
+            if (WelriVan.Infrastructure.Commons.DevModeHelper.IsDevMode)
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的驱动卸载与重启操作。");
+                WelriVan.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的驱动卸载与重启操作。");
                 return;
             }
 
-            QuaveTro.Infrastructure.Services.LogerHelper.Warn("[冰点服务] 正在执行驱动卸载流程...");
+            WelriVan.Infrastructure.Services.LogerHelper.Warn("[冰点服务] 正在执行驱动卸载流程...");
             if (NativeMethods.UninstallDriver())
             {
                 // Drive Z is shown again only after a successful uninstall, reversing what the
                 // install hid.
                 QuaveTro.DeepFreeze.Helpers.DriveVisibilityHelper.ShowDrive('Z');
-                QuaveTro.Infrastructure.Services.LogerHelper.Info("[冰点服务] 驱动卸载成功，恢复 Z 盘可见性并重启。");
+                WelriVan.Infrastructure.Services.LogerHelper.Info("[冰点服务] 驱动卸载成功，恢复 Z 盘可见性并重启。");
                 RebootSystem();
             }
             else
@@ -272,18 +272,18 @@ namespace QuaveTro.DeepFreeze.Services
                         {
                             data["IsPenetrationPending"] = false;
                             File.WriteAllText(file, data.ToString());
-                            QuaveTro.Infrastructure.Services.LogerHelper.Info($"[冰点服务] 已将历史缓存 {Path.GetFileName(file)} 归档，不再参与后续冰点穿透。");
+                            WelriVan.Infrastructure.Services.LogerHelper.Info($"[冰点服务] 已将历史缓存 {Path.GetFileName(file)} 归档，不再参与后续冰点穿透。");
                         }
                     }
                     catch (Exception ex)
                     {
-                        QuaveTro.Infrastructure.Services.LogerHelper.Warn($"[冰点服务] 解析或重置状态文件失败 {file}: {ex.Message}");
+                        WelriVan.Infrastructure.Services.LogerHelper.Warn($"[冰点服务] 解析或重置状态文件失败 {file}: {ex.Message}");
                     }
                 }
             }
             catch (Exception ex)
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Error($"[冰点服务] 执行 ClearPenetrationPendingStates 发生异常: {ex.Message}", ex);
+                WelriVan.Infrastructure.Services.LogerHelper.Error($"[冰点服务] 执行 ClearPenetrationPendingStates 发生异常: {ex.Message}", ex);
             }
         }
 
@@ -293,7 +293,7 @@ namespace QuaveTro.DeepFreeze.Services
         /// </summary>
         private void RebootSystem()
         {
-            QuaveTro.Infrastructure.Services.LogerHelper.Info("[系统控制] 发送强制立即重启指令 (shutdown -r -f -t 0)。");
+            WelriVan.Infrastructure.Services.LogerHelper.Info("[系统控制] 发送强制立即重启指令 (shutdown -r -f -t 0)。");
             Process.Start("shutdown.exe", "-r -f -t 0");
         }
 
@@ -303,7 +303,7 @@ namespace QuaveTro.DeepFreeze.Services
         /// </summary>
         private void ShowErrorAsync(string message)
         {
-            QuaveTro.Infrastructure.Services.LogerHelper.Error("[冰点服务] 异常 " + message, null);
+            WelriVan.Infrastructure.Services.LogerHelper.Error("[冰点服务] 异常 " + message, null);
             Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 MessageBox.Show(message, "操作失败", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuaveTro.Infrastructure.Services;
-using QuaveTro.Infrastructure.Helpers;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
+using WelriVan.Infrastructure.Commons;
 using Prism.Ioc;
 
 namespace QuaveTro.DeepFreeze.Services

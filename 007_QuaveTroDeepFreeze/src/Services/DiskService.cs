@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using QuaveTro.DeepFreeze.Models;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 
 namespace QuaveTro.DeepFreeze.Services
 {

@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QuaveTro.Infrastructure.Helpers;
+using WelriVan.Infrastructure.Commons;
 using QuaveTro.Infrastructure.Services;
-using QuaveTro.Infrastructure.Services.Report;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
+using WelriVan.Infrastructure.Services.Report;
 
 namespace QuaveTro.DeepFreeze.Services
 {

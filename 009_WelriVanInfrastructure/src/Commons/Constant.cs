@@ -20,6 +20,24 @@ namespace WelriVan.Infrastructure.Commons
         public const string CustomFileStorageDir = FileStorageDir + @"\custom";
         public const string ShoutFileStorageDir = FileStorageDir + @"\shout";
 
+        /// <summary>
+        /// 软件下发目录：安装包在此，下载状态文件（{fileId}.json）在其 States 子目录
+        /// </summary>
+        public const string SoftwareDir = FileStorageDir + @"\software";
+
+        /// <summary>
+        /// 浏览器广告拦截插件目录（Plugin_Manager.bat 所在）
+        /// </summary>
+        public const string BrowserExtStorageDir = @"C:\MG\PCJK\BrowserExt";
+
+        /// <summary>
+        /// 功能开关：托盘菜单的系统还原、广告拦截、安全管理，及文件安全防护服务
+        /// </summary>
+        public static readonly bool EnableSystemRestoreFeature = true;
+        public static readonly bool EnableAdBlockerFeature = true;
+        public static readonly bool EnableSecurityManagementFeature = true;
+        public static readonly bool EnableFileProtectionFeature = true;
+
         public static string BaseDomain => EndpointConfig.BaseDomain;
         public static string ApiBaseUrl => $"https://{BaseDomain}/prod-api/";
         /// <summary>

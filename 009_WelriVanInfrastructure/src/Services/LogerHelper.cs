@@ -18,8 +18,9 @@ namespace WelriVan.Infrastructure.Services
         /// <summary>
         /// log4net is configured once, before the first log call: LogDir is log\&lt;exe&gt; under the
         /// program folder (its parent when the folder ends in "UI", so the UI and the engine share
-        /// one tree), read by log4net.config in the program folder, which is watched for edits;
-        /// without that file the application config is read.
+        /// one tree), moved to the same relative path on Z:\ when that drive exists (Z:\ is kept
+        /// out of the disk freeze), read by log4net.config in the program folder, which is watched
+        /// for edits; without that file the application config is read.
         /// </summary>
         static LogerHelper()
         {
@@ -29,6 +30,7 @@ namespace WelriVan.Infrastructure.Services
                 string appDir = baseDir.TrimEnd('\\', '/');
                 if (appDir.EndsWith("UI", StringComparison.OrdinalIgnoreCase))
                     appDir = Directory.GetParent(appDir)?.FullName ?? appDir;
+                if (Directory.Exists(@"Z:\")) appDir = Path.Combine(@"Z:\", appDir.Substring(Path.GetPathRoot(appDir).Length));
                 log4net.GlobalContext.Properties["LogDir"] = Path.Combine(appDir, "log", System.Diagnostics.Process.GetCurrentProcess().ProcessName);
 
                 var configFile = new FileInfo(Path.Combine(baseDir, "log4net.config"));
@@ -84,20 +86,17 @@ namespace WelriVan.Infrastructure.Services
         }
 
 
-        /// <summary>
-        /// Unlike Error, these calls are not wrapped, so a failing logger propagates to the caller.
-        /// </summary>
         public static void Warn(string msg)
         {
-            LogInfo.Warn(msg);
+            try { LogInfo.Warn(msg); } catch { }
         }
         public static void Info(string msg)
         {
-            LogInfo.Info(msg);
+            try { LogInfo.Info(msg); } catch { }
         }
         public static void Debug(string msg)
         {
-            LogInfo.Debug(msg);
+            try { LogInfo.Debug(msg); } catch { }
         }
     }
 

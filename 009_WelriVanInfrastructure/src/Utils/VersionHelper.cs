@@ -20,7 +20,12 @@ namespace WelriVan.Infrastructure.Utils
         /// <summary>
         /// 大.中.小 (如 9.0.1)
         /// </summary>
-        MajorMinor = 3
+        MajorMinor = 3,
+
+        /// <summary>
+        /// 配置中的版本原值（同 Full）
+        /// </summary>
+        DataValue = 0
     }
 
     /// <summary>

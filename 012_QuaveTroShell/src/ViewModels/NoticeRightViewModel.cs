@@ -6,6 +6,7 @@ using Prism.Mvvm;
 using QuaveTro.Infrastructure.Events;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using QuaveTro.Shell.Common;
 
 namespace QuaveTro.Shell.ViewModels

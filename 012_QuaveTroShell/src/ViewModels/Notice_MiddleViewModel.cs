@@ -5,6 +5,7 @@ using Prism.Mvvm;
 using System.Windows.Media;
 using QuaveTro.Infrastructure.Events;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using QuaveTro.Shell.Common;
 
 namespace QuaveTro.Shell.ViewModels

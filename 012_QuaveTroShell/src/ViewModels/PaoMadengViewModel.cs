@@ -4,6 +4,7 @@ using System.Windows.Media;
 using QuaveTro.Infrastructure.Events;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using QuaveTro.Infrastructure.Constants;
+using WelriVan.Infrastructure.Commons;
 
 namespace QuaveTro.Shell.Views
 {

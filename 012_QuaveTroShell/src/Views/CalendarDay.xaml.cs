@@ -1,7 +1,8 @@
-using QuaveTro.Infrastructure.Constants;
+using WelriVan.Infrastructure.Commons;
 using QuaveTro.Infrastructure.Helpers;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -95,7 +96,7 @@ namespace QuaveTro.Shell.Views
                 var tokenSource = new CancellationTokenSource();
                 tokenSource.CancelAfter(5000);
 
-                string responseStr = await HttpRequest.SendPostAsync(url, jsonParam, tokenSource.Token);
+                string responseStr = await WelriVan.Infrastructure.Utils.HttpRequest.SendPostAsync(url, jsonParam, tokenSource.Token);
                 Console.WriteLine("接口返回教学日程：" + responseStr);
 
                 var response = JsonConvert.DeserializeObject<ScheduleApiResponse>(responseStr);

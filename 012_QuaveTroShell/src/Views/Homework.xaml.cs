@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Newtonsoft.Json;
 using System.Data.SQLite;
-using QuaveTro.Infrastructure.Constants;
+using WelriVan.Infrastructure.Commons;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Helpers;
 using QuaveTro.Infrastructure.Services;
@@ -71,7 +71,7 @@ namespace QuaveTro.Shell.Views
                 tokenSource.CancelAfter(5000); // 5000毫秒 = 5秒
 
                 // 发送POST请求
-                string responseStr = await HttpRequest.SendPostAsync(url,"{}",tokenSource.Token);
+                string responseStr = await WelriVan.Infrastructure.Utils.HttpRequest.SendPostAsync(url,"{}",tokenSource.Token);
 
                 Console.WriteLine($"接口返回今日作业：{responseStr}");
 

@@ -7,8 +7,9 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Microsoft.Web.WebView2.Wpf; // 使用 WebView2 的命名空间
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using System.Runtime.InteropServices;
-using QuaveTro.Infrastructure.Constants;
+using WelriVan.Infrastructure.Commons;
 using QuaveTro.Infrastructure.Helpers;
 using System.Windows.Threading;
 using System.Windows.Media;

@@ -12,6 +12,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Diagnostics;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using QuaveTro.Infrastructure.Helpers;
 using QuaveTro.Infrastructure.Services.IPC;
 using System.Windows.Threading;
@@ -127,19 +128,19 @@ namespace QuaveTro.Shell.Views
                 // entry point.
                 LogerHelper.Warn("开发者调试热键 (Ctrl+Alt+Shift+F12) 注册未成功。调试入口当前不可用。");
             }
-            if (!QuaveTro.Infrastructure.Constants.Constant.EnableSystemRestoreFeature)
+            if (!WelriVan.Infrastructure.Commons.Constant.EnableSystemRestoreFeature)
             {
                 MenuItemSystemRestore.Visible = false;
             }
-            if (!QuaveTro.Infrastructure.Constants.Constant.EnableAdBlockerFeature)
+            if (!WelriVan.Infrastructure.Commons.Constant.EnableAdBlockerFeature)
             {
                 MenuItemAdBlocker.Visible = false;
             }
-            if (!QuaveTro.Infrastructure.Constants.Constant.EnableSecurityManagementFeature)
+            if (!WelriVan.Infrastructure.Commons.Constant.EnableSecurityManagementFeature)
             {
                 MenuItemSecurity.Visible = false;
             }
-            if (QuaveTro.Infrastructure.Constants.Constant.EnableFileProtectionFeature)
+            if (WelriVan.Infrastructure.Commons.Constant.EnableFileProtectionFeature)
             {
                 QuaveTro.Infrastructure.Services.FileProtectionService.Instance.OnScanTriggered += (msg) => FileProtectionToastWin.ShowToast(msg);
                 // The toast handler is subscribed before Start, so a scan triggered at startup is
@@ -290,7 +291,7 @@ namespace QuaveTro.Shell.Views
         {
             // Each handler re-checks its feature flag as well as the hidden menu item, so the
             // feature stays off even if the item becomes reachable again.
-            if (!QuaveTro.Infrastructure.Constants.Constant.EnableSystemRestoreFeature) return;
+            if (!WelriVan.Infrastructure.Commons.Constant.EnableSystemRestoreFeature) return;
 
             if (!CheckDeviceIsLive()) return;
             QuaveTro.Shell.Views.SystemRestoreWin.ShowInstance();
@@ -301,7 +302,7 @@ namespace QuaveTro.Shell.Views
         /// </summary>
         private void MenuItemAdBlocker_Click(object sender, EventArgs e)
         {
-            if (!QuaveTro.Infrastructure.Constants.Constant.EnableAdBlockerFeature) return;
+            if (!WelriVan.Infrastructure.Commons.Constant.EnableAdBlockerFeature) return;
 
             if (!CheckDeviceIsLive()) return;
             // 实例化并打开广告拦截窗口
@@ -354,7 +355,7 @@ namespace QuaveTro.Shell.Views
         /// </summary>
         private void MenuItemSecurity_Click(object sender, EventArgs e)
         {
-            if (!QuaveTro.Infrastructure.Constants.Constant.EnableSecurityManagementFeature) return;
+            if (!WelriVan.Infrastructure.Commons.Constant.EnableSecurityManagementFeature) return;
 
             if (!CheckDeviceIsLive()) return;
             // The process is matched by name only, without the .exe extension, so any process with
@@ -393,7 +394,7 @@ namespace QuaveTro.Shell.Views
         /// </summary>
         private void MenuItemFileProtection_Click(object sender, EventArgs e)
         {
-            if (!QuaveTro.Infrastructure.Constants.Constant.EnableFileProtectionFeature) return;
+            if (!WelriVan.Infrastructure.Commons.Constant.EnableFileProtectionFeature) return;
 
             if (!CheckDeviceIsLive()) return;
 
@@ -426,7 +427,7 @@ namespace QuaveTro.Shell.Views
             // running.
             if (ExitPasswordPrompt.ShowPrompt(this))
             {
-                QuaveTro.Infrastructure.Services.LogerHelper.Info("执行最终清理并退出本体应用。");
+                WelriVan.Infrastructure.Services.LogerHelper.Info("执行最终清理并退出本体应用。");
                 notfyicon.OnDispatcherShutdownStarted(sender, e);
                 Application.Current.Shutdown();
                 // The tray icon is released first. Shutdown is then requested, and
@@ -544,7 +545,7 @@ namespace QuaveTro.Shell.Views
                 case 537: // WM_DEVICECHANGE
                     // Event 0x8000 means a device or volume has arrived. Removal and other device
                     // events are ignored.
-                    if (QuaveTro.Infrastructure.Constants.Constant.EnableFileProtectionFeature && wParam.ToInt32() == 0x8000) // DBT_DEVICEARRIVAL 设备挂载事件
+                    if (WelriVan.Infrastructure.Commons.Constant.EnableFileProtectionFeature && wParam.ToInt32() == 0x8000) // DBT_DEVICEARRIVAL 设备挂载事件
                     {
                         QuaveTro.Infrastructure.Services.FileProtectionService.Instance.HandleExternalDeviceConnected();
                     }

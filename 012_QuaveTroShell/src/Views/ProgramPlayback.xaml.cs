@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using QuaveTro.Infrastructure.Helpers;
-using QuaveTro.Infrastructure.Logging;
+using WelriVan.Infrastructure.Logging;
 using Microsoft.Web.WebView2.Core;
 
 namespace QuaveTro.Shell.Views

@@ -86,7 +86,7 @@ namespace QuaveTro.Shell.Views
         {
             // Each enabled feature flag adds one button. The count ranges from 0 to 4.
             int visibleCount = 0;
-            var features = QuaveTro.Infrastructure.Commons.EndpointConfig.Features;
+            var features = WelriVan.Infrastructure.Commons.EndpointConfig.Features;
             if (features != null)
             {
                 if (features.ShowFile) visibleCount++;

@@ -1,4 +1,5 @@
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using QuaveTro.Shell.ViewModels;
 using QuaveTro.TanChuangLanJie.WorkControl;
 using System;

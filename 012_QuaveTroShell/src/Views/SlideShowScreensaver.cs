@@ -1,4 +1,5 @@
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using System;
 using System.IO;
 using System.Linq;

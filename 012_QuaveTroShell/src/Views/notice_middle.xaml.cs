@@ -1,6 +1,7 @@
 using QuaveTro.Infrastructure.Events;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using QuaveTro.Shell.Common;
 using QuaveTro.Shell.ViewModels;
 using QuaveTro.TanChuangLanJie.WorkControl;

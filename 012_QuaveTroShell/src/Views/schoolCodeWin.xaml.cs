@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using QuaveTro.Infrastructure.Services;
+using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using QuaveTro.Infrastructure.Utils;
 
 namespace QuaveTro.Shell.Views

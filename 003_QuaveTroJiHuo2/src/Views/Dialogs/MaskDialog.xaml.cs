@@ -95,8 +95,8 @@ namespace QuaveTro.JiHuo2.Views.Dialogs
 
             switch (status)
             {
-                case ReInstallStatus.OnlineBound:
-                case ReInstallStatus.OfflineBound:
+                case ReInstallStatus.AlreadyActivated:
+                case ReInstallStatus.ReinstallSuccess:
                     titleText.Text = "设备授权就绪";
                     subtitleText.Text = "欢迎使用校园集控系统，即将进入管理主页...";
                     titleText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#10B981")); // 绿色
@@ -108,28 +108,28 @@ namespace QuaveTro.JiHuo2.Views.Dialogs
                     OnSuccessNavigate?.Invoke();
                     break;
 
-                case ReInstallStatus.PendingBound:
+                case ReInstallStatus.ReinstallPending:
                     titleText.Text = "设备待审核";
                     subtitleText.Text = "设备绑定已提交，请联系管理员在后台审核解封";
                     titleText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#F59E0B")); // 黄色
                     delay = 1500;
                     break;
 
-                case ReInstallStatus.NetworkWeak:
+                case ReInstallStatus.NetworkError:
                     titleText.Text = "网络连接异常";
                     subtitleText.Text = "未连接到服务器，请检查网络设置或手动绑定";
                     titleText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EF4444")); // 红色
                     delay = 1500;
                     break;
 
-                case ReInstallStatus.Empty:
+                case ReInstallStatus.NoRecord:
                     titleText.Text = "欢迎使用集控管理系统";
                     subtitleText.Text = "当前设备尚未绑定，请输入机构代码进行首次绑定";
                     titleText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#3B82F6")); // 蓝色
                     delay = 1200;
                     break;
 
-                case ReInstallStatus.ServiceUnavail:
+                case ReInstallStatus.ServiceNotRunning:
                 // Unknown statuses are shown as service unavailable.
                 default:
                     titleText.Text = "后台服务就绪中";

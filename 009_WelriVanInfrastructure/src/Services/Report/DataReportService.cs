@@ -1315,5 +1315,22 @@ namespace WelriVan.Infrastructure.Services.Report
             }, TaskPowerLog);
         }
         #endregion
+
+        #region 8. 冰点状态 (Deep Freeze)
+        /// <summary>
+        /// 上报各盘冰点状态：disks 为受保护盘的代码（C..G 为 "1".."5"，如 "1,3"），onOff 1 有盘受保护、0 无；
+        /// 字段名同冰点查询接口（diskInformation）返回的 diskDrive / onOff。未激活时留在重试队列。
+        /// </summary>
+        public void ReportDeepFreezeStatus(Func<string> getEquipId, string disks, int onOff)
+        {
+            ExecuteOrQueue(() =>
+            {
+                string equipId = getEquipId?.Invoke();
+                if (string.IsNullOrEmpty(equipId) || equipId == "NO") return false;
+                var payload = new { equipmentId = equipId, diskDrive = disks, onOff };
+                return PostJsonToApi($"{Constant.ApiBaseUrl}api/v1/diskInformation", payload, "[冰点状态上报]");
+            }, "冰点状态上报");
+        }
+        #endregion
     }
 }

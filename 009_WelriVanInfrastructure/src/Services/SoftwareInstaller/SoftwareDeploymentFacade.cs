@@ -20,8 +20,9 @@ namespace WelriVan.Infrastructure.Services.SoftwareInstaller
             {
                 ApiBaseUrl = Constant.ApiBaseUrl,
                 DownloadApiRoute = "api/v1/bizFile/down",
-                SoftwareDownloadDir = Path.Combine(Constant.FileStorageDir, "software"),
-                StateSaveDir = Path.Combine(Constant.PcjkDataDir, "SoftwareState"),
+                SoftwareDownloadDir = Constant.SoftwareDir,
+                // 冰点冻结/解冻时 007 DeepFreezeService 在此复位 IsPenetrationPending
+                StateSaveDir = Path.Combine(Constant.SoftwareDir, "States"),
                 // 本产品自身的进程不作为安装包执行
                 BlacklistKeywords = new List<string> { "QuaveTro", "LockScreen", "SecurityManger", "WelriVan", "Guard" },
                 LogAction = msg => AppLog.Info(msg, "[软件安装]")

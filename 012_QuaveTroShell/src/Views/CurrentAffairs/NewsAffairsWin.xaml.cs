@@ -107,7 +107,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             }
             catch (Exception ex)
             {
-                Infrastructure.Logging.AppLog.Error("初始化 WebView2 发生异常", ex, LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Error("初始化 WebView2 发生异常", ex, LogPrefix);
             }
         }
 
@@ -121,7 +121,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             if (!string.IsNullOrEmpty(_duration) &&
                 int.TryParse(_duration, out int seconds) && seconds > 0)
             {
-                Infrastructure.Logging.AppLog.Info($"新闻网页转播已开启播放倒计时: {seconds} 秒", LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Info($"新闻网页转播已开启播放倒计时: {seconds} 秒", LogPrefix);
 
                 _timer = new DispatcherTimer();
                 // The whole duration is one interval, so the timer fires once. For example, "300"
@@ -132,7 +132,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
                     // The timer is stopped first because a DispatcherTimer repeats. Without this,
                     // a Close that did not finish would fire again every interval.
                     _timer.Stop();
-                    Infrastructure.Logging.AppLog.Info($"播放时长 {seconds} 秒已结束，自动关闭窗口", LogPrefix);
+                    WelriVan.Infrastructure.Logging.AppLog.Info($"播放时长 {seconds} 秒已结束，自动关闭窗口", LogPrefix);
                     this.Close();
                 };
                 _timer.Start();
@@ -156,16 +156,16 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
                     await webView.ExecuteScriptAsync(CloseBtnScript);
                     // 执行滚动条抹除
                     await webView.ExecuteScriptAsync(ScrollbarScript);
-                    Infrastructure.Logging.AppLog.Info("页面加载完成，成功注入关闭按钮和滚动条屏蔽样式", LogPrefix);
+                    WelriVan.Infrastructure.Logging.AppLog.Info("页面加载完成，成功注入关闭按钮和滚动条屏蔽样式", LogPrefix);
                 }
                 catch (Exception ex)
                 {
-                    Infrastructure.Logging.AppLog.Error("注入网页 JS 发生异常", ex, LogPrefix);
+                    WelriVan.Infrastructure.Logging.AppLog.Error("注入网页 JS 发生异常", ex, LogPrefix);
                 }
             }
             else
             {
-                Infrastructure.Logging.AppLog.Warn($"网页加载未成功，错误状态: {e.WebErrorStatus}", LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Warn($"网页加载未成功，错误状态: {e.WebErrorStatus}", LogPrefix);
             }
         }
 
@@ -177,7 +177,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             try
             {
                 // 收到网页消息时，打开密码解锁弹窗
-                Infrastructure.Logging.AppLog.Info("收到网页端关闭按钮点击消息，打开解锁密码弹窗", LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Info("收到网页端关闭按钮点击消息，打开解锁密码弹窗", LogPrefix);
                 // Any web message opens the unlock dialog, whatever its content. A dialog that is
                 // still visible is reused, so repeated clicks do not stack dialogs.
                 if (_passwordWin == null || !_passwordWin.IsVisible)
@@ -188,7 +188,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             }
             catch (Exception ex)
             {
-                Infrastructure.Logging.AppLog.Error("处理网页消息发生异常", ex, LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Error("处理网页消息发生异常", ex, LogPrefix);
             }
         }
 
@@ -203,11 +203,11 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             try
             {
                 webView.Source = new Uri(url);
-                Infrastructure.Logging.AppLog.Info($"网页导航至: {url}", LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Info($"网页导航至: {url}", LogPrefix);
             }
             catch (Exception ex)
             {
-                Infrastructure.Logging.AppLog.Error($"导航地址无效 ({url})，回退默认地址", ex, LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Error($"导航地址无效 ({url})，回退默认地址", ex, LogPrefix);
                 webView.Source = new Uri("https://www.baidu.com/");
             }
         }
@@ -234,7 +234,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             _timer?.Stop();
             _timer = null;
 
-            Infrastructure.Logging.AppLog.Info("新闻网页转播窗口已完全关闭并释放资源", LogPrefix);
+            WelriVan.Infrastructure.Logging.AppLog.Info("新闻网页转播窗口已完全关闭并释放资源", LogPrefix);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             if (!string.IsNullOrEmpty(qrContent))
             {
                 qrcode.Source = QRCodeGenerator.Generate(qrContent, 250);
-                Infrastructure.Logging.AppLog.Info("解锁密码窗口已加载，二维码成功生成并渲染", LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Info("解锁密码窗口已加载，二维码成功生成并渲染", LogPrefix);
             }
         }
 
@@ -216,7 +216,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
                 // Either the stored password or the one-time code from the QR code unlocks.
                 if (input == _pwd || input == _pwdRadow)
                 {
-                    Infrastructure.Logging.AppLog.Info("解锁密码验证成功，关闭密码弹窗及关联转播窗口", LogPrefix);
+                    WelriVan.Infrastructure.Logging.AppLog.Info("解锁密码验证成功，关闭密码弹窗及关联转播窗口", LogPrefix);
                     // 验证通过，关闭关联的转播窗口
                     Window parent = this.Owner;
                     this.Close();
@@ -227,14 +227,14 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
                 }
                 else
                 {
-                    Infrastructure.Logging.AppLog.Warn("输入的解锁密码不匹配", LogPrefix);
+                    WelriVan.Infrastructure.Logging.AppLog.Warn("输入的解锁密码不匹配", LogPrefix);
                     // 密码错误提示
                     pwdError.Opacity = 100;
                 }
             }
             catch (Exception ex)
             {
-                Infrastructure.Logging.AppLog.Error("校验密码发生异常", ex, LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Error("校验密码发生异常", ex, LogPrefix);
             }
         }
 
@@ -261,7 +261,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             }
             catch (Exception ex)
             {
-                Infrastructure.Logging.AppLog.Error("生成二维码内容字符串失败", ex, LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Error("生成二维码内容字符串失败", ex, LogPrefix);
                 return string.Empty;
             }
         }
@@ -298,7 +298,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             }
             catch (Exception ex)
             {
-                Infrastructure.Logging.AppLog.Error("读取 SystemPassword 表解锁密码异常，使用默认密码", ex, LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Error("读取 SystemPassword 表解锁密码异常，使用默认密码", ex, LogPrefix);
             }
 
             return "888888"; // 默认密码

@@ -59,7 +59,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             if (!string.IsNullOrEmpty(_duration) &&
                 int.TryParse(_duration, out int seconds) && seconds > 0)
             {
-                Infrastructure.Logging.AppLog.Info($"视频转播已开启播放倒计时: {seconds} 秒", LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Info($"视频转播已开启播放倒计时: {seconds} 秒", LogPrefix);
 
                 _timer = new DispatcherTimer();
                 _timer.Interval = TimeSpan.FromSeconds(seconds);
@@ -68,7 +68,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
                     // The timer is stopped before closing so this one-shot interval cannot tick a
                     // second time.
                     _timer.Stop();
-                    Infrastructure.Logging.AppLog.Info($"播放时长 {seconds} 秒已到，关闭视频转播窗口", LogPrefix);
+                    WelriVan.Infrastructure.Logging.AppLog.Info($"播放时长 {seconds} 秒已到，关闭视频转播窗口", LogPrefix);
                     this.Close();
                 };
                 _timer.Start();
@@ -87,11 +87,11 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             {
                 mediaElement.Source = new Uri(filePath);
                 mediaElement.Play();
-                Infrastructure.Logging.AppLog.Info($"开始播放视频: {filePath}", LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Info($"开始播放视频: {filePath}", LogPrefix);
             }
             else
             {
-                Infrastructure.Logging.AppLog.Warn($"视频文件不存在，无法播放: {filePath}", LogPrefix);
+                WelriVan.Infrastructure.Logging.AppLog.Warn($"视频文件不存在，无法播放: {filePath}", LogPrefix);
             }
         }
 
@@ -111,7 +111,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
         /// </summary>
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
         {
-            Infrastructure.Logging.AppLog.Info("点击右上角关闭按钮，打开解锁密码弹窗", LogPrefix);
+            WelriVan.Infrastructure.Logging.AppLog.Info("点击右上角关闭按钮，打开解锁密码弹窗", LogPrefix);
             // 打开解锁密码窗口（以当前窗口作为 Owner）
             if (_passwordWin == null || !_passwordWin.IsVisible)
             {
@@ -136,7 +136,7 @@ namespace QuaveTro.Shell.Views.CurrentAffairs
             _timer?.Stop();
             _timer = null;
 
-            Infrastructure.Logging.AppLog.Info("视频转播窗口已完全关闭并释放资源", LogPrefix);
+            WelriVan.Infrastructure.Logging.AppLog.Info("视频转播窗口已完全关闭并释放资源", LogPrefix);
         }
     }
 }
