@@ -18,7 +18,7 @@
 -- ===== Activation and identity =====
 
 -- Single row id = 1. Written by 009 ActivationManager (INSERT OR REPLACE, UPDATE equipmentName);
--- read by 009 ActivationManager and 004 IsLive. Same definition as
+-- read by 009 ActivationManager, 004 IsLive and 010 (PwdSuoPing, ReportLogService). Same definition as
 -- DatabaseMigrator.EnsureDeviceActivationTable. status: 0/1 approved, 3 pending; isLive: 1 = live.
 CREATE TABLE IF NOT EXISTS DeviceActivation (
     id INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL UNIQUE DEFAULT (1),
@@ -33,12 +33,6 @@ CREATE TABLE IF NOT EXISTS DeviceActivation (
     status INTEGER DEFAULT 0,
     isLive INTEGER DEFAULT 0,
     updateTime TEXT DEFAULT ''
-);
-
--- Read by 010 LockScreen (PwdSuoPing, ReportLogService). Nothing writes it.
-CREATE TABLE IF NOT EXISTS Login (
-    equipmentId TEXT,
-    orgId TEXT
 );
 
 -- Single row, only UPDATEd (004 SQLUIJobs.UpdateSystemPassword); no part inserts it, so the

@@ -526,7 +526,7 @@ private void InitializeBusinessData()
                 using (SQLiteConnection conn = new SQLiteConnection(SQLiteHelper.connStr))
                 {
                     conn.Open();
-                    using (SQLiteCommand cmd = new SQLiteCommand("SELECT equipmentId FROM Login LIMIT 1", conn))
+                    using (SQLiteCommand cmd = new SQLiteCommand("SELECT equipmentId FROM DeviceActivation WHERE id = 1", conn))
                     {
                         object res = cmd.ExecuteScalar();
                         if (res != null) id = res.ToString();

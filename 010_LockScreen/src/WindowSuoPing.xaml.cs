@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Interop;
@@ -15,8 +16,8 @@ namespace LockScreen
     public partial class WindowSuoPing : Window
     {
         /// <summary>
-        /// The hook is started in the constructor and cleared only in ClearHook, just before the
-        /// process exits.
+        /// The hook is started in the constructor and cleared in ClearHook or when the window
+        /// closes, just before the process exits.
         /// </summary>
         private readonly Hook _hook = new Hook();
 
@@ -159,6 +160,23 @@ namespace LockScreen
         protected virtual nint WndProc(nint hwnd, int msg, nint wParam, nint lParam, ref bool handled)
         {
             return IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// While the lock is recorded the window refuses to close (only ClearHook, after the unlock
+        /// cleared the flag, closes it); once closed, the hook goes and the process ends with it.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            e.Cancel = LockConfigManager.IsLocked();
+            base.OnClosing(e);
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            _hook.Hook_Clear();
+            Environment.Exit(0);
         }
 
         private void UnlockButton_Click(object sender, RoutedEventArgs e)

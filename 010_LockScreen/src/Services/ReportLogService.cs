@@ -13,10 +13,10 @@ internal class ReportLogService
     {
         try
         {
-            string url = Constant.ApiBaseUrl + "/api/v1/bizEquipmentControlLog";
+            string url = Constant.ApiBaseUrl + "api/v1/bizEquipmentControlLog";
 
-            // Only the first Login row is used.
-            object[]? firstRow = SQLiteHelper.GetFirstRowAsArray("SELECT equipmentId, orgId FROM Login;");
+            // The ids the activation keeps (DeviceActivation row 1).
+            object[]? firstRow = SQLiteHelper.GetFirstRowAsArray("SELECT equipmentId, orgId FROM DeviceActivation WHERE id = 1;");
 
             if (firstRow != null)
             {
@@ -46,7 +46,7 @@ internal class ReportLogService
                 }
             }
 
-            // With no Login row, nothing is sent and false is returned.
+            // With no activation row, nothing is sent and false is returned.
             return false;
         }
         catch (Exception)

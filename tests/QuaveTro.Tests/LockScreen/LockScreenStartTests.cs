@@ -29,11 +29,14 @@ namespace QuaveTro.Tests.LockScreen
         }
 
         [Theory]
+        [InlineData(new string[0], "LOCK", "LockHandler", 0, false)] // as Exework.Openexe starts it
         [InlineData(new[] { "--config" }, "CONFIG", "ConfigHandler", 0, false)]
         [InlineData(new[] { "--LOCK", "-delay", "10", "-force" }, "LOCK", "LockHandler", 10, true)]
         [InlineData(new[] { "--whatever", "-delay", "x" }, "WHATEVER", "LockHandler", 0, false)]
         public void StartArguments_PickHandlerAndSwitches(string[] args, string opCode, string handler, int delay, bool force)
         {
+            // One context per process: a fresh one, as at the start.
+            typeof(GlobalContext).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             GlobalContext.Current.InitArgs(args);
 
             Assert.Equal(opCode, GlobalContext.Current.OpCode);
