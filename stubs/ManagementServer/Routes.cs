@@ -71,6 +71,7 @@ namespace ManagementServer
             R("POST", "api/v1/bizProgramActivityLog", Recorded),
             R("POST", "api/v1/equipment-inventory/pc/report", Recorded),
             R("POST", "api/v1/bizEquipmentOnOffLog", Recorded),
+            R("POST", "api/v1/diskInformation", Recorded),                                            // 007 freeze state {equipmentId, diskDrive "1,3", onOff}
             // LockScreen's unlock report {commandType "23", equipmentId, orgId}.
             R("POST", "api/v1/bizEquipmentControlLog", Recorded),
             // SoftwareApiClient: install tasks [{id, programFileId, programId, programName}]; finish {equipmentId, programIds} drops them.

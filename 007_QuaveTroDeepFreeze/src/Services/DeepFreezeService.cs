@@ -244,6 +244,11 @@ namespace QuaveTro.DeepFreeze.Services
 
         public bool CheckAndFixDataDirectory(string targetPath)
         {
+            if (WelriVan.Infrastructure.Commons.DevModeHelper.IsDevMode)
+            {
+                WelriVan.Infrastructure.Services.LogerHelper.Warn("[开发模式-安全信标] 已拦截真实的数据目录校验修正操作，目标路径: " + targetPath);
+                return true;
+            }
             return NativeMethods.CheckAndFixDataDirectory(targetPath);
         }
 
