@@ -338,3 +338,25 @@ CREATE TABLE IF NOT EXISTS BizEquipmentOnOffLog (
     createTime TEXT,
     isUp TEXT DEFAULT 'NO'
 );
+
+-- ===== Popup blocker rules (002) =====
+
+-- One rule per ProcessPath (any case) and WindowTitle: written by 002 PolicyRepository (SetRule
+-- updates or inserts, ClearRuleByTarget deletes), read by its pages and InterceptEngine, whose
+-- intercepts bump the counters (DailyIntercepts counts LastInterceptDate's day) and add to the day log
+-- TanChuangAddlogs with ID = this Id. Action: 0 none, 1 blacklist, 2 whitelist. ProcessPath is
+-- 'Unknown' when the scanner could not read it (the rule then matches by ProcessName).
+CREATE TABLE IF NOT EXISTS PopupBlockerRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Action INTEGER DEFAULT 0,
+    ProcessName TEXT DEFAULT '',
+    ProcessPath TEXT COLLATE NOCASE DEFAULT '',
+    WmClass TEXT DEFAULT '',
+    WindowTitle TEXT DEFAULT '',
+    IsChildWindow INTEGER DEFAULT 0,
+    DailyIntercepts INTEGER DEFAULT 0,
+    TotalIntercepts INTEGER DEFAULT 0,
+    LastInterceptDate TEXT DEFAULT '',
+    CreatedAt TEXT DEFAULT '',
+    UpdatedAt TEXT DEFAULT ''
+);

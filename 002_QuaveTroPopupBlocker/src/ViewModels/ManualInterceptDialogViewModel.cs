@@ -81,7 +81,7 @@ public class ManualInterceptDialogViewModel : BindableBase, IDialogAware
         var liveWindows = await Task.Run(() => _scanner.GetAllValidWindows().ToList());
         // Windows with the same path (case-insensitive) and title collapse into one entry, so one
         // rule maps to one row.
-        var uniqueLiveWindows = liveWindows.GroupBy(w => w.ProcessPath.ToLower() + "|" + w.Title).Select(g => g.First()).ToList();
+        var uniqueLiveWindows = liveWindows.GroupBy(w => (w.ProcessPath ?? "").ToLower() + "|" + w.Title).Select(g => g.First()).ToList();
 
         var processDict = new Dictionary<string, ProcessNode>(StringComparer.OrdinalIgnoreCase);
 
