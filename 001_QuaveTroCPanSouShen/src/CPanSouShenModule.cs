@@ -3,7 +3,6 @@ using Prism.Modularity;
 using Prism.Regions;
 using QuaveTro.CPanSouShen.ViewModels;
 using QuaveTro.CPanSouShen.Views;
-using QuaveTro.Services;
 
 
 

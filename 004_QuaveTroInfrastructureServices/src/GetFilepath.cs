@@ -12,6 +12,8 @@ namespace QuaveTro.Infrastructure.Services
         public static List<FilePath> allfilePaths = new List<FilePath>();
         public List<FilePath> GetFilespath()
         {
+            // Read anew on every scan, not added to the last scan's list.
+            allfilePaths.Clear();
             try
             {
                 //每一行对应的字段均为： 

@@ -7,12 +7,23 @@ using System.Runtime.InteropServices;
 
 namespace Shell32
 {
+    /// <summary>Shell.Application (IShellDispatch); NameSpace(10) is the Recycle Bin.</summary>
+    [ComImport]
+    [Guid("D8F015C0-C278-11CE-A49E-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface Shell
+    {
+        [DispId(0x60020002)]
+        Folder NameSpace(object vDir);
+    }
+
     /// <summary>
     /// Local declarations of the shell automation interfaces. The GUIDs and DispIds must match the
-    /// shell's, or the calls will fail.
+    /// shell's, or the calls will fail; they are dispatch-only, so each call goes by its DispId.
     /// </summary>
     [ComImport]
     [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     [DefaultMember("Title")]
    public interface Folder
@@ -29,6 +40,7 @@ namespace Shell32
     [DefaultMember("Name")]
     [TypeIdentifier]
     [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport]
     public interface FolderItem
     {
@@ -37,6 +49,7 @@ namespace Shell32
     }
     [DefaultMember("Name")]
     [Guid("EDC817AA-92B8-11D1-B075-00C04FC33AA5")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport]
     [TypeIdentifier]
     public interface FolderItem2: FolderItem
@@ -62,6 +75,7 @@ namespace Shell32
     }
 
     [Guid("744129E0-CBE5-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport]
     [TypeIdentifier]
 public interface FolderItems : IEnumerable

@@ -33,8 +33,8 @@ namespace QuaveTro.CPanSouShen.Views
 
             CheckBox checkbox = (CheckBox)sender;
             FileParamenter filemsg = (FileParamenter)checkbox.Tag;
-            // Checking the same box twice adds a duplicate path; List.Remove in the unchecked
-            // handler drops only one copy.
+            // The list starts empty each time the dialog opens (FilesShowViewModel), so each path
+            // is added once.
             WorkControl.MoveFilesMsg.FileCheckPathtem.Add(filemsg.Name);
         }
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
@@ -46,10 +46,12 @@ namespace QuaveTro.CPanSouShen.Views
         }
         private void unSelectAll(object sender, RoutedEventArgs e)
         {
+            foreach (var box in FindChildren<CheckBox>(tchuangList, "ItemCheck")) box.IsChecked = false;
         }
 
         private void selcetAll(object sender, RoutedEventArgs e)
         {
+            foreach (var box in FindChildren<CheckBox>(tchuangList, "ItemCheck")) box.IsChecked = true;
         }
 
         /// <summary>

@@ -24,20 +24,19 @@ namespace QuaveTro.CPanSouShen.Views
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
 
-            CheckBox checkbox = (CheckBox)sender;
+            var checkbox = (System.Windows.Controls.Primitives.ToggleButton)sender;
             Globaldata.DiskMsgMoveFileStruct filemsg = (Globaldata.DiskMsgMoveFileStruct)checkbox.Tag;
             
-            // Only one target disk is kept; the last box checked wins, even if other boxes stay
-            // ticked.
+            // Only one target disk is kept: the boxes are radio buttons of one group.
             Globaldata.diskMove = filemsg.DiskName;
         }
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
 
-            CheckBox checkbox = (CheckBox)sender;
+            var checkbox = (System.Windows.Controls.Primitives.ToggleButton)sender;
             Globaldata.DiskMsgMoveFileStruct filemsg = (Globaldata.DiskMsgMoveFileStruct)checkbox.Tag;
-            // Unticking any box clears the target, even while another box is still ticked.
-            Globaldata.diskMove = "";
+            // Clears the target only if it is this box's disk.
+            if (Globaldata.diskMove == filemsg.DiskName) Globaldata.diskMove = "";
             
         }
 

@@ -53,6 +53,30 @@ namespace QuaveTro.CPanSouShen.WorkControl
             }
             return MovefileList;
         }
+        /// <summary>
+        /// Moves each file to the same path under <paramref name="targetFolder"/> (C:\Users\a\x.doc to
+        /// D:\C盘搬家\Users\a\x.doc); a file that cannot be moved (in use, or already there) is logged and stays.
+        /// Returns the paths moved.
+        /// </summary>
+        public static List<string> MoveFiles(IEnumerable<string> paths, string targetFolder)
+        {
+            var moved = new List<string>();
+            foreach (var path in paths)
+            {
+                try
+                {
+                    var target = Path.Combine(targetFolder, path.Substring(Path.GetPathRoot(path).Length));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Move(path, target);
+                    moved.Add(path);
+                }
+                catch (Exception ex)
+                {
+                    WelriVan.Infrastructure.Services.LogerHelper.Error("搬家文件失败 " + path + " " + ex.Message);
+                }
+            }
+            return moved;
+        }
         private static BitmapImage convertImage(string exePath)
         {
 

@@ -1,5 +1,3 @@
-using System.Windows.Media.Imaging;
-
 namespace QuaveTro.Infrastructure.Models
 {
     /// <summary>
@@ -10,7 +8,8 @@ namespace QuaveTro.Infrastructure.Models
         public string Name { get; set; }
         public long Unit { get; set; }
         public string UnitStr { get; set; }
-        public BitmapImage bitmapImage { get; set; }
+        /// <summary>文件图标（BitmapImage）；声明为 object，使模型不依赖 WPF 即可加载</summary>
+        public object bitmapImage { get; set; }
         public int filesType { get; set; }
     }
 }

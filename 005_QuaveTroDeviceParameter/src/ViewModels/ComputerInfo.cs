@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Management;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using QuaveTro.Infrastructure.Helpers;
 using WelriVan.Infrastructure.Services.EquipmentInventory;
 
@@ -42,6 +43,10 @@ namespace QuaveTro.DeviceParameter.ViewModels
                 string systemName = separatorIndex > 0
                     ? operatingSystemDescription.Substring(0, separatorIndex)
                     : operatingSystemDescription;
+                // Windows 11 still reports kernel version 10.0; its builds start at 22000.
+                var build = Regex.Match(operatingSystemDescription, @"Windows 10\.0\.(\d+)");
+                if (build.Success && int.Parse(build.Groups[1].Value) >= 22000)
+                    systemName = systemName.Replace("Windows 10", "Windows 11");
 
                 return string.IsNullOrWhiteSpace(systemName) ? UnavailableText : systemName.Trim();
             }

@@ -59,15 +59,15 @@ public class UPanDetectViewModel : BindableBase, IDialogAware
         callback = CallBackFunction;
         // Scanning runs synchronously in the constructor, so the dialog does not open until the
         // engine returns its terminator.
-        if (InitDebug(callback))
+        if (EngineReady())
         {
             LoadSignatures();
             SetScanPath(@"D:\新建文件夹\WeChat Files\wxid_sampleuser01\FileStorage\File\2023-04");
             IntPtr info = GetNextScanInfo();
             var ret = Marshal.PtrToStringAnsi(info);
-            // The engine signals the end of results with a string starting with '?'; an empty
-            // string would throw here.
-            while (ret[0] != '?')
+            // The engine signals the end of results with a string starting with '?' (or returns
+            // nothing).
+            while (!string.IsNullOrEmpty(ret) && ret[0] != '?')
             {
                 Console.WriteLine(ret);
                 info = GetNextScanInfo();
@@ -76,6 +76,12 @@ public class UPanDetectViewModel : BindableBase, IDialogAware
         }
         ConfirmCommand = new DelegateCommand(OnConfirm);
         CancelCommand = new DelegateCommand(OnCancel);
+    }
+    /// <summary>False when KillVirusDll.dll is not deployed: the dialog then opens without the engine's run.</summary>
+    private static bool EngineReady()
+    {
+        try { return InitDebug(callback); }
+        catch (DllNotFoundException) { return false; }
     }
     private void OnConfirm()
     {

@@ -16,8 +16,10 @@ public class UPanVirusKillViewModel : Prism.Mvvm.BindableBase
     /// <summary>
     /// Opens either the scanning page or the insert-drive dialog.
     /// </summary>
-    public UPanVirusKillViewModel(IDialogService dialogService, IRegionManager regionManager)
+    public UPanVirusKillViewModel(IDialogService dialogService, IRegionManager regionManager, Prism.Events.IEventAggregator ea)
     {
+        // Confirming the insert-drive dialog (UPanDetect) goes on to the scanning page.
+        ea.GetEvent<IsUPanVirusKill>().Subscribe(kill => { if (kill) Navigate("UPanVirusScaning"); });
         _dialogService = dialogService;
         _regionManager = regionManager;
         StartUPanKillCommand = new DelegateCommand(OnStartUPanKillCommand);

@@ -27,9 +27,8 @@ internal class UPanVirusScaningViewModel : Prism.Mvvm.BindableBase, INavigationA
         // because navigation has to happen there.
         Task.Delay(TimeSpan.FromSeconds(5)).ContinueWith(task =>
         {
-            // The timer cannot be cancelled, so it still navigates after 5 seconds even if the
-            // user has already left this page.
-            Navigate("UPanVirusDetectOutcome");
+            // Only while the user is still on this page.
+            if (!_left) Navigate("UPanVirusDetectOutcome");
         }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
@@ -44,13 +43,16 @@ internal class UPanVirusScaningViewModel : Prism.Mvvm.BindableBase, INavigationA
 
     }
 
+    /// <summary>A new page (and 5 s run) for every visit.</summary>
     public bool IsNavigationTarget(NavigationContext navigationContext)
     {
-        return true;
+        return false;
     }
 
+    private bool _left;
     public void OnNavigatedFrom(NavigationContext navigationContext)
     {
+        _left = true;
 
     }
 }
