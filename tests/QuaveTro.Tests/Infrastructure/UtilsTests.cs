@@ -15,10 +15,11 @@ namespace QuaveTro.Tests.Infrastructure
         [Fact]
         public void ProcessNameMapper_TurnsShownNamesBackIntoExecutables()
         {
-            // Read once, on first use: the file is written before that.
+            // Read once, on first use (another test's interception list may come first): read again after writing it.
             string file = Path.Combine(Constant.CustomFileStorageDir, "namechange");
             Directory.CreateDirectory(Constant.CustomFileStorageDir);
             File.WriteAllText(file, "{\"wxcom\":\"微信\",\"qqmusic\":\"QQ音乐\"}");
+            typeof(ProcessNameMapper).GetMethod("LoadReverseMap", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             try
             {
                 Assert.Equal(new[] { "wxcom.exe", "qqmusic.exe", "ADS.exe" },
