@@ -88,6 +88,8 @@ namespace QuaveTro.JiHuo2.ViewModels
 
         private DispatcherTimer _activationCheckTimer = new DispatcherTimer();
         private DispatcherTimer _orgCodeAutoFillTimer = new DispatcherTimer();
+        /// <summary>Set when the screen is left; a listener start still awaiting its reply then starts no polling.</summary>
+        private bool _released;
         public DelegateCommand<string> NavigateCommand { get; private set; }
         public DelegateCommand JihuoBanding { get; private set; }
         public DelegateCommand ManualReinstallCommand { get; private set; }
@@ -209,6 +211,7 @@ namespace QuaveTro.JiHuo2.ViewModels
         {
             try
             {
+                _released = true;
                 _activationCheckTimer?.Stop();
                 StopOrgCodeBroadcastListener();
                 _i = 0;
@@ -255,6 +258,9 @@ namespace QuaveTro.JiHuo2.ViewModels
             // The service is asked to start listening before polling for codes begins. The 2 s
             // poll only reads the codes the service has collected.
             await NamedPipeClient.SendRequestAsync("START_LISTEN_BROADCAST");
+            // Left while the start was pending: the stop sent on leaving may have reached the service
+            // first, so it is sent again, and no polling starts for the departed view.
+            if (_released) { StopOrgCodeBroadcastListener(); return; }
 
             _orgCodeAutoFillTimer.Interval = TimeSpan.FromSeconds(2);
             // Each call adds another Tick handler to the same timer. This method is only called
@@ -447,9 +453,9 @@ namespace QuaveTro.JiHuo2.ViewModels
                 var res = await NamedPipeClient.SendRequestAsync("APPLY_ACTIVATION", payload);
                 IsLive.UpdateFromIpc(res);
 
-                // A null reply, or one without Status, counts as a network error and shows the
-                // reinstall button.
-                var status = res?["Status"]?.ToString() ?? "NETWORK_ERROR";
+                // A null reply (no engine answered), or one without Status, counts as the service not
+                // running; only the engine's NETWORK reply shows the reinstall button.
+                var status = res?["Status"]?.ToString() ?? "SERVER_NOT_RUNNING";
                 switch (status)
                 {
                     case "NOT_FOUND":
@@ -510,7 +516,8 @@ namespace QuaveTro.JiHuo2.ViewModels
             JihuozhongText = $"正在重装激活中({_reinstallCount}/3)...";
 
             var res = await NamedPipeClient.SendRequestAsync("REINSTALL_ACTIVATION");
-            var status = res?["Status"]?.ToString() ?? "NETWORK_ERROR";
+            IsLive.UpdateFromIpc(res);
+            var status = res?["Status"]?.ToString() ?? "SERVER_NOT_RUNNING";
             if (status == "REINSTALL_SUCCESS" || status == "ALREADY_ACTIVATED")
             {
                 JihuozhongText = "手动重装激活成功！";

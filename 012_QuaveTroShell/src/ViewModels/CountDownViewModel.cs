@@ -76,8 +76,8 @@ namespace QuaveTro.Shell.ViewModels
         //订阅事件处理函数
         private void OpenNotice(NoticeTypes noticeTypes)
         {
-            // Only notices of type 5 feed the countdown. All other notice types are ignored.
-            if (noticeTypes.Type == 5)
+            // Only notices of type 5 that show it feed the countdown. All other notices are ignored.
+            if (noticeTypes.Type == 5 && noticeTypes.isShow)
             {
                 CountDownText = "距离：" + noticeTypes.Context;
                 // Name is the target date and must be in yyyy-MM-dd form, or ParseExact throws
@@ -127,7 +127,7 @@ namespace QuaveTro.Shell.ViewModels
         private void Countdownclose()
         {
             // A type 5 notice with isShow false is published to ask the host to hide the
-            // countdown. This view model's own OpenNotice handler also receives it.
+            // countdown. This view model's own OpenNotice handler also receives it and keeps its text.
             NoticeTypes _noticeTypes = new NoticeTypes();
             _noticeTypes.Type = 5;
             _noticeTypes.isShow = false;

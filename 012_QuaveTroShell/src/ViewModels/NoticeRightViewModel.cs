@@ -7,7 +7,6 @@ using QuaveTro.Infrastructure.Events;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services;
 using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
-using QuaveTro.Shell.Common;
 
 namespace QuaveTro.Shell.ViewModels
 {

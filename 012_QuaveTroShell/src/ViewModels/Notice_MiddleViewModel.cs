@@ -6,7 +6,6 @@ using System.Windows.Media;
 using QuaveTro.Infrastructure.Events;
 using QuaveTro.Infrastructure.Services;
 using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
-using QuaveTro.Shell.Common;
 
 namespace QuaveTro.Shell.ViewModels
 {

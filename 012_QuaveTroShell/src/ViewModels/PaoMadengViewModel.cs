@@ -8,7 +8,6 @@ using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
-using QuaveTro.Shell.Common;
 
 namespace QuaveTro.Shell.ViewModels
 {

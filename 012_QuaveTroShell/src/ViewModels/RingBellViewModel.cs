@@ -10,8 +10,8 @@ using QuaveTro.Infrastructure.Models;
 namespace QuaveTro.Shell.ViewModels
 {
     /// <summary>
-    /// View model for the bell popup, which handles Type 4 notices. Unlike the others it ignores
-    /// isShow and has no play counter.
+    /// View model for the bell popup, which handles Type 4 notices. Unlike the others it has no
+    /// play counter.
     /// </summary>
     internal class RingBellViewModel:BindableBase
     {
@@ -55,10 +55,10 @@ namespace QuaveTro.Shell.ViewModels
         private void OpenNotice(NoticeTypes noticeTypes)
         {
             //判断是否是打铃的类型的通知
-            if (noticeTypes.Type == 4)
+            if (noticeTypes.Type == 4 && noticeTypes.isShow)
             {
                 // Context holds the text shown in the main line and Name the heading. A hide event
-                // also overwrites both with whatever those fields carry.
+                // leaves both as they were.
                 this.RingBellText = noticeTypes.Context;
                 this.RingBellTopText = noticeTypes.Name;
             }

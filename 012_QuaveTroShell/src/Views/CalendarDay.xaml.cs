@@ -72,6 +72,8 @@ namespace QuaveTro.Shell.Views
 
         private async Task FetchScheduleFromApiAsync(DateTime startDate, DateTime endDate)
         {
+            // The month before's entries go, so that an empty or failed month shows none of them.
+            _scheduleData.Clear();
             try
             {
                 long? userId = SQLUIJobs.GetTeacherUserIdFromDb();
@@ -158,9 +160,9 @@ namespace QuaveTro.Shell.Views
                 // (index 3) begins the grid three days earlier.
                 DateTime firstCalendarDay = firstDayOfMonth.AddDays(-dayOfWeekIndex);
 
-                // 35 cells are five weeks; a month that begins late in the week and has 30 or 31
-                // days needs a sixth row, so its last days are not shown.
-                for (int i = 0; i < 35; i++)
+                // 42 cells are six weeks, enough for a month that begins late in the week and has
+                // 30 or 31 days.
+                for (int i = 0; i < 42; i++)
                 {
                     DateTime currentDate = firstCalendarDay.AddDays(i);
                     Border cellBorder = new Border

@@ -17,6 +17,8 @@ using QuaveTro.Infrastructure.Helpers;
 using QuaveTro.Infrastructure.Services.IPC;
 using System.Windows.Threading;
 using Application = System.Windows.Application;
+using Prism.Ioc;
+using Prism.Regions;
 
 
 
@@ -39,6 +41,8 @@ namespace QuaveTro.Shell.Views
         /// </summary>
         static bool _isCloseball = false;
         private HotKeyHelper _devHotKey = new HotKeyHelper();
+        /// <summary>The five buttons show their modules' pages in ContentRegion, by the names the modules register.</summary>
+        private readonly IRegionManager _regionManager = ContainerLocator.Current.Resolve<IRegionManager>();
 
         public MainWindow()
         {
@@ -458,6 +462,7 @@ namespace QuaveTro.Shell.Views
             ResetButtonsStyle();
             btn0.Foreground = new SolidColorBrush(Color.FromRgb(24, 144, 255));
             btn0.Background = new SolidColorBrush(Color.FromRgb(250, 250, 254));
+            _regionManager.RequestNavigate("ContentRegion", "CPanSouShenA");
         }
 
         /// <summary>
@@ -468,6 +473,7 @@ namespace QuaveTro.Shell.Views
             ResetButtonsStyle();
             btn4.Foreground = new SolidColorBrush(Color.FromRgb(24, 144, 255));
             btn4.Background = new SolidColorBrush(Color.FromRgb(250, 250, 254));
+            _regionManager.RequestNavigate("ContentRegion", "UPanVirusKill");
         }
 
         /// <summary>
@@ -478,6 +484,7 @@ namespace QuaveTro.Shell.Views
             ResetButtonsStyle();
             btn1.Foreground = new SolidColorBrush(Color.FromRgb(24, 144, 255));
             btn1.Background = new SolidColorBrush(Color.FromRgb(250, 250, 254));
+            _regionManager.RequestNavigate("ContentRegion", "DeepFreezeMainView");
         }
 
         /// <summary>
@@ -488,6 +495,7 @@ namespace QuaveTro.Shell.Views
             ResetButtonsStyle();
             btn2.Foreground = new SolidColorBrush(Color.FromRgb(24, 144, 255));
             btn2.Background = new SolidColorBrush(Color.FromRgb(250, 250, 254));
+            _regionManager.RequestNavigate("ContentRegion", "PopupBlockerCenterView");
         }
 
         /// <summary>
@@ -498,6 +506,7 @@ namespace QuaveTro.Shell.Views
             ResetButtonsStyle();
             btn3.Foreground = new SolidColorBrush(Color.FromRgb(24, 144, 255));
             btn3.Background = new SolidColorBrush(Color.FromRgb(250, 250, 254));
+            _regionManager.RequestNavigate("ContentRegion", "Parameter");
         }
 
         /// <summary>
@@ -553,6 +562,8 @@ namespace QuaveTro.Shell.Views
 
                 case 0x0011: // 系统收到要求关闭的请求 (WM_QUERYENDSESSION)
                     // 在这里执行安全检查，决定是否同意关机
+                    // Marked handled, so that the value returned here is the window's answer.
+                    handled = true;
                     if (CheckIfCanShutdown())
                         return (IntPtr)1; // 返回非0值，表示同意，允许关机
                     // Returning 0 to WM_QUERYENDSESSION asks Windows to block the session end.

@@ -1,7 +1,6 @@
 using QuaveTro.Infrastructure.Events;
 using QuaveTro.Infrastructure.Services;
 using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
-using QuaveTro.Shell.Common;
 using QuaveTro.Shell.ViewModels;
 using Prism.Events;
 using System;

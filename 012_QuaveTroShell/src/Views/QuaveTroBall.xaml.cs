@@ -49,7 +49,33 @@ namespace QuaveTro.Shell.Views
         public QuaveTroBall()
         {
             InitializeComponent();
+            // The buttons that the feature config turns off are left out, as CalculateDynamicWidth counts them.
+            var features = WelriVan.Infrastructure.Commons.EndpointConfig.Features;
+            if (features != null)
+            {
+                BtnFile.Visibility = features.ShowFile ? Visibility.Visible : Visibility.Collapsed;
+                BtnLockScreen.Visibility = features.ShowLockScreen ? Visibility.Visible : Visibility.Collapsed;
+                BtnSchedule.Visibility = features.ShowSchedule ? Visibility.Visible : Visibility.Collapsed;
+                BtnHomework.Visibility = features.ShowHomework ? Visibility.Visible : Visibility.Collapsed;
+            }
         }
+
+        /// <summary>Opens the folder of the files sent to this device (FileDownloadManager keeps them there under their own names).</summary>
+        private void BtnFile_Click(object sender, RoutedEventArgs e)
+        {
+            string dir = System.IO.Path.Combine(WelriVan.Infrastructure.Commons.Constant.FileStorageDir,
+                WelriVan.Infrastructure.Services.FileDownload.FileCategory.Transmission.ToString().ToLower());
+            System.IO.Directory.CreateDirectory(dir);
+            System.Diagnostics.Process.Start("explorer.exe", dir);
+        }
+
+        /// <summary>Locks the screen: Openexe records the lock and starts LockScreen.exe, which sits beside the shell.</summary>
+        private void BtnLockScreen_Click(object sender, RoutedEventArgs e) =>
+            WelriVan.Infrastructure.Services.Exework.Openexe(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LockScreen.exe"));
+
+        private void BtnSchedule_Click(object sender, RoutedEventArgs e) => CalendarDay.GetInstance().Show();
+
+        private void BtnHomework_Click(object sender, RoutedEventArgs e) => Homework.GetInstance().Show();
 
         protected override void OnSourceInitialized(EventArgs e)
         {

@@ -37,7 +37,7 @@ namespace QuaveTro.Shell.Views
             }
             catch (Exception ex)
             {
-                LogerHelper.Error("图片轮播" + ex);
+                LogerHelper.Error("打铃ui" + ex);
             }
 
         }

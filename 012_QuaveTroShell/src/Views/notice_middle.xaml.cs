@@ -2,7 +2,6 @@ using QuaveTro.Infrastructure.Events;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services;
 using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
-using QuaveTro.Shell.Common;
 using QuaveTro.Shell.ViewModels;
 using QuaveTro.TanChuangLanJie.WorkControl;
 using Prism.Events;

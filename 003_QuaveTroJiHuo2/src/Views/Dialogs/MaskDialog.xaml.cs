@@ -13,6 +13,8 @@ namespace QuaveTro.JiHuo2.Views.Dialogs
         /// Stays false until the timed close, so OnClosing cancels every earlier close request.
         /// </summary>
         private bool _allowClose = false;
+        /// <summary>The window whose move and resize handlers are attached, even when Owner could not be set.</summary>
+        private Window _parent;
 
         public MaskDialog(Window win)
         {
@@ -22,6 +24,7 @@ namespace QuaveTro.JiHuo2.Views.Dialogs
             // on screen and does not follow any window.
             if (win != null && win.IsVisible)
             {
+                _parent = win;
                 try { this.Owner = win; } catch { }
                 win.LocationChanged += ParentWindow_PositionOrSizeChanged;
                 win.SizeChanged += ParentWindow_PositionOrSizeChanged;
@@ -78,10 +81,10 @@ namespace QuaveTro.JiHuo2.Views.Dialogs
         {
             // Unhooks the parent's move and resize handlers so a closed mask is not kept alive or
             // repositioned by its parent.
-            if (this.Owner != null)
+            if (_parent != null)
             {
-                this.Owner.LocationChanged -= ParentWindow_PositionOrSizeChanged;
-                this.Owner.SizeChanged -= ParentWindow_PositionOrSizeChanged;
+                _parent.LocationChanged -= ParentWindow_PositionOrSizeChanged;
+                _parent.SizeChanged -= ParentWindow_PositionOrSizeChanged;
             }
             base.OnClosed(e);
         }
