@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Prism.Ioc;
@@ -22,18 +21,8 @@ namespace QuaveTro.Tests.DeepFreeze
     public sealed class FreezeServerFixture : IDisposable
     {
         public const string Route = "api/v1/diskInformation";
-        public readonly ManagementServer.Server Server = new ManagementServer.Server();
-        private readonly FieldInfo _lazy = typeof(EndpointConfig).GetField("LazySettings", BindingFlags.NonPublic | BindingFlags.Static);
-        private readonly object _saved;
-
-        public FreezeServerFixture()
-        {
-            Server.Start(0);
-            File.WriteAllText(EndpointConfig.ConfigFilePath, ManagementServer.Server.EndpointFileText(Server.BaseDomain));
-            var load = typeof(EndpointConfig).GetMethod("LoadSettings", BindingFlags.NonPublic | BindingFlags.Static);
-            _saved = _lazy.GetValue(null);
-            _lazy.SetValue(null, new Lazy<EndpointSettings>(() => (EndpointSettings)load.Invoke(null, null)));
-        }
+        private readonly StandInServer _server = new StandInServer();
+        public ManagementServer.Server Server => _server.Server;
 
         /// <summary>The freeze reports received so far, waiting up to 10 s for <paramref name="count"/> (they are posted from the thread pool).</summary>
         public List<ManagementServer.Received> Reports(int count)
@@ -44,12 +33,7 @@ namespace QuaveTro.Tests.DeepFreeze
 
         private List<ManagementServer.Received> Received() { lock (Server.Store) return Server.Store.ReceivedAt(Route); }
 
-        public void Dispose()
-        {
-            _lazy.SetValue(null, _saved);
-            File.Delete(EndpointConfig.ConfigFilePath);
-            Server.Stop();
-        }
+        public void Dispose() => _server.Dispose();
     }
 
     public class DeepFreezeTests : IClassFixture<FreezeServerFixture>

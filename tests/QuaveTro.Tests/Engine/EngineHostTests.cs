@@ -46,11 +46,7 @@ namespace QuaveTro.Tests.Engine
     public class EngineHostTests : IClassFixture<EngineFixture>
     {
         /// <summary>Waits until the engine's threads have done what the test expects (the tick polls every 10 to 60 s).</summary>
-        private static void Until(Func<bool> done, int seconds = 40)
-        {
-            for (var end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end;) Thread.Sleep(250);
-            Assert.True(done());
-        }
+        private static void Until(Func<bool> done, int seconds = 40) => EngineDb.Until(done, seconds);
 
         [Fact]
         public async Task Pipe_AnswersActivationStatus_FromTheCachedRow()

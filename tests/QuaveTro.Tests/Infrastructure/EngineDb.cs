@@ -1,5 +1,7 @@
+using System;
 using System.Data.SQLite;
 using System.IO;
+using System.Threading;
 using WelriVan.Infrastructure.Commons;
 using WelriVan.Infrastructure.Models;
 using WelriVan.Infrastructure.Services;
@@ -14,6 +16,13 @@ namespace QuaveTro.Tests.Infrastructure
     {
         /// <summary>ComputerWorks' download folder (relative here, like every C:\ path on Linux).</summary>
         public const string FileDir = @"C:\MG\MG文件下载";
+
+        /// <summary>Waits (bounded) until the engine, a screen or the server has done what the test expects.</summary>
+        public static void Until(Func<bool> done, int seconds = 20)
+        {
+            for (var end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end;) Thread.Sleep(100);
+            Assert.True(done());
+        }
 
         public static void Reset()
         {

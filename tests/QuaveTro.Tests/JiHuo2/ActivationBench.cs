@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,7 +8,6 @@ using ManagementServer;
 using Prism.Regions;
 using QuaveTro.Infrastructure.Services;
 using QuaveTro.Tests.Infrastructure;
-using WelriVan.Infrastructure.Commons;
 using WelriVan.Infrastructure.Services.Activation;
 using WelriVan.Infrastructure.Services.IPC;
 using Xunit;
@@ -26,20 +24,14 @@ namespace QuaveTro.Tests.JiHuo2
     {
         public const string Mac = "AA:BB:CC:DD:EE:01";
 
-        public Server Server { get; } = new Server();
+        private readonly StandInServer _server;
+        public Server Server => _server.Server;
         public Store Store => Server.Store;
-
-        private static readonly FieldInfo LazySettings = typeof(EndpointConfig).GetField("LazySettings", BindingFlags.NonPublic | BindingFlags.Static);
-        private readonly object _savedSettings = LazySettings.GetValue(null);
 
         public ActivationBench()
         {
             EngineDb.Reset();
-            Server.Start(0);
-            // EndpointConfig reads sys.endpoint.json once per process: a fresh Lazy reads this one.
-            File.WriteAllText(EndpointConfig.ConfigFilePath, Server.EndpointFileText(Server.BaseDomain));
-            var load = typeof(EndpointConfig).GetMethod("LoadSettings", BindingFlags.NonPublic | BindingFlags.Static);
-            LazySettings.SetValue(null, new Lazy<EndpointSettings>(() => (EndpointSettings)load.Invoke(null, null)));
+            _server = new StandInServer();
 
             ActivationManager.Instance.ResetActivationState();
             ActivationManager.Instance.Current.Mac1 = Mac;
@@ -50,11 +42,9 @@ namespace QuaveTro.Tests.JiHuo2
 
         public void Dispose()
         {
-            Server.Stop();
+            _server.Dispose();
             // An approval poll left running would go on asking (later tests') servers.
             typeof(ActivationManager).GetMethod("StopApprovalPolling", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ActivationManager.Instance, null);
-            LazySettings.SetValue(null, _savedSettings);
-            File.Delete(EndpointConfig.ConfigFilePath);
             OrgBroadcastService.Instance.StopListening();
             ActivationManager.Instance.RegisterIpcHandlers();
             ActivationManager.Instance.ResetActivationState();
@@ -65,13 +55,6 @@ namespace QuaveTro.Tests.JiHuo2
         {
             IsLive.islive = false;
             IsLive.status = IsLive.equipmentId = IsLive.orgCode = IsLive.orgId = IsLive.orgIdArr = IsLive.equipmentName = IsLive.mac1 = null;
-        }
-
-        /// <summary>Waits (bounded) until the screen or the engine has done what the test expects.</summary>
-        public static void Until(Func<bool> done, int seconds = 20)
-        {
-            for (var end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end;) Thread.Sleep(100);
-            Assert.True(done());
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using ManagementServer;
 using Newtonsoft.Json.Linq;
 using QuaveTro.Infrastructure.Services;
 using QuaveTro.JiHuo2.ViewModels;
+using QuaveTro.Tests.Infrastructure;
 using WelriVan.Infrastructure.Services.Activation;
 using WelriVan.Infrastructure.Services.IPC;
 using Xunit;
@@ -38,7 +39,7 @@ namespace QuaveTro.Tests.JiHuo2
                     vm.JihuoBanding.Execute();
                 });
 
-                ActivationBench.Until(() => vm.JihuozhongText == "设备已绑定，请等待审核");
+                EngineDb.Until(() => vm.JihuozhongText == "设备已绑定，请等待审核");
                 Device device;
                 lock (bench.Store) device = bench.Store.Devices[ActivationBench.Mac];
                 Assert.Equal((Code, "三年二班", 3), (device.OrgCode, device.EquipmentName, device.Status));
@@ -47,7 +48,7 @@ namespace QuaveTro.Tests.JiHuo2
 
                 // The administrator approves; the engine's approval poll sees it, then the screen's 8 s poll.
                 lock (bench.Store) bench.Store.Approve(ActivationBench.Mac);
-                ActivationBench.Until(() => regions.Navigations.Contains("ContentRegion/CPanSouShenA"), 30);
+                EngineDb.Until(() => regions.Navigations.Contains("ContentRegion/CPanSouShenA"), 30);
                 Assert.Equal((true, "1"), (IsLive.islive, IsLive.status));
                 ActivationBench.Ui.Run(() => vm.OnNavigatedFrom(null)); // as the shell's region does on that navigation
             }
@@ -62,7 +63,7 @@ namespace QuaveTro.Tests.JiHuo2
                 string Bind()
                 {
                     vm.JihuoBanding.Execute();
-                    ActivationBench.Until(() => vm.JihuozhongText != "正在提交激活申请...");
+                    EngineDb.Until(() => vm.JihuozhongText != "正在提交激活申请...");
                     Assert.True(vm.IsInputEnabled && vm.IsBindButtonEnabled);
                     return vm.JihuozhongText;
                 }
@@ -99,7 +100,7 @@ namespace QuaveTro.Tests.JiHuo2
                 string Reinstall()
                 {
                     vm.ManualReinstallCommand.Execute();
-                    ActivationBench.Until(() => !vm.JihuozhongText.StartsWith("正在重装激活中"));
+                    EngineDb.Until(() => !vm.JihuozhongText.StartsWith("正在重装激活中"));
                     return vm.JihuozhongText;
                 }
 
@@ -132,8 +133,8 @@ namespace QuaveTro.Tests.JiHuo2
                 // 38910, but its own-MAC check needs WMI or ipconfig, which Linux lacks); kept fresh like a live one.
                 var heard = (ConcurrentDictionary<string, DateTime>)typeof(OrgBroadcastService)
                     .GetField("_discoveredCodes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(OrgBroadcastService.Instance);
-                ActivationBench.Until(() => OrgBroadcastService.Instance.IsListening);
-                ActivationBench.Until(() =>
+                EngineDb.Until(() => OrgBroadcastService.Instance.IsListening);
+                EngineDb.Until(() =>
                 {
                     heard["987654321"] = DateTime.Now;
                     Thread.Sleep(200);
@@ -144,7 +145,7 @@ namespace QuaveTro.Tests.JiHuo2
                 Assert.Equal(new[] { "987654321" }, vm.DiscoveredOrgCodes);
 
                 ActivationBench.Ui.Run(() => vm.OnNavigatedFrom(null));
-                ActivationBench.Until(() => !OrgBroadcastService.Instance.IsListening);
+                EngineDb.Until(() => !OrgBroadcastService.Instance.IsListening);
 
                 // A screen left before the engine answered its start of listening: no polling, and no listening.
                 int polls = 0;

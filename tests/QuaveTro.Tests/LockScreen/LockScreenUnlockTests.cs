@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using LockScreen.Core;
 using Newtonsoft.Json.Linq;
 using QuaveTro.Tests.Infrastructure;
-using WelriVan.Infrastructure.Commons;
 using WelriVan.Infrastructure.Services;
 using WelriVan.Infrastructure.Utils;
 using Xunit;
@@ -31,32 +29,16 @@ namespace QuaveTro.Tests.LockScreen
         public async Task UnlockReport_PostsTheActivationIds_OnlyWhenTheDeviceHasThem()
         {
             EngineDb.Reset();
-            var lazy = typeof(EndpointConfig).GetField("LazySettings", BindingFlags.NonPublic | BindingFlags.Static);
-            var load = typeof(EndpointConfig).GetMethod("LoadSettings", BindingFlags.NonPublic | BindingFlags.Static);
-            object saved = lazy.GetValue(null);
-            string endpointFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sys.endpoint.json");
             var report = typeof(GlobalContext).Assembly.GetType("LockScreen.Services.ReportLogService").GetMethod("SendReportAsync");
-            using (var server = new ManagementServer.Server())
+            using (var server = new StandInServer())
             {
-                server.Start(0);
-                File.WriteAllText(endpointFile, ManagementServer.Server.EndpointFileText(server.BaseDomain));
-                try
-                {
-                    lazy.SetValue(null, new Lazy<EndpointSettings>(() => (EndpointSettings)load.Invoke(null, null)));
+                Assert.False(await (Task<bool>)report.Invoke(null, null));
+                EngineDb.Exec("INSERT INTO DeviceActivation (id, equipmentId, orgId) VALUES (1, @p0, @p1)", "1900000000000000002", "1900000000000000001");
+                Assert.True(await (Task<bool>)report.Invoke(null, null));
 
-                    Assert.False(await (Task<bool>)report.Invoke(null, null));
-                    EngineDb.Exec("INSERT INTO DeviceActivation (id, equipmentId, orgId) VALUES (1, @p0, @p1)", "1900000000000000002", "1900000000000000001");
-                    Assert.True(await (Task<bool>)report.Invoke(null, null));
-
-                    var body = (JObject)server.Store.ReceivedAt("api/v1/bizEquipmentControlLog").Single().Body;
-                    Assert.Equal(("23", "1900000000000000002", "1900000000000000001"),
-                        ((string)body["commandType"], (string)body["equipmentId"], (string)body["orgId"]));
-                }
-                finally
-                {
-                    lazy.SetValue(null, saved);
-                    File.Delete(endpointFile);
-                }
+                var body = (JObject)server.Store.ReceivedAt("api/v1/bizEquipmentControlLog").Single().Body;
+                Assert.Equal(("23", "1900000000000000002", "1900000000000000001"),
+                    ((string)body["commandType"], (string)body["equipmentId"], (string)body["orgId"]));
             }
         }
     }

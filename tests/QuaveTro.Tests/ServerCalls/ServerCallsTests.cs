@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -29,20 +28,13 @@ namespace QuaveTro.Tests.ServerCalls
     public sealed class ServerBench : IDisposable
     {
         public const string Equip = "1900000000000000002", Org = "1900000000000000001";
-        public readonly ManagementServer.Server Server = new ManagementServer.Server();
-        public ManagementServer.Store Store => Server.Store;
-        private static readonly FieldInfo Lazy = typeof(EndpointConfig).GetField("LazySettings", BindingFlags.NonPublic | BindingFlags.Static);
-        private readonly object _settings = Lazy.GetValue(null);
-        private readonly string _shttp = GlobalStatics.Shttp;
+        private readonly StandInServer _server;
+        public ManagementServer.Store Store => _server.Store;
 
         public ServerBench()
         {
             EngineDb.Reset();
-            Server.Start(0);
-            File.WriteAllText(EndpointConfig.ConfigFilePath, ManagementServer.Server.EndpointFileText(Server.BaseDomain));
-            var load = typeof(EndpointConfig).GetMethod("LoadSettings", BindingFlags.NonPublic | BindingFlags.Static);
-            Lazy.SetValue(null, new Lazy<EndpointSettings>(() => (EndpointSettings)load.Invoke(null, null)));
-            GlobalStatics.Shttp = Constant.ApiBaseUrl;
+            _server = new StandInServer();
             ActivationManager.Instance.ResetActivationState();
         }
 
@@ -56,20 +48,11 @@ namespace QuaveTro.Tests.ServerCalls
 
         public List<ManagementServer.Received> Received(string route) { lock (Store) return Store.ReceivedAt(route); }
 
-        public static void Until(Func<bool> done, int seconds = 20)
-        {
-            for (var end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end;) Thread.Sleep(100);
-            Assert.True(done());
-        }
-
         public void Dispose()
         {
-            Server.Stop();
+            _server.Dispose();
             typeof(ActivationManager).GetMethod("StopApprovalPolling", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ActivationManager.Instance, null);
             ActivationManager.Instance.ResetActivationState();
-            Lazy.SetValue(null, _settings);
-            GlobalStatics.Shttp = _shttp;
-            File.Delete(EndpointConfig.ConfigFilePath);
         }
     }
 
@@ -147,12 +130,12 @@ namespace QuaveTro.Tests.ServerCalls
 
                 lock (bench.Store) bench.Store.Errors[route] = "服务繁忙";
                 DataReportService.Instance.ReportPowerLog();
-                ServerBench.Until(() => bench.Received(route).Count >= 2);
+                EngineDb.Until(() => bench.Received(route).Count >= 2);
                 Assert.Equal("NO,NO", Marks());
 
                 lock (bench.Store) bench.Store.Errors.Remove(route);
                 DataReportService.Instance.ReportPowerLog();
-                ServerBench.Until(() => Marks() == "YES,YES");
+                EngineDb.Until(() => Marks() == "YES,YES");
                 var bodies = bench.Received(route).Select(r => (JObject)r.Body).ToList();
                 Assert.Contains(bodies, b => (string)b["equipmentId"] == ServerBench.Equip && (string)b["orgId"] == ServerBench.Org && (int)b["onOffType"] == 0
                     && (long)b["dateTimestamp"] == 1767196800000 && (string)b["createTime"] == "2026-01-01 17:00:00");

@@ -30,21 +30,12 @@ namespace QuaveTro.Tests.ServerJobs
     public sealed class ServerJobsTests : IDisposable
     {
         private const string Mac = "AA:BB:CC:DD:EE:06", OrgCode = "600600600";
-        private static readonly FieldInfo LazySettings = typeof(EndpointConfig).GetField("LazySettings", BindingFlags.NonPublic | BindingFlags.Static);
-        private readonly object _savedSettings = LazySettings.GetValue(null);
-        private readonly string _savedShttp = GlobalStatics.Shttp;
-        private readonly string _endpointFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sys.endpoint.json");
-        private readonly Server _server = new Server();
+        private readonly StandInServer _server = new StandInServer();
         private Store Store => _server.Store;
 
         public ServerJobsTests()
         {
             EngineDb.Reset();
-            _server.Start(0);
-            File.WriteAllText(_endpointFile, Server.EndpointFileText(_server.BaseDomain));
-            var load = typeof(EndpointConfig).GetMethod("LoadSettings", BindingFlags.NonPublic | BindingFlags.Static);
-            LazySettings.SetValue(null, new Lazy<EndpointSettings>(() => (EndpointSettings)load.Invoke(null, null)));
-            GlobalStatics.Shttp = Constant.ApiBaseUrl; // read once per process, like the settings
             ActivationManager.Instance.ResetActivationState();
             ActivationManager.Instance.Current.Mac1 = Mac; // Linux has no adapter MAC to read
         }
@@ -52,10 +43,7 @@ namespace QuaveTro.Tests.ServerJobs
         public void Dispose()
         {
             ActivationManager.Instance.ResetActivationState();
-            _server.Stop();
-            LazySettings.SetValue(null, _savedSettings);
-            GlobalStatics.Shttp = _savedShttp;
-            File.Delete(_endpointFile);
+            _server.Dispose();
         }
 
         /// <summary>A device approved on the server and live here (the validity check finds it there).</summary>
@@ -68,12 +56,6 @@ namespace QuaveTro.Tests.ServerJobs
             current.OrgId = current.OrgIdArr = org.Id;
             current.IsLive = true;
             return device;
-        }
-
-        private static void Until(Func<bool> done, int seconds = 20)
-        {
-            for (var end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end;) Thread.Sleep(200);
-            Assert.True(done());
         }
 
         private List<Received> ReceivedAt(string route)
@@ -99,7 +81,7 @@ namespace QuaveTro.Tests.ServerJobs
 
             Device device;
             lock (Store) device = Store.Approve(Mac);
-            Until(() => Row() == "1 1 " + OrgCode); // the approval poll (every 3 s) sees it
+            EngineDb.Until(() => Row() == "1 1 " + OrgCode); // the approval poll (every 3 s) sees it
 
             JObject status = await NamedPipeClient.SendRequestAsync("GET_ACTIVATION_STATUS");
             Assert.True((bool)status["IsLive"]);
@@ -179,7 +161,7 @@ namespace QuaveTro.Tests.ServerJobs
 
             DataReportService.Instance.ReportAllPastData(() => GlobalStatics.equipmentId, () => GlobalStatics.orgId); // as the engine does once live
 
-            Until(() => EngineDb.Scalar("SELECT group_concat(mappedTitle) FROM SoftwareUsage WHERE isReported = 1") as string == "Word,Excel");
+            EngineDb.Until(() => EngineDb.Scalar("SELECT group_concat(mappedTitle) FROM SoftwareUsage WHERE isReported = 1") as string == "Word,Excel");
             var sent = ReceivedAt("api/v1/bizProgramActivityLog").SelectMany(r => r.Body).ToList();
             Assert.Equal(new[] { "Word 10", "Excel 2" }, sent.Select(i => i["softName"] + " " + i["usageDuration"]).Distinct()); // minutes
             Assert.All(sent, i => Assert.Equal((device.Id, device.OrgId, yesterday), ((string)i["equipmentId"], (string)i["orgId"], (string)i["runDate"])));
