@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using WelriVan.Infrastructure.Logging;
@@ -79,8 +80,8 @@ namespace WelriVan.Service
         {
             if (Interlocked.Exchange(ref _live, 1) == 1) return;
             _ = ProcessBlockService.TryBlockingProcessesAsync(GlobalStatics.orgId, true);
-            // "收到503或者开机启动后" the command plans are fetched.
-            GlobalQueue3.Enqueue(new MyQueueLink3 { data = "", webnumber = nameof(GetFromServer.GetEquipmentConfigurationInformationVORes) });
+            // "收到503或者开机启动后" the command plans are fetched, and the device's settings once with them.
+            foreach (string fetch in Fetches.Keys) GetFromServer.EnqueueIfNotExists(fetch);
             var reports = DataReportService.Instance;
             reports.ReportAllPastData(Equip, Org);
             reports.ReportPcMonitorData(Equip);
@@ -147,17 +148,26 @@ namespace WelriVan.Service
             ComputerWorks.DoCommand(command);
         }
 
+        /// <summary>
+        /// The server calls that GlobalQueue3 items name: the command plans (also on 503), then what the UI and the
+        /// engine read of the device's settings: the 505 passwords and modes, the 215 screensaver, the website lists,
+        /// the boot card, the school name and the 511 disk freeze.
+        /// </summary>
+        private static readonly Dictionary<string, Action> Fetches = new Dictionary<string, Action>
+        {
+            [nameof(GetFromServer.GetEquipmentConfigurationInformationVORes)] = () => GetFromServer.GetEquipmentConfigurationInformationVORes(),
+            [nameof(GetFromServer.GetIntelligentControl)] = () => GetFromServer.GetIntelligentControl(GlobalStatics.orgId),
+            [nameof(GetFromServer.GetScreenProSetting)] = () => GetFromServer.GetScreenProSetting(GlobalStatics.equipmentId),
+            [nameof(GetFromServer.GetWebsiteControl)] = () => GetFromServer.GetWebsiteControl(),
+            [nameof(GetFromServer.GetEquipmentCard)] = () => GetFromServer.GetEquipmentCard(GlobalStatics.equipmentId),
+            [nameof(GetFromServer.GetSchoolname)] = () => GetFromServer.GetSchoolname(GlobalStatics.orgId),
+            [nameof(GetFromServer.GetIceMsg)] = () => GetFromServer.GetIceMsg(GlobalStatics.equipmentId),
+        };
+
         private static void ToServer(MyQueueLink3 item)
         {
-            switch (item.webnumber)
-            {
-                case nameof(GetFromServer.GetEquipmentConfigurationInformationVORes):
-                    GetFromServer.GetEquipmentConfigurationInformationVORes();
-                    break;
-                default:
-                    AppLog.Warn($"代码中没有名为 {item.webnumber} 的服务器调用，丢弃 (data={item.data})", LogPrefix);
-                    break;
-            }
+            if (Fetches.TryGetValue(item.webnumber, out Action fetch)) fetch();
+            else AppLog.Warn($"代码中没有名为 {item.webnumber} 的服务器调用，丢弃 (data={item.data})", LogPrefix);
         }
 
         /// <summary>

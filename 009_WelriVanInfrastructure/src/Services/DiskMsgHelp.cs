@@ -357,7 +357,8 @@ namespace WelriVan.Infrastructure.Services
                     {
                         if (reader.Read())
                         {
-                            sql = reader.GetString(0);
+                            // A lone ";" is the empty list (004 SQLUIJobs.GetIceDiskName reads it so too).
+                            sql = reader.GetString(0) == ";" ? "" : reader.GetString(0);
                         }
                     }
                     conn.Close();

@@ -37,7 +37,7 @@ namespace QuaveTro.Shell.Services
 
     /// <summary>
     /// The UI side of the engine's commands: DownCommands rows handed to the UI (serverorui 'UI': the engine's codes 204–223,
-    /// its intelligent-control messages 505, and CheckCron's due plans, code = commandType and msg = plan id) and the
+    /// its intelligent-control messages 505, the disk freeze 511, and CheckCron's due plans, code = commandType and msg = plan id) and the
     /// startup plans of StartupSingleFetchEquipPlanService, each turned into the window it opens.
     /// </summary>
     public static class UiCommands
@@ -100,6 +100,7 @@ namespace QuaveTro.Shell.Services
                 switch (row.Code)
                 {
                     case "505": Apply505(msg); break;
+                    case "511": Apply511(msg); break;
                     // File commands, "ids-seconds" as the engine checks them: 211 video, 212 audio, 213/223 pictures
                     // (课间文化), 219 current-affairs video; 204's window is not told by the engine, so its file's kind decides.
                     case "204": case "211": case "212": case "213": case "219": case "223":
@@ -186,6 +187,29 @@ namespace QuaveTro.Shell.Services
             if (name == "lockScreenPassword" || name == "managerExitPassword") SQLUIJobs.UpdateSystemPassword(name, value);
             else if (name == "icePwd") SQLUIJobs.UpdateSystemPassword("icePassword", value);
             else if (name == "lockScreenNetworkEffect") LockConfigManager.SetNetworkLayoutEnabled(value == "1");
+        }
+
+        /// <summary>
+        /// The disk-freeze setting (GetFromServer.GetIceMsg): "drives;flag", flag -1 (the server's list differs from the local
+        /// one), -2 (the server freezes no drive) or -3 (there was no local list, so the driver is installed first). Listed
+        /// drives are frozen and recorded; with none, the stop flag tells the driver to remove itself and the list is
+        /// cleared. The restart lets the driver take effect; a failed install leaves the list as it was, for the next fetch.
+        /// </summary>
+        private static void Apply511(string msg)
+        {
+            string[] parts = msg.Split(';'), disks = parts.Take(parts.Length - 1).ToArray();
+            if (disks.Length == 0)
+            {
+                DiskMsgHelp.WriteFlagStop("1");
+                SQLUIJobs.InsertIceDiskName(";");
+            }
+            else
+            {
+                DiskMsgHelp.WriteRegistry(disks);
+                if (parts[parts.Length - 1] == "-3" && !DiskMsgHelp.InstallDriver()) return;
+                SQLUIJobs.InsertIceDiskName(string.Join(";", disks) + ";");
+            }
+            DiskMsgHelp.CloseWindow();
         }
 
         private static void Files(UiCommand command, string ids, string seconds)

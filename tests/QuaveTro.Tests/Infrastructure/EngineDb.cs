@@ -17,6 +17,8 @@ namespace QuaveTro.Tests.Infrastructure
         /// <summary>ComputerWorks' download folder (relative here, like every C:\ path on Linux).</summary>
         public const string FileDir = @"C:\MG\MG文件下载";
 
+        static EngineDb() => _ = StandInCommands.Dir; // no test reaches the machine's shutdown
+
         /// <summary>Waits (bounded) until the engine, a screen or the server has done what the test expects.</summary>
         public static void Until(Func<bool> done, int seconds = 20)
         {

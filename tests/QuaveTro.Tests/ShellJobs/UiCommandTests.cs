@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Microsoft.Win32;
 using QuaveTro.Infrastructure.Services;
 using QuaveTro.Shell.Services;
 using QuaveTro.Shell.Views;
@@ -129,6 +130,30 @@ namespace QuaveTro.Tests.ShellJobs
             Assert.Equal((UiWindow.Pictures, 2, 60, 3), (files.Window, files.Files.Length, files.Seconds, files.Count));
             Assert.Equal(UiWindow.None, Due("3", "L1").Window); // a logo plan: no window is told for it
             Assert.Equal(UiWindow.None, Due("6", "C1").Window);  // no plan of that type with that id
+        }
+
+        /// <summary>
+        /// The disk freeze (511): the listed drives go to the driver's registry values and the local list; no drive sets the
+        /// driver's stop flag and clears the list; each asks for the restart (the stand-in shutdown).
+        /// </summary>
+        [Fact]
+        public void DiskFreeze_WritesTheDrivesOrTheStopFlag_ThenRestarts()
+        {
+            const string driver = @"SYSTEM\ControlSet001\Services\FreezingPointReductionDrive";
+            Registry.LocalMachine.DeleteSubKeyTree(driver, false);
+            System.IO.File.Delete(StandInCommands.ShutdownLog);
+            string Value(string name) { using (var key = Registry.LocalMachine.OpenSubKey(driver)) return (string)key.GetValue(name); }
+            string List() => (string)EngineDb.Scalar("SELECT IceDiskList FROM IceMsg");
+
+            Row("511", "C;D;-1");
+            Assert.Equal(UiWindow.None, UiCommands.PollOnce().Window);
+            Assert.Equal(("C;D;", "C:1;D:0;", null), (List(), Value("PanWBList"), Value("StopIce")));
+            Assert.Contains(@"D:\Program Files (x86);", Value("AllSeeDir"));
+
+            Row("511", "-2");
+            UiCommands.PollOnce();
+            Assert.Equal((";", "1"), (List(), Value("StopIce")));
+            EngineDb.Until(() => System.IO.File.Exists(StandInCommands.ShutdownLog) && System.IO.File.ReadAllLines(StandInCommands.ShutdownLog).Length == 2, 5);
         }
 
         [Fact]

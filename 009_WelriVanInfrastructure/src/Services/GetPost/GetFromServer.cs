@@ -821,10 +821,12 @@ namespace WelriVan.Infrastructure.Services.GetPost
         }
         
         /// <summary>
-        /// Adds to GlobalQueue3 only if no queued item already has the same webnumber.
+        /// Adds to GlobalQueue3 only if no queued item already has the same webnumber (under the queue's lock, which its
+        /// consumer takes too).
         /// </summary>
-        private static void EnqueueIfNotExists(string webnumber, string data=""  )
+        public static void EnqueueIfNotExists(string webnumber, string data=""  )
         {
+            lock (GlobalQueue3.queue)
             if (!GlobalQueue3.queue.Any(q => q.webnumber == webnumber))
             {
                 GlobalQueue3.queue.Enqueue(new MyQueueLink3(){data = data, webnumber = webnumber});
