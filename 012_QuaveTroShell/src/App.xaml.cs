@@ -25,16 +25,19 @@ namespace QuaveTro.Shell
         /// <summary>The shell resolves only MainWindow and Prism's own services, which need no registration.</summary>
         protected override void RegisterTypes(IContainerRegistry containerRegistry) { }
 
-        /// <summary>JiHuo2Module comes first: on a device that is not live its activation page is the region's first view, the one shown.</summary>
+        /// <summary>
+        /// JiHuo2Module comes first: on a device that is not live its activation page is the region's first view, the one shown.
+        /// DiskCleanerModule comes next, so that on a live device its guide is the first page, as that module says.
+        /// </summary>
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
             moduleCatalog.AddModule<QuaveTro.JiHuo2.JiHuo2Module>();
+            moduleCatalog.AddModule<QuaveTro.DiskCleaner.DiskCleanerModule>();
             moduleCatalog.AddModule<QuaveTro.CPanSouShen.CPanSouShenModule>();
             moduleCatalog.AddModule<QuaveTro.PopupBlocker.PopupBlockerModule>();
             moduleCatalog.AddModule<QuaveTro.DeviceParameter.DeviceParameterModule>();
             moduleCatalog.AddModule<QuaveTro.BingDuChaSha.BingDuChaShaModule>();
             moduleCatalog.AddModule<QuaveTro.DeepFreeze.DeepFreezeModule>();
-            moduleCatalog.AddModule<QuaveTro.DiskCleaner.DiskCleanerModule>();
         }
 
         /// <summary>MainWindow shows or hides itself (UpdateActivationUIState) as the device is live or not.</summary>

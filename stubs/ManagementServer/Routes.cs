@@ -86,6 +86,8 @@ namespace ManagementServer
             R("POST", "api/v1/teacher-schedule/pc/list", Schedule),
             R("POST", "api/v1/homework/pc/today/{}", (s, r) => Ok(s.Homework.TryGetValue(r.Key, out var days)
                 && days.TryGetValue(DateTime.Today.ToString("yyyy-MM-dd"), out var list) ? list : new JArray())),
+            // LiveAppointmentWin: this device's booked live lessons [{title, startTime, endTime, liveUrl}].
+            R("GET", "api/v1/live-appointment/pc/list/{}", (s, r) => List(s.LiveAppointments, r.Key)),
         };
 
         public static Reply Dispatch(Store s, Request r)

@@ -102,8 +102,9 @@ namespace ManagementServer
                         int colon = head[i].IndexOf(':');
                         if (colon > 0) req.Headers[head[i].Substring(0, colon).Trim()] = head[i].Substring(colon + 1).Trim();
                     }
-                    // Repeated slashes (…/prod-api//api/…) count as one; the /prod-api prefix is left out of the routes.
-                    var path = string.Join("/", parts[1].Split('?')[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
+                    // The /prod-api prefix is left out of the routes. A repeated slash (…/prod-api//api/…) is an empty segment, which
+                    // no route has: it is refused, as a strict server does.
+                    var path = parts[1].Split('?')[0].TrimStart('/');
                     req.Path = path.StartsWith("prod-api/", StringComparison.OrdinalIgnoreCase) ? path.Substring(9) : path;
                     if (string.Equals(req.Header("Expect"), "100-continue", StringComparison.OrdinalIgnoreCase)) Write(ssl, "HTTP/1.1 100 Continue\r\n\r\n");
                     req.Body = ReadBody(ssl, req);

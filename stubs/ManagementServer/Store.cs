@@ -20,7 +20,7 @@ namespace ManagementServer
     ///                "orgId": "…", "orgIdArr": "…", "equipmentName": "301", "status": 3 } },   // 3 pending, 1 (or 0) approved
     ///   "plans":   { "&lt;equipmentId&gt;": [ {"id":"1","planStatus":"1","commandType":"1","enforce":"0","loopType":"0","loopCron":"",
     ///                "taskTime":"2026-01-01 08:00:00","orgId":"…","msgContent":"","msgPlayModel":"","msgPlayTimes":"","fileIds":"","createUserId":1} ] },
-    ///   "screensavers", "cards", "iceDisks", "softwareTasks": { "&lt;equipmentId&gt;": … },
+    ///   "screensavers", "cards", "iceDisks", "softwareTasks", "liveAppointments": { "&lt;equipmentId&gt;": … },
     ///   "websites", "sysConfigs", "thresholds", "blockedPrograms": { "&lt;orgId&gt;": … },
     ///   "schedules", "homework": { "&lt;teacherUserId&gt;": { "2026-03-02": [ … ] } },
     ///   "files":   { "&lt;fileId&gt;": { "name": "a.mp4", "path": "/data/a.mp4" } },          // or "data": "&lt;base64&gt;"
@@ -44,6 +44,7 @@ namespace ManagementServer
         public Dictionary<string, JToken> Cards = new Dictionary<string, JToken>();
         public Dictionary<string, JToken> IceDisks = new Dictionary<string, JToken>();
         public Dictionary<string, JToken> SoftwareTasks = new Dictionary<string, JToken>();
+        public Dictionary<string, JToken> LiveAppointments = new Dictionary<string, JToken>();
         // Keyed by org id.
         public Dictionary<string, JToken> Websites = new Dictionary<string, JToken>();
         public Dictionary<string, JToken> SysConfigs = new Dictionary<string, JToken>();

@@ -23,7 +23,7 @@ namespace QuaveTro.Shell.Services
         public UiWindow Window;
         /// <summary>Full paths of its files in the download folder.</summary>
         public string[] Files = new string[0];
-        /// <summary>How long it plays, in seconds (0: not given); Count: the plays (video, audio) or rounds (pictures) that fill it.</summary>
+        /// <summary>How long it plays, in seconds (0: not given; an untimed video gets the longest that its window's timer takes); Count: the plays (video, audio) or rounds (pictures) that fill it.</summary>
         public int Seconds, Count = 1;
         public string Url;
         /// <summary>The notice published with it (a text notice, the countdown, or the bell that shows while audio plays).</summary>
@@ -228,13 +228,15 @@ namespace QuaveTro.Shell.Services
         }
 
         /// <summary>
-        /// The counts that fill the play time: a timed video loops until its time is up; pictures turn 10 s each, for as
-        /// many rounds as fit (one at least). Audio shows the bell with the file's name while it plays.
+        /// The counts that fill the play time: a timed video loops until its time is up, an untimed one plays once within the
+        /// longest time that its window's DispatcherTimer takes (Int32.MaxValue ms); pictures turn 10 s each, for as many
+        /// rounds as fit (one at least). Audio shows the bell with the file's name while it plays.
         /// </summary>
         private static void Fill(UiCommand c)
         {
             if (c.Window != UiWindow.Notice && c.Window != UiWindow.NewsPage && c.Files.Length == 0) c.Window = UiWindow.None;
             if (c.Window == UiWindow.Video && c.Seconds > 0) c.Count = int.MaxValue;
+            else if (c.Window == UiWindow.Video) c.Seconds = int.MaxValue / 1000;
             if (c.Window == UiWindow.Pictures) c.Count = Math.Max(1, (c.Seconds + 10 * c.Files.Length - 1) / (10 * c.Files.Length));
             if (c.Window == UiWindow.Audio) c.Notice = new NoticeTypes { Type = 4, isShow = true, Context = Path.GetFileName(c.Files[0]), Name = "正在打铃" };
         }

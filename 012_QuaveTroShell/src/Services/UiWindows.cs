@@ -58,7 +58,7 @@ namespace QuaveTro.Shell.Services
                 if (c.Notice != null) _ea.GetEvent<IsNotice>().Publish(c.Notice);
                 switch (c.Window)
                 {
-                    case UiWindow.Video: new vedioCarousel(Path.GetFileName(c.Files[0]), c.Count, c.Seconds > 0 ? c.Seconds : 9999999); break;
+                    case UiWindow.Video: new vedioCarousel(Path.GetFileName(c.Files[0]), c.Count, c.Seconds); break;
                     case UiWindow.Pictures: new picCarousel().StartSlideshow(c.Files, c.Count); break;
                     case UiWindow.NewsPage: CurrentAffairsManager.Instance.Show(new NewsAffairsWin(c.Url, IsLive.equipmentId, c.Seconds > 0 ? c.Seconds.ToString() : "")); break;
                     case UiWindow.NewsVideo: CurrentAffairsManager.Instance.Show(new VideoAffairsWin(c.Files[0], IsLive.equipmentId, c.Seconds > 0 ? c.Seconds.ToString() : "")); break;

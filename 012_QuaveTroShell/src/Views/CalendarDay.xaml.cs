@@ -91,7 +91,7 @@ namespace QuaveTro.Shell.Views
                 };
 
                 string jsonParam = JsonConvert.SerializeObject(param);
-                string url = Constant.ApiBaseUrl + "/api/v1/teacher-schedule/pc/list";
+                string url = Constant.ApiBaseUrl + "api/v1/teacher-schedule/pc/list";
 
                 // The request is cancelled after 5 seconds; the cancellation lands in the catch
                 // below as a network-error placeholder.

@@ -64,7 +64,7 @@ namespace QuaveTro.Shell.Views
                     return;
                 }
 
-                string url = Constant.ApiBaseUrl + "/api/v1/homework/pc/today"+"/"+tearcherUserId;
+                string url = Constant.ApiBaseUrl + "api/v1/homework/pc/today"+"/"+tearcherUserId;
 
                 // 创建一个 CancellationTokenSource，设置5秒后自动取消
                 var tokenSource = new System.Threading.CancellationTokenSource();

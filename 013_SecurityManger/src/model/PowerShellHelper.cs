@@ -152,8 +152,8 @@ namespace SecurityManger.model
                             dynamic updates = JsonConvert.DeserializeObject(output); // 使用 Newtonsoft.Json 解析返回的 JSON
 
                             // ConvertTo-Json emits a single object rather than an array when there
-                            // is one update, so this loop then walks that object's properties
-                            // instead of updates.
+                            // is one update: that object is the list's only item.
+                            if (updates is Newtonsoft.Json.Linq.JObject single) updates = new Newtonsoft.Json.Linq.JArray(single);
                             foreach (var update in updates)
                             {
                                 // The dynamic conversions to string throw on a non-string value,

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -8,6 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
+using QuaveTro.Tests.Infrastructure;
 using SecurityManger.Controls;
 using SecurityManger.fileSwitch;
 using SecurityManger.Helper;
@@ -103,28 +103,18 @@ namespace QuaveTro.Tests.SecurityManger
             }
         }
 
+        /// <summary>The vulnerability page's listing from Get-WindowsUpdate's JSON (a stand-in powershell.exe prints it): a list, and one update, which ConvertTo-Json gives as an object.</summary>
         [Fact]
         public void UpdateList_ParsedFromGetWindowsUpdateJson()
         {
-            // Mono looks for powershell.exe in the working folder first: there a script prints the list.
-            string dir = Path.Combine(Path.GetTempPath(), "sm-ps-" + Guid.NewGuid().ToString("N")), cwd = Environment.CurrentDirectory;
-            string script = Path.Combine(dir, "powershell.exe");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(script, "#!/bin/sh\ncat <<'EOF'\n[{\"Status\":\"-D-----\",\"KB\":\"KB5005565\",\"Size\":\"12MB\",\"Title\":\"2021-09 Update\"},\n" +
-                                      " {\"Status\":\"-------\",\"KB\":\"KB890830\",\"Size\":\"40MB\",\"Title\":\"Removal Tool\"}]\nEOF\n");
-            Process.Start("chmod", "+x " + script).WaitForExit();
-            try
-            {
-                Environment.CurrentDirectory = dir;
-                var updates = new PowerShellHelper().GetKbUpdates();
-                Assert.Equal(new[] { "KB5005565", "KB890830" }, updates.Select(u => u.KB));
-                Assert.Equal(new[] { "-D-----", "12MB", "2021-09 Update" }, new[] { updates[0].Status, updates[0].Size, updates[0].Title });
-            }
-            finally
-            {
-                Environment.CurrentDirectory = cwd;
-                Directory.Delete(dir, true);
-            }
+            StandInCommands.Write("powershell.exe", "cat <<'EOF'\n[{\"Status\":\"-D-----\",\"KB\":\"KB5005565\",\"Size\":\"12MB\",\"Title\":\"2021-09 Update\"},\n" +
+                                                    " {\"Status\":\"-------\",\"KB\":\"KB890830\",\"Size\":\"40MB\",\"Title\":\"Removal Tool\"}]\nEOF");
+            var updates = new PowerShellHelper().GetKbUpdates();
+            Assert.Equal(new[] { "KB5005565", "KB890830" }, updates.Select(u => u.KB));
+            Assert.Equal(new[] { "-D-----", "12MB", "2021-09 Update" }, new[] { updates[0].Status, updates[0].Size, updates[0].Title });
+
+            StandInCommands.Write("powershell.exe", "echo '{\"Status\":\"-------\",\"KB\":\"KB890830\",\"Size\":\"40MB\",\"Title\":\"Removal Tool\"}'");
+            Assert.Equal(("KB890830", "Removal Tool"), new PowerShellHelper().GetKbUpdates().Select(u => (u.KB, u.Title)).Single());
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services;
+using QuaveTro.Shell.Views;
 using QuaveTro.Tests.Infrastructure;
 using QuaveTro.Tests.ServerCalls;
 using WelriVan.Infrastructure.Commons;
@@ -41,21 +42,37 @@ namespace QuaveTro.Tests.ShellJobs
                 // CalendarDay.FetchScheduleFromApiAsync: the displayed month.
                 string param = JsonConvert.SerializeObject(new { teacherUserId = teacher, startDate = "2026-03-01", endDate = "2026-03-31" });
                 var schedule = JsonConvert.DeserializeObject<ScheduleApiResponse>(
-                    await HttpRequest.SendPostAsync(Constant.ApiBaseUrl + "/api/v1/teacher-schedule/pc/list", param, Token()));
+                    await HttpRequest.SendPostAsync(Constant.ApiBaseUrl + "api/v1/teacher-schedule/pc/list", param, Token()));
                 Assert.Equal(("00000", "2026-03-02"), (schedule.Code, schedule.Data.Keys.Single()));
                 ScheduleItem item = schedule.Data["2026-03-02"].Single();
                 Assert.Equal(("08:00", "08:45", "数学", "王老师", "第一课"), (item.StartTime, item.EndTime, item.Subject, item.TeacherName, item.Remark));
 
                 // Homework.FetchHomeworkListFromApiAsync: today's.
                 var homework = JsonConvert.DeserializeObject<HomeworkApiResponse>(
-                    await HttpRequest.SendPostAsync(Constant.ApiBaseUrl + "/api/v1/homework/pc/today" + "/" + teacher, "{}", Token()));
+                    await HttpRequest.SendPostAsync(Constant.ApiBaseUrl + "api/v1/homework/pc/today" + "/" + teacher, "{}", Token()));
                 HomeworkItem work = homework.Data.Single();
                 Assert.Equal(("00000", "口算", "数学", "王老师", "<p>第 12 页</p>"), (homework.Code, work.Title, work.Subject, work.TeacherName, work.Remark));
 
                 // A refusal carries its own code, which the windows show with their failure placeholder.
                 var refused = JsonConvert.DeserializeObject<ScheduleApiResponse>(
-                    await HttpRequest.SendPostAsync(Constant.ApiBaseUrl + "/api/v1/teacher-schedule/pc/list", "{}", Token()));
+                    await HttpRequest.SendPostAsync(Constant.ApiBaseUrl + "api/v1/teacher-schedule/pc/list", "{}", Token()));
                 Assert.Equal("B0001", refused.Code);
+            }
+        }
+
+        /// <summary>LiveAppointmentWin (the tray): this device's booked live lessons, each with the address that LiveVideo opens.</summary>
+        [Fact]
+        public async Task LiveAppointments_OfThisDevice_ParseFromTheServer()
+        {
+            using (var bench = new ServerBench())
+            {
+                lock (bench.Store)
+                    bench.Store.LiveAppointments[ServerBench.Equip] = JArray.Parse("[{title:'公开课',startTime:'2026-03-02 09:00',endTime:'2026-03-02 09:45',liveUrl:'https://live.example/1'}]");
+
+                var response = JsonConvert.DeserializeObject<AppointmentApiResponse>(await HttpRequest.SendGetAsync(
+                    Constant.ApiBaseUrl + "api/v1/live-appointment/pc/list", ServerBench.Equip, new CancellationTokenSource(5000).Token));
+                AppointmentModel item = response.data.Single();
+                Assert.Equal(("00000", "公开课", "2026-03-02 09:00", "https://live.example/1"), (response.code, item.title, item.startTime, item.liveUrl));
             }
         }
     }

@@ -90,6 +90,10 @@ namespace QuaveTro.Tests.ShellJobs
             Assert.Equal(new[] { File("a.jpg"), File("b.png") }, pictures.Files);
             Assert.Equal((UiWindow.Pictures, 1), (Poll("223", Pic1 + "-x").Window, 1));
             Assert.Equal((UiWindow.NewsVideo, File("课件.mp4"), 600), ((Func<UiCommand, (UiWindow, string, int)>)(c => (c.Window, c.Files[0], c.Seconds)))(Poll("219", Video + "-600")));
+            // An untimed video plays once, in a window whose DispatcherTimer takes at most Int32.MaxValue ms.
+            var untimed = Poll("211", Video);
+            Assert.Equal((UiWindow.Video, 1), (untimed.Window, untimed.Count));
+            Assert.InRange(TimeSpan.FromSeconds(untimed.Seconds).TotalMilliseconds, 1, int.MaxValue);
             // 204 names no window: its file's kind decides.
             Assert.Equal(UiWindow.Audio, Poll("204", Bell + "-20").Window);
             Assert.Equal(UiWindow.Video, Poll("204", Video + "-20").Window);
