@@ -116,6 +116,8 @@ namespace QuaveTro.Tests.PopupBlocker
             Assert.False(Blocks(Window(8, "信任")));
             engine.ReloadPolicies();
             Assert.True(Blocks(Window(8, "信任")));
+            // The three intercepts are logged in the background: they land before the next test resets the database.
+            WaitFor(() => new PopupBlockerReportManager().ReportUnreportedStats().Sum(s => s.InterceptCount) == 3);
         }
     }
 }
