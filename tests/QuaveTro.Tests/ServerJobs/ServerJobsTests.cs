@@ -123,27 +123,48 @@ namespace QuaveTro.Tests.ServerJobs
                 id = Store.AddFile("课件 1.mp4", data);
                 Store.Files[id].BreakAfter = 50000;
             }
-            var download = typeof(EngineHost).GetMethod("Download", BindingFlags.NonPublic | BindingFlags.Static);
-            void RunQueuedDownload()
+            void RunSqlAndDownload()
             {
                 EngineDb.RunSqlQueue();
-                download.Invoke(null, new object[] { GlobalQueue4.Dequeue() }); // the engine's GlobalQueue4 consumer
+                RunQueuedDownload();
+                EngineDb.RunSqlQueue();
             }
             string file = Path.Combine(EngineHost.DownloadDir, "课件 1.mp4");
             string Row() => EngineDb.Scalar("SELECT filename || ' ' || isexist || ' ' || isDownFinsh FROM Filedownload WHERE downid = @p0", id) as string;
 
             Assert.False(SqlJobs.Getdownfileisexist(id)); // no row yet: queued from 0
-            RunQueuedDownload();
+            RunSqlAndDownload();
             long part = new FileInfo(file).Length;
             Assert.InRange(part, 1, data.Length - 1);
             Assert.Equal("课件 1.mp4 NO NO", Row());
 
             Assert.False(SqlJobs.Getdownfileisexist(id)); // unfinished file on disk: queued from its size
-            RunQueuedDownload();
+            RunSqlAndDownload();
 
             Assert.Equal(data, File.ReadAllBytes(file));
             Assert.Equal("课件 1.mp4 YES YES", Row());
             Assert.Equal(new[] { "bytes=0-", $"bytes={part}-" }, ReceivedAt("api/v1/bizFile/down/{}").Select(r => r.Range));
+        }
+
+        /// <summary>The engine's GlobalQueue4 consumer, for the next queued download.</summary>
+        private static void RunQueuedDownload() => typeof(EngineHost).GetMethod("Download", BindingFlags.NonPublic | BindingFlags.Static)
+            .Invoke(null, new object[] { GlobalQueue4.Dequeue() });
+
+        [Theory]
+        [InlineData(false)] // no row: its insert is queued
+        [InlineData(true)]  // marked done but the file is gone: its reset is queued
+        public void Download_FinishingBeforeTheQueuedRowWrite_StillLeavesTheFileReady(bool hadRow)
+        {
+            string id;
+            lock (Store) id = Store.AddFile("small.txt", new byte[3000]);
+            if (hadRow) EngineDb.Exec("INSERT INTO Filedownload (downid, filename, isexist, isDownFinsh) VALUES (@p0, 'small.txt', 'YES', 'YES')", id);
+
+            Assert.False(SqlJobs.Getdownfileisexist(id));
+            RunQueuedDownload(); // before GlobalQueue2's consumer gets to the row's queued write
+            EngineDb.RunSqlQueue();
+
+            Assert.Equal("small.txt YES YES", EngineDb.Scalar("SELECT filename || ' ' || isexist || ' ' || isDownFinsh FROM Filedownload WHERE downid = @p0", id));
+            Assert.True(SqlJobs.Getdownfileisexist(id));
         }
 
         [Theory]

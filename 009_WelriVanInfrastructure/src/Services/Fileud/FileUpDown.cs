@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Net.Http;
 using System.Text;
 using WelriVan.Infrastructure.Models;
+using WelriVan.Infrastructure.Services.Queen;
 
 namespace WelriVan.Infrastructure.Services.Fileud
 {
@@ -67,7 +68,8 @@ namespace WelriVan.Infrastructure.Services.Fileud
 					FileName = fileName;
 
 					string sqldown = $"update Filedownload set filename='{fileName.Replace("'", "''")}'  where downid={file_downId};";
-					SqlJobs.Setsqldata(sqldown);
+					// Queued behind the row's insert or reset that Getdownfileisexist queued before this download.
+					GlobalQueue2.Enqueue(new MyQueueLink2 { sql = sqldown, sqljobnumber = "Setsqldata" });
 
 					string filePath = Path.Combine(directory, fileName);
 				   if (fileStart != 0)
@@ -95,7 +97,7 @@ namespace WelriVan.Infrastructure.Services.Fileud
    
 				}
 				string sql = $"update Filedownload set isDownFinsh='YES',isexist='YES'  where downid={file_downId};";
-				SqlJobs.Setsqldata(sql);
+				GlobalQueue2.Enqueue(new MyQueueLink2 { sql = sql, sqljobnumber = "Setsqldata" });
 				getFileRes = 0;
 			    fileNameSave = fileName;
 				return true;
