@@ -5,13 +5,13 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Prism.Ioc;
-using Prism.Regions;
 using Prism.Services.Dialogs;
 using QuaveTro.DeepFreeze.Models;
 using QuaveTro.DeepFreeze.Services;
 using QuaveTro.DeepFreeze.ViewModels;
 using QuaveTro.Infrastructure.Services;
 using QuaveTro.Tests.Infrastructure;
+using QuaveTro.Tests.Modules;
 using WelriVan.Infrastructure.Commons;
 using Xunit;
 
@@ -27,11 +27,9 @@ namespace QuaveTro.Tests.DeepFreeze
         /// <summary>The freeze reports received so far, waiting up to 10 s for <paramref name="count"/> (they are posted from the thread pool).</summary>
         public List<ManagementServer.Received> Reports(int count)
         {
-            for (var end = DateTime.Now.AddSeconds(10); DateTime.Now < end && Received().Count < count;) Thread.Sleep(100);
-            return Received();
+            EngineDb.Until(() => _server.Received(Route).Count >= count, 10);
+            return _server.Received(Route);
         }
-
-        private List<ManagementServer.Received> Received() { lock (Server.Store) return Server.Store.ReceivedAt(Route); }
 
         public void Dispose() => _server.Dispose();
     }
@@ -63,15 +61,6 @@ namespace QuaveTro.Tests.DeepFreeze
             public bool RemoveSaveData(string d) => throw new NotSupportedException();
             public void UninstallDriverAndReboot() => throw new NotSupportedException();
             public bool CheckAndFixDataDirectory(string p) => throw new NotSupportedException();
-        }
-
-        private sealed class FakeRegionManager : IRegionManager
-        {
-            public List<string> Navigated = new List<string>();
-            public IRegionCollection Regions => null;
-            public void RegisterViewWithRegion(string regionName, Type viewType) { }
-            public void RequestNavigate(string regionName, string source) => Navigated.Add(regionName + "/" + source);
-            public void RequestNavigate(string regionName, string source, NavigationParameters p) => RequestNavigate(regionName, source);
         }
 
         /// <summary>Opens the registered password dialog's view model, types, confirms; a dialog still open is then cancelled.</summary>
@@ -116,7 +105,7 @@ namespace QuaveTro.Tests.DeepFreeze
 
             new DeepFreezeMainViewModel(dialogs, regions, service).StartCommand.Execute();
 
-            Assert.Equal(opens ? new[] { "ContentRegion/DiskManagerView" } : new string[0], regions.Navigated);
+            Assert.Equal(opens ? new[] { "DiskManagerView" } : new string[0], regions.Navigated);
             bool passed = typed == (stored == "" ? "888888" : stored);
             Assert.Equal(passed ? new[] { "ENSURE" } : new string[0], service.Calls);
             // A wrong entry stays in the dialog with the message and an emptied box.

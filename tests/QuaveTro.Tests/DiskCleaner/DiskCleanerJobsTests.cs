@@ -6,12 +6,12 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using Prism.Regions;
 using Prism.Services.Dialogs;
 using QuaveTro.DiskCleaner.Models;
 using QuaveTro.DiskCleaner.Services;
 using QuaveTro.DiskCleaner.ViewModels;
 using QuaveTro.DiskCleaner.ViewModels.Dialogs;
+using QuaveTro.Tests.Modules;
 using Xunit;
 
 namespace QuaveTro.Tests.DiskCleaner
@@ -25,15 +25,6 @@ namespace QuaveTro.Tests.DiskCleaner
             private readonly (string, string)[] _folders;
             public FolderLargeFileService(params (string, string)[] folders) => _folders = folders;
             protected override IEnumerable<(string Title, string Path)> UserFolders() => _folders;
-        }
-
-        private sealed class FakeRegionManager : IRegionManager
-        {
-            public List<string> Navigated { get; } = new List<string>();
-            public IRegionCollection Regions => null;
-            public void RegisterViewWithRegion(string regionName, Type viewType) { }
-            public void RequestNavigate(string regionName, string source) => Navigated.Add(source);
-            public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters) => Navigated.Add(source);
         }
 
         /// <summary>Opens the real dialog view model, lets the test act as the user, then closes it with its button.</summary>

@@ -11,7 +11,6 @@ namespace QuaveTro.Tests.Infrastructure
     {
         [Theory]
         [InlineData("GET_ACTIVATION_STATUS", null, "0", null)]
-        [InlineData("UPDATE_DEVICE_NAME", "{\"equipmentName\":\" \"}", "FAILED", "设备名称不能为空！")]
         [InlineData("NO_SUCH_COMMAND", null, "FAILED", "未知命令: NO_SUCH_COMMAND")]
         public async Task Engine_AnswersAPipeRequest(string command, string payload, string status, string message)
         {

@@ -1,23 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using ManagementServer;
 using WelriVan.Infrastructure.Commons;
 using WelriVan.Infrastructure.Models;
+using WelriVan.Infrastructure.Services.Activation;
 
 namespace QuaveTro.Tests.Infrastructure
 {
     /// <summary>
     /// The management server stand-in on 127.0.0.1 (a free port), with sys.endpoint.json pointing at it.
-    /// EndpointConfig and GlobalStatics.Shttp read the settings once per process, so both are set again here
-    /// and put back on Dispose.
+    /// GlobalStatics.Shttp is read once per process, so it is set again here and put back on Dispose.
     /// </summary>
     public sealed class StandInServer : IDisposable
     {
-        private static readonly FieldInfo LazySettings = typeof(EndpointConfig).GetField("LazySettings", BindingFlags.NonPublic | BindingFlags.Static);
-        private static readonly MethodInfo LoadSettings = typeof(EndpointConfig).GetMethod("LoadSettings", BindingFlags.NonPublic | BindingFlags.Static);
-        private readonly object _savedSettings = LazySettings.GetValue(null);
         private readonly string _savedShttp = GlobalStatics.Shttp;
+        private readonly EndpointFile _endpoint;
 
         public Server Server { get; } = new Server();
         public Store Store => Server.Store;
@@ -25,16 +24,45 @@ namespace QuaveTro.Tests.Infrastructure
         public StandInServer()
         {
             Server.Start(0);
-            File.WriteAllText(EndpointConfig.ConfigFilePath, Server.EndpointFileText(Server.BaseDomain));
-            LazySettings.SetValue(null, new Lazy<EndpointSettings>(() => (EndpointSettings)LoadSettings.Invoke(null, null)));
+            _endpoint = new EndpointFile(Server.EndpointFileText(Server.BaseDomain));
             GlobalStatics.Shttp = Constant.ApiBaseUrl;
+        }
+
+        /// <summary>The requests received so far at <paramref name="route"/>.</summary>
+        public List<Received> Received(string route)
+        {
+            lock (Store) return Store.ReceivedAt(route);
         }
 
         public void Dispose()
         {
             Server.Stop();
-            LazySettings.SetValue(null, _savedSettings);
+            // An approval poll left running would go on asking (later tests') servers.
+            typeof(ActivationManager).GetMethod("StopApprovalPolling", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ActivationManager.Instance, null);
+            _endpoint.Dispose();
             GlobalStatics.Shttp = _savedShttp;
+        }
+    }
+
+    /// <summary>
+    /// sys.endpoint.json with the given text. EndpointConfig reads the settings once per process, so it is given
+    /// a fresh Lazy for this file; Dispose puts the old settings back and deletes the file.
+    /// </summary>
+    public sealed class EndpointFile : IDisposable
+    {
+        private static readonly FieldInfo LazySettings = typeof(EndpointConfig).GetField("LazySettings", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly MethodInfo LoadSettings = typeof(EndpointConfig).GetMethod("LoadSettings", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly object _savedSettings = LazySettings.GetValue(null);
+
+        public EndpointFile(string text)
+        {
+            File.WriteAllText(EndpointConfig.ConfigFilePath, text);
+            LazySettings.SetValue(null, new Lazy<EndpointSettings>(() => (EndpointSettings)LoadSettings.Invoke(null, null)));
+        }
+
+        public void Dispose()
+        {
+            LazySettings.SetValue(null, _savedSettings);
             File.Delete(EndpointConfig.ConfigFilePath);
         }
     }

@@ -1,9 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Text;
-using Newtonsoft.Json;
 using WelriVan.Infrastructure.Commons;
 using WelriVan.Infrastructure.Utils;
 using Xunit;
@@ -35,26 +31,8 @@ namespace QuaveTro.Tests.Infrastructure
         [InlineData(null, VersionDisplayLevel.Full, "Error")]
         public void VersionHelper_ShowsTheVendorVersion(string version, VersionDisplayLevel level, string shown)
         {
-            // EndpointConfig reads sys.endpoint.json once per process: give it a fresh Lazy for this file.
-            var lazy = typeof(EndpointConfig).GetField("LazySettings", BindingFlags.NonPublic | BindingFlags.Static);
-            var load = typeof(EndpointConfig).GetMethod("LoadSettings", BindingFlags.NonPublic | BindingFlags.Static);
-            object saved = lazy.GetValue(null);
-            string json = JsonConvert.SerializeObject(new
-            {
-                baseDomain = "school.local",
-                vendors = new Dictionary<string, object> { ["school.local"] = new { vendorName = "A", baseDomain = "school.local", version } }
-            });
-            File.WriteAllText(EndpointConfig.ConfigFilePath, Convert.ToBase64String(Encoding.UTF8.GetBytes(json)));
-            try
-            {
-                lazy.SetValue(null, new Lazy<EndpointSettings>(() => (EndpointSettings)load.Invoke(null, null)));
+            using (new EndpointFile(ManagementServer.Server.EndpointFileText("school.local", version)))
                 Assert.Equal(shown, VersionHelper.GetVersion(level));
-            }
-            finally
-            {
-                lazy.SetValue(null, saved);
-                File.Delete(EndpointConfig.ConfigFilePath);
-            }
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Threading;
 using System.Threading.Tasks;
 using QuaveTro.Infrastructure.Services;
+using QuaveTro.Tests.Infrastructure;
 using QuaveTro.TanChuangLanJie.WorkControl;
 using Xunit;
 
@@ -30,13 +31,13 @@ namespace QuaveTro.Tests.UiInfrastructure
         [Fact]
         public async Task Intercept_MatchesRulesAndLogsPerDay()
         {
-            UiDb.Reset();
+            EngineDb.Reset();
             Assert.True(WindowFind.addIntercept("广告", "AdWnd", "1000*600", "广告助手", "", "ad.exe"));
             Assert.True(WindowFind.addIntercept("*", "Popup", "400*300", "", "", ""));
             Assert.True(WindowFind.addIntercept("更新", "*", "200*100", "", "", ""));
             Assert.True(WindowFind.addIntercept("提示", "Tip", "*", "", "", ""));
             Assert.True(WindowFind.addIntercept("停用", "Off", "*", "", "", ""));
-            UiDb.Exec("UPDATE TChungInterceptor SET Status = '已拦截' WHERE Title = '停用'");
+            EngineDb.Exec("UPDATE TChungInterceptor SET Status = '已拦截' WHERE Title = '停用'");
             DataTable rules = SQLiteHelper.GetDataTable("SELECT * FROM TChungInterceptor");
 
             bool Matches(int rule, string cls, string title, int w, int h, float scale = 1f) =>
@@ -52,10 +53,10 @@ namespace QuaveTro.Tests.UiInfrastructure
 
             Assert.Equal(5, WindowFind.InterceptCount());
             WindowFind.WriteLanJieLogs(1, "2026-01-02", "广告", "AdWnd", "ad.exe", "广告助手");
-            for (int i = 0; i < 100 && Convert.ToInt64(UiDb.Scalar("SELECT COUNT(*) FROM TanChuangAddlogs")) == 0; i++) await Task.Delay(50);
+            EngineDb.Until(() => Convert.ToInt64(EngineDb.Scalar("SELECT COUNT(*) FROM TanChuangAddlogs")) != 0, 5);
             WindowFind.WriteLanJieLogs(1, "2026-01-02", "广告", "AdWnd", "ad.exe", "广告助手");
-            for (int i = 0; i < 100 && Convert.ToInt64(UiDb.Scalar("SELECT InterceptCount FROM TanChuangAddlogs")) == 1; i++) await Task.Delay(50);
-            Assert.Equal((1L, 2L), (Convert.ToInt64(UiDb.Scalar("SELECT COUNT(*) FROM TanChuangAddlogs")), Convert.ToInt64(UiDb.Scalar("SELECT InterceptCount FROM TanChuangAddlogs"))));
+            EngineDb.Until(() => Convert.ToInt64(EngineDb.Scalar("SELECT InterceptCount FROM TanChuangAddlogs")) != 1, 5);
+            Assert.Equal((1L, 2L), (Convert.ToInt64(EngineDb.Scalar("SELECT COUNT(*) FROM TanChuangAddlogs")), Convert.ToInt64(EngineDb.Scalar("SELECT InterceptCount FROM TanChuangAddlogs"))));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using QuaveTro.Infrastructure.Services;
+using QuaveTro.Tests.Infrastructure;
 using WelriVan.Infrastructure.Models;
 using WelriVan.Infrastructure.Services;
 using Xunit;
@@ -13,12 +14,12 @@ namespace QuaveTro.Tests.UiInfrastructure
     /// <summary>The UI-side jobs of 004 over the database made from the template.</summary>
     public class UiJobsTests
     {
-        public UiJobsTests() => UiDb.Reset();
+        public UiJobsTests() => EngineDb.Reset();
 
         [Fact]
         public void IsLive_TakesIpcRepliesAndTheCachedRow()
         {
-            UiDb.Exec("INSERT INTO DeviceActivation (id, orgCode, equipmentId, status, isLive, orgId, orgIdArr, equipmentName, mac1) VALUES (1, 'ORG1', '42', 3, 1, '7', '1,7', '三年级一班', 'AA-BB')");
+            EngineDb.Exec("INSERT INTO DeviceActivation (id, orgCode, equipmentId, status, isLive, orgId, orgIdArr, equipmentName, mac1) VALUES (1, 'ORG1', '42', 3, 1, '7', '1,7', '三年级一班', 'AA-BB')");
             IsLive.LoadCacheFromDb();
             Assert.Equal((true, "3", "42", "ORG1", "7", "1,7", "三年级一班", "AA-BB"),
                 (IsLive.islive, IsLive.status, IsLive.equipmentId, IsLive.orgCode, IsLive.orgId, IsLive.orgIdArr, IsLive.equipmentName, IsLive.mac1));
@@ -32,14 +33,14 @@ namespace QuaveTro.Tests.UiInfrastructure
         [Fact]
         public void CommandPoll_ReadsOnlyUnfinishedUiRows()
         {
-            UiDb.Exec("INSERT INTO DownCommands (code, msg, sendId, receiveId) VALUES ('204', 'server', 's', 'r')");
+            EngineDb.Exec("INSERT INTO DownCommands (code, msg, sendId, receiveId) VALUES ('204', 'server', 's', 'r')");
             Assert.False(SQLUIJobs.GetCommandsnow());
-            UiDb.Exec("INSERT INTO DownCommands (code, msg, sendId, receiveId, serverorui) VALUES ('505', 'ui', 's2', 'r2', 'UI')");
+            EngineDb.Exec("INSERT INTO DownCommands (code, msg, sendId, receiveId, serverorui) VALUES ('505', 'ui', 's2', 'r2', 'UI')");
 
             Assert.True(SQLUIJobs.GetCommandsnow());
             var c = SQLUIJobs.myQueueLink1;
             Assert.Equal((2, "505", "ui", "s2", "r2"), (c.id, c.Code, c.msg, c.sendId, c.receiveId));
-            UiDb.Exec("UPDATE DownCommands SET isFinish = 'YES' WHERE id = 2");
+            EngineDb.Exec("UPDATE DownCommands SET isFinish = 'YES' WHERE id = 2");
             Assert.False(SQLUIJobs.GetCommandsnow());
         }
 
@@ -48,7 +49,7 @@ namespace QuaveTro.Tests.UiInfrastructure
         {
             Assert.Equal("", SQLUIJobs.GetIceDiskName());
             Assert.True(SQLUIJobs.InsertIceDiskName("C;D;"));
-            Assert.Equal(("C;D;", 0L), (SQLUIJobs.GetIceDiskName(), (long)UiDb.Scalar("SELECT IsUpIceMsg FROM IceMsg")));
+            Assert.Equal(("C;D;", 0L), (SQLUIJobs.GetIceDiskName(), (long)EngineDb.Scalar("SELECT IsUpIceMsg FROM IceMsg")));
 
             Assert.Equal(("888888", "888888"), (SQLiteHelper.GetFirstColumnData(), SQLUIJobs.GetManagerExitPassword()));
             Assert.True(SQLUIJobs.UpdateSystemPassword("icePassword", "135790"));
@@ -67,7 +68,7 @@ namespace QuaveTro.Tests.UiInfrastructure
 
             Assert.True(SQLUIJobs.insertRecycle(new double[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11 }));
             var stored = new List<double>();
-            for (int i = 1; i <= 12; i++) stored.Add(Convert.ToDouble(UiDb.Scalar($"SELECT type{i}Size FROM RecycleTypes WHERE Recycleid = 1")));
+            for (int i = 1; i <= 12; i++) stored.Add(Convert.ToDouble(EngineDb.Scalar($"SELECT type{i}Size FROM RecycleTypes WHERE Recycleid = 1")));
             Assert.Equal(new double[] { 4, 1, 2, 3, 0, 7, 10, 8, 11, 5, 6, 9 }, stored);
             Assert.True(SqlJobs.isNeedPostDiskSize());
             Assert.Equal(new[] { "4", "1", "2", "3", "0", "7", "10", "8", "11" }, SqlJobs.NeedPostDiskSize(true));
@@ -82,8 +83,8 @@ namespace QuaveTro.Tests.UiInfrastructure
         {
             string now = DateTime.Now.AddSeconds(-5).ToString("yyyy-MM-dd HH:mm:ss"), past = DateTime.Now.AddHours(-3).ToString("yyyy-MM-dd HH:mm:ss");
             const string insert = "INSERT INTO StartupEquipCommandPlanList (planId, planName, planStatus, commandType, taskTime, isReady, serverOrUi) VALUES (@p0, 'n', '1', 4, @p1, @p2, 'UI')";
-            UiDb.Exec(insert, "P1", now + "&F1,F2&600", "YES");
-            UiDb.Exec(insert, "P2", past + "&F3&600", "YES");
+            EngineDb.Exec(insert, "P1", now + "&F1,F2&600", "YES");
+            EngineDb.Exec(insert, "P2", past + "&F3&600", "YES");
             var handed = new TaskCompletionSource<CommandPlanListModel>();
             try
             {
@@ -91,8 +92,8 @@ namespace QuaveTro.Tests.UiInfrastructure
                 Assert.Same(handed.Task, await Task.WhenAny(handed.Task, Task.Delay(10000)));
                 var model = await handed.Task;
                 Assert.Equal(("P1", "4", "F1,F2-600"), (model.id, model.commandType, model.msgContent));
-                for (int i = 0; i < 100 && !SQLUIJobs.AreAllStartupPlansFinished(); i++) await Task.Delay(50);
-                Assert.Equal(0L, UiDb.Scalar("SELECT COUNT(*) FROM StartupEquipCommandPlanList WHERE isFinish = 'NO'"));
+                EngineDb.Until(SQLUIJobs.AreAllStartupPlansFinished, 5);
+                Assert.Equal(0L, EngineDb.Scalar("SELECT COUNT(*) FROM StartupEquipCommandPlanList WHERE isFinish = 'NO'"));
                 await Task.Delay(300); // the loop then stops itself
             }
             finally

@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Concurrent;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using ManagementServer;
-using Prism.Regions;
 using QuaveTro.Infrastructure.Services;
 using QuaveTro.Tests.Infrastructure;
 using WelriVan.Infrastructure.Services.Activation;
@@ -43,8 +40,6 @@ namespace QuaveTro.Tests.JiHuo2
         public void Dispose()
         {
             _server.Dispose();
-            // An approval poll left running would go on asking (later tests') servers.
-            typeof(ActivationManager).GetMethod("StopApprovalPolling", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ActivationManager.Instance, null);
             OrgBroadcastService.Instance.StopListening();
             ActivationManager.Instance.RegisterIpcHandlers();
             ActivationManager.Instance.ResetActivationState();
@@ -92,19 +87,5 @@ namespace QuaveTro.Tests.JiHuo2
 
             public void Run(Action work) => Run(() => { work(); return 0; });
         }
-    }
-
-    /// <summary>The shell's region manager as the screens use it: records where they navigate.</summary>
-    public sealed class RecordingRegionManager : IRegionManager
-    {
-        public ConcurrentQueue<string> Navigations { get; } = new ConcurrentQueue<string>();
-
-        public IRegionCollection Regions => null;
-
-        public void RegisterViewWithRegion(string regionName, Type viewType) { }
-
-        public void RequestNavigate(string regionName, string source) => Navigations.Enqueue(regionName + "/" + source);
-
-        public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters) => RequestNavigate(regionName, source);
     }
 }

@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using QuaveTro.Infrastructure.Services;
 using QuaveTro.JiHuo2.ViewModels;
 using QuaveTro.Tests.Infrastructure;
+using QuaveTro.Tests.Modules;
 using WelriVan.Infrastructure.Services.Activation;
 using WelriVan.Infrastructure.Services.IPC;
 using Xunit;
@@ -31,7 +32,7 @@ namespace QuaveTro.Tests.JiHuo2
             {
                 lock (bench.Store) bench.Store.AddOrg(Code);
                 IsLive.equipmentName = "三年二班";
-                var regions = new RecordingRegionManager();
+                var regions = new FakeRegionManager();
                 var vm = ActivationBench.Ui.Run(() => new SheBeiBangDingViewModel(regions));
                 ActivationBench.Ui.Run(() =>
                 {
@@ -48,7 +49,7 @@ namespace QuaveTro.Tests.JiHuo2
 
                 // The administrator approves; the engine's approval poll sees it, then the screen's 8 s poll.
                 lock (bench.Store) bench.Store.Approve(ActivationBench.Mac);
-                EngineDb.Until(() => regions.Navigations.Contains("ContentRegion/CPanSouShenA"), 30);
+                EngineDb.Until(() => regions.Navigated.Contains("CPanSouShenA"), 30);
                 Assert.Equal((true, "1"), (IsLive.islive, IsLive.status));
                 ActivationBench.Ui.Run(() => vm.OnNavigatedFrom(null)); // as the shell's region does on that navigation
             }
@@ -59,7 +60,7 @@ namespace QuaveTro.Tests.JiHuo2
         {
             using (var bench = new ActivationBench())
             {
-                var vm = new SheBeiBangDingViewModel(new RecordingRegionManager());
+                var vm = new SheBeiBangDingViewModel(new FakeRegionManager());
                 string Bind()
                 {
                     vm.JihuoBanding.Execute();
@@ -95,7 +96,7 @@ namespace QuaveTro.Tests.JiHuo2
         {
             using (var bench = new ActivationBench())
             {
-                var regions = new RecordingRegionManager();
+                var regions = new FakeRegionManager();
                 var vm = new SheBeiBangDingViewModel(regions);
                 string Reinstall()
                 {
@@ -110,12 +111,12 @@ namespace QuaveTro.Tests.JiHuo2
                 lock (bench.Store) bench.Store.Devices[ActivationBench.Mac] = device;
                 Assert.Equal("设备待审核，请联系管理员", Reinstall());
                 Assert.False(IsLive.islive);
-                Assert.Empty(regions.Navigations);
+                Assert.Empty(regions.Navigated);
 
                 lock (bench.Store) bench.Store.Approve(ActivationBench.Mac);
                 Assert.Equal("手动重装激活成功！", Reinstall());
                 Assert.Equal((true, device.Id, "42"), (IsLive.islive, IsLive.equipmentId, IsLive.orgId));
-                Assert.Equal(new[] { "ContentRegion/CPanSouShenA" }, regions.Navigations);
+                Assert.Equal(new[] { "CPanSouShenA" }, regions.Navigated);
 
                 vm.ManualReinstallCommand.Execute();
                 Assert.Equal("重装激活次数已达上限(最多3次)", vm.JihuozhongText);
@@ -128,7 +129,7 @@ namespace QuaveTro.Tests.JiHuo2
         {
             using (var bench = new ActivationBench())
             {
-                var vm = ActivationBench.Ui.Run(() => new SheBeiBangDingViewModel(new RecordingRegionManager()));
+                var vm = ActivationBench.Ui.Run(() => new SheBeiBangDingViewModel(new FakeRegionManager()));
                 // What the engine's listener records when another machine broadcasts its code (it hears it on UDP
                 // 38910, but its own-MAC check needs WMI or ipconfig, which Linux lacks); kept fresh like a live one.
                 var heard = (ConcurrentDictionary<string, DateTime>)typeof(OrgBroadcastService)
@@ -154,7 +155,7 @@ namespace QuaveTro.Tests.JiHuo2
                     Interlocked.Increment(ref polls);
                     return Task.FromResult(new JObject { ["Status"] = "SUCCESS", ["OrgCodes"] = new JArray() });
                 });
-                ActivationBench.Ui.Run(() => new SheBeiBangDingViewModel(new RecordingRegionManager()).OnNavigatedFrom(null));
+                ActivationBench.Ui.Run(() => new SheBeiBangDingViewModel(new FakeRegionManager()).OnNavigatedFrom(null));
                 Thread.Sleep(3500);
                 Assert.Equal(0, polls);
                 Assert.False(OrgBroadcastService.Instance.IsListening);

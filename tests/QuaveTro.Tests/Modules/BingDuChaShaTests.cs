@@ -5,6 +5,7 @@ using System.Threading;
 using Prism.Events;
 using Prism.Services.Dialogs;
 using QuaveTro.BingDuChaSha.ViewModels;
+using QuaveTro.Tests.Infrastructure;
 using Xunit;
 
 namespace QuaveTro.Tests.Modules
@@ -48,7 +49,7 @@ namespace QuaveTro.Tests.Modules
                 var left = new UPanVirusScaningViewModel(regions);
                 left.OnNavigatedFrom(null);
 
-                for (int i = 0; i < 100 && regions.Navigated.Count == 0; i++) Thread.Sleep(100);
+                EngineDb.Until(() => regions.Navigated.Count != 0, 10);
                 Thread.Sleep(500);
 
                 Assert.Equal(new[] { "UPanVirusDetectOutcome" }, regions.Navigated);

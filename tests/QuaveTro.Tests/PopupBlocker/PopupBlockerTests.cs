@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Threading;
 using QuaveTro.PopupBlocker.Core;
 using QuaveTro.PopupBlocker.Domain.Enums;
 using QuaveTro.PopupBlocker.Domain.Interfaces;
@@ -18,6 +17,8 @@ namespace QuaveTro.Tests.PopupBlocker
         private const string AdPath = @"C:\Program Files\Ad\ad.exe";
         private static string Today => DateTime.Now.ToString("yyyy-MM-dd");
 
+        public PopupBlockerTests() => EngineDb.Reset();
+
         /// <summary>The window source is user32 (008's FindAll), which does not run here: its engine gets no windows.</summary>
         private sealed class NoWindows : IWindowScanner
         {
@@ -29,15 +30,9 @@ namespace QuaveTro.Tests.PopupBlocker
 
         private static InterceptRule Rule(PolicyRepository repository, string title) => repository.GetAllRules().Single(r => r.WindowTitle == title);
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(50);
-        }
-
         [Fact]
         public void BlacklistedWindow_IsClosedOnce_Counted_AndItsDayStatKeptUnreported()
         {
-            EngineDb.Reset();
             var repository = new PolicyRepository();
             var engine = new InterceptEngine(repository, new NoWindows());
             repository.SetRule(RuleAction.Blacklist, "ad", AdPath, "AdWnd", "限时优惠", false);
@@ -48,7 +43,7 @@ namespace QuaveTro.Tests.PopupBlocker
             Assert.Equal(1, engine.Sweep(new[] { popup, Window(8, "主窗口") }, closed.Add));
             // Still listed on the next pass (it ignored WM_CLOSE): not closed or counted again.
             Assert.Equal(0, engine.Sweep(new[] { popup }, closed.Add));
-            WaitFor(() => new PopupBlockerReportManager().ReportUnreportedStats().Count == 1);
+            EngineDb.Until(() => new PopupBlockerReportManager().ReportUnreportedStats().Count == 1, 5);
             // Gone, then shown again: a new intercept, counted in the same day row.
             engine.Sweep(new WindowInfo[0], closed.Add);
             Assert.Equal(1, engine.Sweep(new[] { popup }, closed.Add));
@@ -56,7 +51,7 @@ namespace QuaveTro.Tests.PopupBlocker
             Assert.Equal(new[] { new IntPtr(7), new IntPtr(7) }, closed);
             var rule = Rule(repository, "限时优惠");
             Assert.Equal((2, 2, Today), (rule.TotalIntercepts, rule.DailyIntercepts, rule.LastInterceptDate));
-            WaitFor(() => new PopupBlockerReportManager().ReportUnreportedStats().FirstOrDefault()?.InterceptCount == 2);
+            EngineDb.Until(() => new PopupBlockerReportManager().ReportUnreportedStats().FirstOrDefault()?.InterceptCount == 2, 5);
             var stat = Assert.Single(new PopupBlockerReportManager().ReportUnreportedStats());
             Assert.Equal((rule.Id, 2, "ad", Today), (stat.TanchuangId, stat.InterceptCount, stat.AppName, stat.date));
             Assert.Equal("NO", EngineDb.Scalar("SELECT isUp FROM TanChuangAddlogs"));
@@ -65,7 +60,6 @@ namespace QuaveTro.Tests.PopupBlocker
         [Fact]
         public void RuleStore_UpdatesByPathAndTitle_ClearsByTarget_AndRestartsTheDailyCount()
         {
-            EngineDb.Reset();
             var repository = new PolicyRepository();
             repository.SetRule(RuleAction.Blacklist, "ad", AdPath, "AdWnd", "弹窗", false);
             repository.SetRule(RuleAction.Blacklist, "ad", AdPath, "AdWnd", "另一个", true);
@@ -94,7 +88,6 @@ namespace QuaveTro.Tests.PopupBlocker
         [Fact]
         public void Engine_MatchesTitleClassAndProgram_ByNameWhenThePathIsUnknown_AndNeverTrustedRules()
         {
-            EngineDb.Reset();
             var repository = new PolicyRepository();
             repository.SetRule(RuleAction.Blacklist, "ad", AdPath, "AdWnd", "广告", false);
             repository.SetRule(RuleAction.Blacklist, "Tool", "Unknown", "", "提示", true);
@@ -117,7 +110,7 @@ namespace QuaveTro.Tests.PopupBlocker
             engine.ReloadPolicies();
             Assert.True(Blocks(Window(8, "信任")));
             // The three intercepts are logged in the background: they land before the next test resets the database.
-            WaitFor(() => new PopupBlockerReportManager().ReportUnreportedStats().Sum(s => s.InterceptCount) == 3);
+            EngineDb.Until(() => new PopupBlockerReportManager().ReportUnreportedStats().Sum(s => s.InterceptCount) == 3, 5);
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Threading;
+using QuaveTro.Tests.JiHuo2;
 using QuaveTro.Tests.Infrastructure;
 using SecurityManger.Controls;
 using SecurityManger.fileSwitch;
@@ -123,26 +123,11 @@ namespace QuaveTro.Tests.SecurityManger
             string dir = Path.Combine(Path.GetTempPath(), "sm-fw-" + Guid.NewGuid().ToString("N"));
             string script = Path.Combine(dir, "run.ps1"), note = Path.Combine(dir, "note.txt");
             Directory.CreateDirectory(dir);
-            FileWatcherService watcher = null;
-            Dispatcher dispatcher = null;
-            var ready = new ManualResetEventSlim();
-            // The service belongs to a thread that runs a dispatcher, like the UI thread.
-            new Thread(() =>
-            {
-                dispatcher = Dispatcher.CurrentDispatcher;
-                watcher = new FileWatcherService(dir, FileWatcherService.FileType.Script);
-                ready.Set();
-                Dispatcher.Run();
-            }) { IsBackground = true }.Start();
-            ready.Wait();
+            // The service belongs to the UI thread, which runs a dispatcher.
+            var watcher = ActivationBench.Ui.Run(() => new FileWatcherService(dir, FileWatcherService.FileType.Script));
             try
             {
-                string[] Log()
-                {
-                    var log = new TaskCompletionSource<string[]>();
-                    dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => log.SetResult(watcher.EventsLog.ToArray())));
-                    return log.Task.Result;
-                }
+                string[] Log() => ActivationBench.Ui.Run(() => watcher.EventsLog.ToArray());
                 File.WriteAllText(script, "x");
                 File.WriteAllText(note, "x");
                 Thread.Sleep(1500);

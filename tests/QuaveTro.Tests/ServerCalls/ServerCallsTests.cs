@@ -46,12 +46,11 @@ namespace QuaveTro.Tests.ServerCalls
             GlobalStatics.orgId = GlobalStatics.orgIdArr = Org;
         }
 
-        public List<ManagementServer.Received> Received(string route) { lock (Store) return Store.ReceivedAt(route); }
+        public List<ManagementServer.Received> Received(string route) => _server.Received(route);
 
         public void Dispose()
         {
             _server.Dispose();
-            typeof(ActivationManager).GetMethod("StopApprovalPolling", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ActivationManager.Instance, null);
             ActivationManager.Instance.ResetActivationState();
         }
     }
@@ -170,6 +169,7 @@ namespace QuaveTro.Tests.ServerCalls
                 lock (bench.Store) bench.Store.Errors.Remove(route);
                 await Fetch();
                 Assert.Equal(new[] { "Steam.exe", "植物大战僵尸.exe" }, Names().OrderBy(n => n, StringComparer.Ordinal));
+                Assert.Contains("STEAM.EXE", Names()); // names match whatever their case
 
                 await Fetch(); // once it has the list, a later start's fetch asks no more
                 Assert.Equal(2, bench.Received(route).Count);

@@ -58,11 +58,6 @@ namespace QuaveTro.Tests.ServerJobs
             return device;
         }
 
-        private List<Received> ReceivedAt(string route)
-        {
-            lock (Store) return Store.ReceivedAt(route);
-        }
-
         [Fact]
         public async Task Activation_AppliedOverThePipe_GoesLiveWhenTheServerApproves()
         {
@@ -143,7 +138,7 @@ namespace QuaveTro.Tests.ServerJobs
 
             Assert.Equal(data, File.ReadAllBytes(file));
             Assert.Equal("课件 1.mp4 YES YES", Row());
-            Assert.Equal(new[] { "bytes=0-", $"bytes={part}-" }, ReceivedAt("api/v1/bizFile/down/{}").Select(r => r.Range));
+            Assert.Equal(new[] { "bytes=0-", $"bytes={part}-" }, _server.Received("api/v1/bizFile/down/{}").Select(r => r.Range));
         }
 
         /// <summary>The engine's GlobalQueue4 consumer, for the next queued download.</summary>
@@ -183,23 +178,9 @@ namespace QuaveTro.Tests.ServerJobs
             DataReportService.Instance.ReportAllPastData(() => GlobalStatics.equipmentId, () => GlobalStatics.orgId); // as the engine does once live
 
             EngineDb.Until(() => EngineDb.Scalar("SELECT group_concat(mappedTitle) FROM SoftwareUsage WHERE isReported = 1") as string == "Word,Excel");
-            var sent = ReceivedAt("api/v1/bizProgramActivityLog").SelectMany(r => r.Body).ToList();
+            var sent = _server.Received("api/v1/bizProgramActivityLog").SelectMany(r => r.Body).ToList();
             Assert.Equal(new[] { "Word 10", "Excel 2" }, sent.Select(i => i["softName"] + " " + i["usageDuration"]).Distinct()); // minutes
             Assert.All(sent, i => Assert.Equal((device.Id, device.OrgId, yesterday), ((string)i["equipmentId"], (string)i["orgId"], (string)i["runDate"])));
-        }
-
-        [Fact]
-        public async Task ProgramInterceptionList_ReachesTheBlockersNames()
-        {
-            var device = Live();
-            lock (Store) Store.BlockedPrograms[device.OrgId] = JArray.Parse("[{'id':'1','programName':' Minecraft '},{'id':'2','programName':''},{'id':'3','programName':'steam'}]");
-
-            // The WMI watcher that ProcessBlocker starts next does not run under Mono: only the names are looked at.
-            await Record.ExceptionAsync(() => ProcessBlockService.TryBlockingProcessesAsync(GlobalStatics.orgId));
-
-            var names = (HashSet<string>)typeof(ProcessBlocker).GetField("_forbiddenProcesses", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ProcessBlocker.Instance);
-            Assert.Equal(new[] { "Minecraft.exe", "steam.exe" }, names.OrderBy(n => n));
-            Assert.Contains("STEAM.EXE", names); // names match whatever their case
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Microsoft.Win32;
 using QuaveTro.Infrastructure.Services;
 using QuaveTro.Shell.Services;
@@ -52,7 +51,7 @@ namespace QuaveTro.Tests.ShellJobs
             try
             {
                 UiCommands.Start(c => { lock (opened) opened.Add(c); });
-                for (int i = 0; i < 100 && opened.Count < 2; i++) Thread.Sleep(100);
+                EngineDb.Until(() => { lock (opened) return opened.Count >= 2; }, 10);
             }
             finally
             {
