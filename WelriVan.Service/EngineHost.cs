@@ -26,13 +26,10 @@ namespace WelriVan.Service
     public static class EngineHost
     {
         private const string LogPrefix = "[引擎]";
-        /// <summary>The folder that ComputerWorks.Findfile/FindfileSize read (its private folderPath).</summary>
-        public const string DownloadDir = @"C:\MG\MG文件下载";
         private static readonly ManualResetEvent _stop = new ManualResetEvent(false);
         private static readonly Func<string> Equip = () => GlobalStatics.equipmentId, Org = () => GlobalStatics.orgId;
         private static Thread[] _threads;
         private static int _state, _live;
-        private static string _day;
 
         public static void Start()
         {
@@ -54,7 +51,7 @@ namespace WelriVan.Service
             {
                 Run("tick", () => { Tick(); return false; }, 1000),
                 // A command whose file is not ready goes back on GlobalQueue1: one command per 200 ms.
-                Run("GlobalQueue1", () => { Consume(GlobalQueue1.Dequeue(), DoCommand); return false; }),
+                Run("GlobalQueue1", () => { Consume(GlobalQueue1.Dequeue(), ComputerWorks.DoCommand); return false; }),
                 Run("GlobalQueue2", () => Consume(GlobalQueue2.Dequeue(), q =>
                 {
                     if (!SqlJobs.sqlwork(q.sql, q.sqljobnumber)) AppLog.Warn($"SQL 任务 {q.sqljobnumber} 未成功: {q.sql}", LogPrefix);
@@ -93,10 +90,10 @@ namespace WelriVan.Service
         {
             DateTime now = DateTime.Now;
             string today = now.ToString("yyyy-MM-dd");
-            if (today != _day)
+            if (today != GlobalStatics.todayDate)
             {
-                bool turned = _day != null;
-                _day = GlobalStatics.todayDate = today;
+                bool turned = GlobalStatics.todayDate != null;
+                GlobalStatics.todayDate = today;
                 GlobalStatics.DataTimestampForZero = DateTimestampHelper.GetZeroTimestamp(now);
                 GlobalStatics.DataTimestampStart = GlobalStatics.DataTimestampForZero + (long)new TimeSpan(8, 30, 0).TotalMilliseconds;
                 if (turned)
@@ -138,16 +135,6 @@ namespace WelriVan.Service
             }
         }
 
-        private static void DoCommand(MyQueueLink1 command)
-        {
-            GlobalStatics.idnow = command.id;
-            GlobalStatics.codenow = command.Code;
-            GlobalStatics.msgnow = command.msg;
-            GlobalStatics.sendIdnow = command.sendId;
-            GlobalStatics.receiveIdnow = command.receiveId;
-            ComputerWorks.DoCommand(command);
-        }
-
         /// <summary>
         /// The server calls that GlobalQueue3 items name: the command plans (also on 503), then what the UI and the
         /// engine read of the device's settings: the 505 passwords and modes, the 215 screensaver, the website lists,
@@ -180,7 +167,7 @@ namespace WelriVan.Service
             var fileIds = parts.Length > 1 ? parts.Take(parts.Length - 1) : parts;
             bool ok = true;
             foreach (string fileId in fileIds.Where(id => id != ""))
-                ok &= FileUpDown.DownloadFile(fileId, DownloadDir, parts.Length > 1 ? 0 : item.fileSizeStart, out _, out _);
+                ok &= FileUpDown.DownloadFile(fileId, ComputerWorks.folderPath, item.fileSizeStart, out _, out _);
             MyQueueLink4.myQueueLink4List.Remove(item.FileUpDownID);
             if (!ok) MyQueueLink4.myQueueLink4ListAll.Remove(item.FileUpDownID);
         }

@@ -102,7 +102,7 @@ namespace QuaveTro.CPanSouShen.WorkControl
             return deleted.Sum(f => f.Unit);
         }
 
-        /// <summary>Size text of the rows, as MoveFilesMsg writes UnitStr: "x.xxG" from 1024 MB on, else "x.xxMB".</summary>
+        /// <summary>Size text of the rows and of MoveFilesMsg's files (UnitStr): "x.xxG" from 1024 MB on, else "x.xxMB".</summary>
         public static string SizeText(long bytes) =>
             bytes / 1048576 >= 1024 ? (bytes / 1048576 / 1024.0).ToString("F2") + "G" : (bytes / 1048576.0).ToString("F2") + "MB";
 

@@ -37,7 +37,7 @@ namespace QuaveTro.CPanSouShen.WorkControl
                     try
                     {
                         //其他类型的文件，把大小增加
-                        item.UnitStr = (item.Unit) / 1048576 >= 1024 ? (item.Unit / 1048576 / 1024.0).ToString("F2") + "G" : (item.Unit / 1048576.0).ToString("F2") + "MB";
+                        item.UnitStr = ClearRecycle.SizeText(item.Unit);
                         item.bitmapImage = convertImage(item.Name);
                         MovefileList.Add(item);
                     }

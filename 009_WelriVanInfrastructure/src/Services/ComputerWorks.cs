@@ -34,7 +34,7 @@ namespace WelriVan.Infrastructure.Services
             System.Diagnostics.Process.Start("c:/windows/system32/shutdown.exe", "-r -f -t " + 0);
         }
 
-        static string folderPath = @"C:\MG\MG文件下载";
+        public const string folderPath = @"C:\MG\MG文件下载";
         public static bool Findfile(string fileName)
         {
             // 检查文件夹是否存在，如果不存在则创建它

@@ -5,21 +5,18 @@ using QuaveTro.Shell.Views.CurrentAffairs;
 namespace QuaveTro.Shell.Services
 {
     /// <summary>
-    /// Keeps the current-affairs rebroadcast on screen (NewsAffairsWin or VideoAffairsWin) and its unlock keypad: a new
-    /// rebroadcast replaces the one before, which is closed (its keypad, owned by it, with it).
+    /// Keeps the current-affairs rebroadcast on screen (NewsAffairsWin or VideoAffairsWin): a new rebroadcast replaces
+    /// the one before, which is closed (its unlock keypad, owned by it, with it).
     /// </summary>
     public sealed class CurrentAffairsManager
     {
         public static CurrentAffairsManager Instance { get; } = new CurrentAffairsManager();
 
-        private object _window, _passwordWin;
+        private object _window;
         private Action _closeWindow;
 
         /// <summary>The rebroadcast on screen, or null.</summary>
         public object Current => _window;
-
-        /// <summary>Its unlock keypad while one is open, or null.</summary>
-        public object PasswordWin => _passwordWin;
 
         /// <summary>Shows <paramref name="win"/> in place of the rebroadcast on screen.</summary>
         public void Show(Window win)
@@ -33,21 +30,17 @@ namespace QuaveTro.Shell.Services
         public void Replace(object window, Action close)
         {
             Action closeOld = _closeWindow;
-            (_window, _closeWindow, _passwordWin) = (window, close, null);
+            (_window, _closeWindow) = (window, close);
             closeOld?.Invoke();
         }
 
-        /// <summary>A tracked window (or keypad) has closed.</summary>
+        /// <summary>A tracked window has closed.</summary>
         public void Forget(object window)
         {
-            if (window == _window) (_window, _closeWindow, _passwordWin) = (null, null, null);
-            if (window == _passwordWin) _passwordWin = null;
+            if (window == _window) (_window, _closeWindow) = (null, null);
         }
 
-        public void RegisterPasswordWin(PasswordWin win)
-        {
-            _passwordWin = win;
-            win.Closed += (s, e) => Forget(win);
-        }
+        /// <summary>The keypad is owned by its rebroadcast and closes with it: there is nothing more to track.</summary>
+        public void RegisterPasswordWin(PasswordWin win) { }
     }
 }

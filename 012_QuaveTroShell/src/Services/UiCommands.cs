@@ -9,6 +9,7 @@ using QuaveTro.Infrastructure.Models;
 using QuaveTro.Infrastructure.Services;
 using WelriVan.Infrastructure.Models;
 using WelriVan.Infrastructure.Utils;
+using ComputerWorks = WelriVan.Infrastructure.Services.ComputerWorks;
 using LogerHelper = WelriVan.Infrastructure.Services.LogerHelper;
 
 namespace QuaveTro.Shell.Services
@@ -42,9 +43,6 @@ namespace QuaveTro.Shell.Services
     /// </summary>
     public static class UiCommands
     {
-        /// <summary>ComputerWorks' download folder, where the commands' files are.</summary>
-        public const string FileDir = @"C:\MG\MG文件下载";
-
         /// <summary>The plan types that the engine pushes to the UI as logo settings (GetFromServer): no window of this program is told for them.</summary>
         private static readonly string[] LogoPlanTypes = { "2", "3", "4", "5", "21", "30" };
 
@@ -214,7 +212,7 @@ namespace QuaveTro.Shell.Services
 
         private static void Files(UiCommand command, string ids, string seconds)
         {
-            command.Files = ids.Split(',').Select(SQLUIJobs.Getmp3).Where(name => name != "NO").Select(name => Path.Combine(FileDir, name)).ToArray();
+            command.Files = ids.Split(',').Select(SQLUIJobs.Getmp3).Where(name => name != "NO").Select(name => Path.Combine(ComputerWorks.folderPath, name)).ToArray();
             int.TryParse(seconds, out command.Seconds);
         }
 

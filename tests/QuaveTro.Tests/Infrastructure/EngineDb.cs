@@ -14,9 +14,6 @@ namespace QuaveTro.Tests.Infrastructure
     /// <summary>The engine's database and shared state, reset for each test.</summary>
     internal static class EngineDb
     {
-        /// <summary>ComputerWorks' download folder (relative here, like every C:\ path on Linux).</summary>
-        public const string FileDir = @"C:\MG\MG文件下载";
-
         static EngineDb() => _ = StandInCommands.Dir; // no test reaches the machine's shutdown
 
         /// <summary>Waits (bounded) until the engine, a screen or the server has done what the test expects.</summary>
@@ -37,8 +34,8 @@ namespace QuaveTro.Tests.Infrastructure
             GlobalStatics.DownCommandsQueueList.Clear();
             MyQueueLink4.myQueueLink4List.Clear();
             MyQueueLink4.myQueueLink4ListAll.Clear();
-            if (Directory.Exists(FileDir)) Directory.Delete(FileDir, true);
-            Directory.CreateDirectory(FileDir);
+            if (Directory.Exists(ComputerWorks.folderPath)) Directory.Delete(ComputerWorks.folderPath, true);
+            Directory.CreateDirectory(ComputerWorks.folderPath);
         }
 
         /// <summary>The engine's GlobalQueue2 consumer: every queued job runs through sqlwork.</summary>
@@ -52,7 +49,7 @@ namespace QuaveTro.Tests.Infrastructure
         public static void ReadyFile(string downid, string fileName)
         {
             Exec("INSERT INTO Filedownload (downid, filename, isexist, isDownFinsh) VALUES (@p0, @p1, 'NO', 'YES')", downid, fileName);
-            File.WriteAllText(Path.Combine(FileDir, fileName), "data");
+            File.WriteAllText(Path.Combine(ComputerWorks.folderPath, fileName), "data");
         }
 
         public static void Exec(string sql, params object[] values) => SQLiteHelper.ExecuteNonQuery(sql, Parameters(values));

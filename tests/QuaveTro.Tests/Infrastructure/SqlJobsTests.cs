@@ -38,7 +38,7 @@ namespace QuaveTro.Tests.Infrastructure
         {
             if (finished != null)
                 EngineDb.Exec("INSERT INTO Filedownload (downid, filename, isexist, isDownFinsh) VALUES (@p0, 'a.mp4', 'NO', @p1)", Id, finished);
-            if (bytesOnDisk >= 0) File.WriteAllBytes(Path.Combine(EngineDb.FileDir, "a.mp4"), new byte[bytesOnDisk]);
+            if (bytesOnDisk >= 0) File.WriteAllBytes(Path.Combine(ComputerWorks.folderPath, "a.mp4"), new byte[bytesOnDisk]);
 
             Assert.Equal(ready, SqlJobs.Getdownfileisexist(Id));
             Assert.Equal(ready, SqlJobs.Getdownfileisexist(Id));

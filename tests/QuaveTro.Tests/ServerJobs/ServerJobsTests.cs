@@ -124,7 +124,7 @@ namespace QuaveTro.Tests.ServerJobs
                 RunQueuedDownload();
                 EngineDb.RunSqlQueue();
             }
-            string file = Path.Combine(EngineHost.DownloadDir, "课件 1.mp4");
+            string file = Path.Combine(ComputerWorks.folderPath, "课件 1.mp4");
             string Row() => EngineDb.Scalar("SELECT filename || ' ' || isexist || ' ' || isDownFinsh FROM Filedownload WHERE downid = @p0", id) as string;
 
             Assert.False(SqlJobs.Getdownfileisexist(id)); // no row yet: queued from 0

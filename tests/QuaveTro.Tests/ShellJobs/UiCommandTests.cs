@@ -9,6 +9,7 @@ using QuaveTro.Shell.Views;
 using QuaveTro.Tests.Infrastructure;
 using WelriVan.Infrastructure.Utils;
 using Xunit;
+using ComputerWorks = WelriVan.Infrastructure.Services.ComputerWorks;
 
 namespace QuaveTro.Tests.ShellJobs
 {
@@ -30,7 +31,7 @@ namespace QuaveTro.Tests.ShellJobs
             EngineDb.ReadyFile(Pic2, "b.png");
         }
 
-        private static string File(string name) => Path.Combine(UiCommands.FileDir, name);
+        private static string File(string name) => Path.Combine(ComputerWorks.folderPath, name);
 
         private static long Row(string code, string msg, string serverorui = "UI")
         {
