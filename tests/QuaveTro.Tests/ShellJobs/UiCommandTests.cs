@@ -53,6 +53,8 @@ namespace QuaveTro.Tests.ShellJobs
             {
                 UiCommands.Start(c => { lock (opened) opened.Add(c); });
                 EngineDb.Until(() => { lock (opened) return opened.Count >= 2; }, 10);
+                // The plan is marked finished right after its window is handed on.
+                EngineDb.Until(() => (string)EngineDb.Scalar("SELECT isFinish FROM StartupEquipCommandPlanList") == "YES", 10);
             }
             finally
             {
@@ -68,7 +70,6 @@ namespace QuaveTro.Tests.ShellJobs
                 Assert.Equal((4, true, "上课铃.mp3"), (plan.Notice.Type, plan.Notice.isShow, plan.Notice.Context));
             }
             Assert.Equal(("YES", "NO"), (Finished(video), Finished(server)));
-            Assert.Equal("YES", (string)EngineDb.Scalar("SELECT isFinish FROM StartupEquipCommandPlanList"));
         }
 
         [Fact]
