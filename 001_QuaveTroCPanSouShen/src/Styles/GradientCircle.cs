@@ -162,10 +162,10 @@ namespace QuaveTro.CPanSouShen.Styles
 
                 // The arc flags are 0 for large-arc and isClockwise for the sweep direction, which
                 // matches the direction of offset.
-                Geometry geo = Geometry.Parse($"M{p1.X + a + T},{p1.Y + b + T} " +
-                    $"A{a},{b} " +
-                    $"0,0,{isClockwise} " +
-                    $"{p2.X + a + T},{p2.Y + b + T}");
+                Geometry geo = Geometry.Parse(FormattableString.Invariant($"M{p1.X + a + T},{p1.Y + b + T} ") +
+                    FormattableString.Invariant($"A{a},{b} ") +
+                    FormattableString.Invariant($"0,0,{isClockwise} ") +
+                    FormattableString.Invariant($"{p2.X + a + T},{p2.Y + b + T}"));
 
                 Pen pen = new Pen(new SolidColorBrush(colorList[i]), StrokeThickness);
 
