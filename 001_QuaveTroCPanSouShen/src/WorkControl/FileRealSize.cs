@@ -68,10 +68,10 @@ namespace QuaveTro.CPanSouShen.WorkControl
             ulong size = ((ulong)high << 32) + lowsize;
             FileInfo file = new FileInfo(filePath);
             //文件字节数实际比显示的要大，所以给实际大小按照磁盘簇大小赋值才写正确
-            ulong clusterSize = GetClusterSize("D:\\");
+            ulong clusterSize = GetClusterSize(Path.GetPathRoot(Path.GetFullPath(filePath)));
 
             // Rounding only applies when the size is not already a whole number of clusters.
-            if (size % clusterSize != 0)
+            if (clusterSize != 0 && size % clusterSize != 0)
             {
                 // size / clusterSize is integer division, so the fraction is gone before
                 // Math.Ceiling runs; the +1 below supplies the rounding up. With 5000 bytes and
