@@ -60,7 +60,7 @@ namespace QuaveTro.Infrastructure.Services
             foreach (DriveInfo drive in drives)
             {
                 //相对系统稳定，以盘符NTFS为固定格式识别盘符
-                if (drive.DriveType == DriveType.Fixed && drive.DriveFormat.Equals("NTFS", StringComparison.OrdinalIgnoreCase))
+                if (drive.DriveType == DriveType.Fixed && drive.IsReady && drive.DriveFormat.Equals("NTFS", StringComparison.OrdinalIgnoreCase))
                 {
                     string driveName = drive.Name.ToUpper();
                     // 去除冒号和反斜杠
@@ -198,8 +198,8 @@ namespace QuaveTro.Infrastructure.Services
                 process.Start();
                 // 向PowerShell输入命令
                 LogerHelper.Error("向命令提示符输入安装命令", null);
-                process.StandardInput.WriteLine(installCommand);
-                process.StandardInput.WriteLine("exit"); // 退出PowerShell
+                process.StandardInput.WriteLine(installCommand + " | Out-Null");
+                process.StandardInput.WriteLine("exit $LASTEXITCODE"); // 退出PowerShell
 
                 process.WaitForExit(); // 等待安装过程完成
 
