@@ -39,7 +39,8 @@ namespace WelriVan.Infrastructure.Services
                     }
                 }
 
-                Process.Start(exepath);//打开外设控制软件
+                Process started = Process.Start(exepath);//打开外设控制软件
+                started?.WaitForInputIdle();
                 //禁止屏保始终在锁屏之上
                 SetTopMost(GetProcessHandle("LockScreen"));
             }
