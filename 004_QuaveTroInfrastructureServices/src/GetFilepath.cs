@@ -46,6 +46,10 @@ namespace QuaveTro.Infrastructure.Services
         private void GetData(string data)
         {
             List<string> stringPath = new System.Collections.Generic.List<string>(data.Split('，'));
+            if (stringPath.Count != 4)
+            {
+                return;
+            }
             List<string> dataParts = new List<string>(Convert.ToString(stringPath[3]).Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries));
             if (dataParts[0].Contains("$"))
             {
