@@ -70,25 +70,31 @@ namespace WelriVan.Infrastructure.Services
             string filePath = (string)filePathObj;
 
             // Reopens the file each time it ends, so playback loops until the time is up.
-            while (!stopRequested)
+            try
             {
-                using (Mp3FileReader mp3FileReader = new Mp3FileReader(filePath))
+                while (!stopRequested)
                 {
-                    BlockAlignReductionStream blockAlign = new BlockAlignReductionStream(mp3FileReader);
-                    // Replaces the shared static field, so the instance created in PlayTimesmp3 is
-                    // no longer referenced after this.
-                    waveOutEvent = new WaveOutEvent();
-                    waveOutEvent.Init(blockAlign);
-                    waveOutEvent.Play();
-
-                    while (waveOutEvent.PlaybackState == PlaybackState.Playing && !stopRequested)
+                    using (Mp3FileReader mp3FileReader = new Mp3FileReader(filePath))
                     {
-                        Thread.Sleep(200);
-                    }
+                        BlockAlignReductionStream blockAlign = new BlockAlignReductionStream(mp3FileReader);
+                        // Replaces the shared static field, so the instance created in PlayTimesmp3 is
+                        // no longer referenced after this.
+                        waveOutEvent = new WaveOutEvent();
+                        waveOutEvent.Init(blockAlign);
+                        waveOutEvent.Play();
 
-                    waveOutEvent.Stop();
-                    waveOutEvent.Dispose();
+                        while (waveOutEvent.PlaybackState == PlaybackState.Playing && !stopRequested)
+                        {
+                            Thread.Sleep(200);
+                        }
+
+                        waveOutEvent.Stop();
+                        waveOutEvent.Dispose();
+                    }
                 }
+            }
+            catch
+            {
             }
         }
 
@@ -117,9 +123,8 @@ namespace WelriVan.Infrastructure.Services
                         // playing at that moment.
                         stopRequestedCount = false;
                         waveOutEventCount = new WaveOutEvent();
-                        // The handler reads the static field when it fires, so it disposes
-                        // whatever instance that field holds then.
-                        waveOutEventCount.PlaybackStopped += (s, args) => waveOutEventCount.Dispose();
+                        // The handler disposes the instance that raised the event.
+                        waveOutEventCount.PlaybackStopped += (s, args) => ((WaveOutEvent)s).Dispose();
                         await PlayMusicAsync(mp3FileReader);
                         waveOutEventCount.Stop();
                         // This second flag is what ends the remaining repetitions; StopMusicCount
