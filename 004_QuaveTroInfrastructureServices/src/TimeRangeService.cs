@@ -17,37 +17,11 @@ namespace QuaveTro.Infrastructure.Services
                 // ? 替换为 *
                 cronExpression = cronExpression.Replace("?", "*");
 
-                // 分割时间格式
-                var time = cronExpression.Split(' ');
+                var schedule = CrontabSchedule.Parse(cronExpression, new CrontabSchedule.ParseOptions { IncludingSeconds = true });
 
-                // 获取分钟和小时
-                int minute = int.Parse(time[1]);
-                int hour = int.Parse(time[2]);
-
-                // 计算加上时长后的分钟和小时
-                int totalMinutes = minute + (int.Parse(durationInSeconds) / 60);
-                int beginMinute = totalMinutes % 60;
-                int beginHour = hour + (totalMinutes / 60);
-
-                // 确保小时不超过 24
-                if (beginHour >= 24)
-                {
-                    // Wrapping past midnight keeps the hour valid, but the day fields are not
-                    // shifted with it.
-                    beginHour = beginHour % 24;
-                }
-
-                // 更新 Cron 表达式
-                time[1] = beginMinute.ToString("D2");
-                time[2] = beginHour.ToString("D2");
-
-                var beginCronExpression = string.Join(" ", time);
-
-                var schedule = CrontabSchedule.Parse(beginCronExpression, new CrontabSchedule.ParseOptions { IncludingSeconds = true });
-
-                var nextOccurrence = schedule.GetNextOccurrence(now);
                 var endTime = int.Parse(durationInSeconds);
-                var startTime = nextOccurrence.AddSeconds(-endTime);
+                var startTime = schedule.GetNextOccurrence(now.AddSeconds(-endTime));
+                var nextOccurrence = startTime.AddSeconds(endTime);
                 // 计算次数 —— 根据具体循环计划，判断当前时间是否为开始时间
                 //如果和开始时间所差时间大于1个小时则认为任务已经执行，返回false 且 跳过执行时间  （这样明天上午7点55就不会执行）
                 if (now > startTime.AddHours(1)) return false;
