@@ -152,7 +152,7 @@ public class GradientCircle : Control
             Point p1 = GetPointOnEllipse(majorAxis, minorAxis, angle1);
             // GetPointOnEllipse is centred on the origin; the offsets move it to the control's
             // centre, inset by half the stroke.
-            var geometry = Geometry.Parse($"M{p0.X + majorAxis + halfThickness},{p0.Y + minorAxis + halfThickness} " + $"A{majorAxis},{minorAxis} " + $"0,0,{isClockWise} " + $"{p1.X + majorAxis + halfThickness},{p1.Y + minorAxis + halfThickness}");
+            var geometry = Geometry.Parse(FormattableString.Invariant($"M{p0.X + majorAxis + halfThickness},{p0.Y + minorAxis + halfThickness} ") + FormattableString.Invariant($"A{majorAxis},{minorAxis} ") + FormattableString.Invariant($"0,0,{isClockWise} ") + FormattableString.Invariant($"{p1.X + majorAxis + halfThickness},{p1.Y + minorAxis + halfThickness}"));
             Pen pen = new Pen(new SolidColorBrush(colorList[i]), StrokeThickness);
             // Caps apply only to the outer ends; with a single segment only the start cap is set.
             if (i == 0)
