@@ -254,7 +254,7 @@ namespace WelriVan.Infrastructure.Models
             // Throws if the "China Standard Time" zone is not present on the machine.
             TimeZoneInfo beijingZone = TimeZoneInfo.FindSystemTimeZoneById("China Standard Time");
             DateTime beijingTime = TimeZoneInfo.ConvertTime(dt, beijingZone);
-            return ConvertToTimestamp(beijingTime);
+            return ConvertToTimestamp(TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(beijingTime, DateTimeKind.Unspecified), beijingZone));
         }
 
         private static long ConvertToTimestamp(DateTime date)
