@@ -53,7 +53,7 @@ namespace WelriVan.Infrastructure.Services
                     FileName = "cmd.exe",
                     Arguments = $"/c format {driveLetter} /FS:NTFS /Q /Y",
                     Verb = "runas",
-                    UseShellExecute = false,
+                    UseShellExecute = true,
                     CreateNoWindow = true
                 };
 
@@ -65,6 +65,10 @@ namespace WelriVan.Infrastructure.Services
                         if (process != null)
                         {
                             process.WaitForExit();
+                            if (process.ExitCode != 0)
+                            {
+                                throw new InvalidOperationException($"format exited with code {process.ExitCode}");
+                            }
                         }
                     }
                 });
