@@ -76,7 +76,10 @@ namespace WelriVan.Infrastructure.Services.FileDownload
 
             // 尝试根据 fileId 合并和保护并发请求。
             // 如果同一个 fileId 并发下载，只发一个 HTTP 请求并在内存层面排队。
-            return _inFlightDownloads.GetOrAdd(fileId, id => ExecuteDownloadAsync(id, category,cancellationToken));
+            lock (_inFlightDownloads)
+            {
+                return _inFlightDownloads.GetOrAdd(fileId, id => ExecuteDownloadAsync(id, category,cancellationToken));
+            }
         }
 
         private async Task<string> ExecuteDownloadAsync(string fileId, FileCategory category,
@@ -239,16 +242,17 @@ namespace WelriVan.Infrastructure.Services.FileDownload
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 response?.Close();
+                (ex as WebException)?.Response?.Close();
                 throw;
             }
 
             using (response)
             {
                 HttpStatusCode statusCode = response.StatusCode;
-                FileMode fileMode = (statusCode == HttpStatusCode.PartialContent) ? FileMode.Append : FileMode.Create;
+                FileMode fileMode = (statusCode == HttpStatusCode.PartialContent && localSize > 0) ? FileMode.Append : FileMode.Create;
 
                 // 从响应头提取原始文件名（支持多类型文件，如 jpg, png, pdf 等后缀兼容）
                 string originFileName = GetFileNameFromResponse(response);
