@@ -119,7 +119,7 @@ namespace WelriVan.Infrastructure.Services.Helper
                 }
                 else if (l.StartsWith("IPv4 Address") || l.StartsWith("IP Address"))
                 {
-                    var ip = l.Substring(l.IndexOf(":") + 1).Trim();
+                    var ip = l.Substring(l.IndexOf(":") + 1).Split('(')[0].Trim();
                     // Only the first IPv4 line after each MAC is kept. IP lines that have no
                     // pending MAC, or whose MAC is already listed, are dropped.
                     if (currentMac != null && !result.Any(pair => pair.MacAddress == currentMac))
