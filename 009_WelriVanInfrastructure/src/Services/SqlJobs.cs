@@ -139,21 +139,25 @@ namespace WelriVan.Infrastructure.Services
         /// </summary>
         public static bool ClearTable(string sql)
         {
-            System.Threading.Mutex myDbMutex = new System.Threading.Mutex(false, "ClearTable");
-
+            using (System.Threading.Mutex myDbMutex = new System.Threading.Mutex(false, "ClearTable"))
             using (SQLiteConnection conn = new SQLiteConnection(SQLiteHelper.connStr))
             {
                 conn.Open();
                 // The mutex is taken only after the connection is open, so a failure to open never
                 // leaves the mutex held.
                 myDbMutex.WaitOne();
-                using (SQLiteCommand Sz = new SQLiteCommand("DELETE FROM " + sql + ";", conn))
+                try
                 {
+                    using (SQLiteCommand Sz = new SQLiteCommand("DELETE FROM " + sql + ";", conn))
+                    {
 
-                    Sz.ExecuteNonQuery();
+                        Sz.ExecuteNonQuery();
+                    }
                 }
-
-                myDbMutex.ReleaseMutex();
+                finally
+                {
+                    myDbMutex.ReleaseMutex();
+                }
             }
 
 
@@ -1293,6 +1297,7 @@ namespace WelriVan.Infrastructure.Services
                 SQLiteConnection conn = new SQLiteConnection(SQLiteHelper.connStr);
                 string sql = "SELECT filename FROM Filedownload where downid='" + SqlText(downid) + "'";
                 conn.Open();
+                using (conn)
                 using (SQLiteCommand SZ = new SQLiteCommand(sql, conn))
                 using (SQLiteDataReader SQLdr = SZ.ExecuteReader())
                 {
@@ -1369,6 +1374,7 @@ namespace WelriVan.Infrastructure.Services
 
                 conn.Open();
 
+                using (conn)
                 using (SQLiteCommand SZ = new SQLiteCommand(sql, conn))
                 using (SQLiteDataReader SQLdr = SZ.ExecuteReader())
                 {
