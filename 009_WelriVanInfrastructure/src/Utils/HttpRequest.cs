@@ -272,6 +272,7 @@ namespace WelriVan.Infrastructure.Utils
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 Console.WriteLine("SendGetByFullUrl 异常：" + ex.Message);
             }
             finally
@@ -324,6 +325,7 @@ namespace WelriVan.Infrastructure.Utils
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 Console.WriteLine("发送GET请求出现异常：" + ex.Message);
             }
             finally
