@@ -392,6 +392,7 @@ namespace QuaveTro.DiskCleaner.Services
 
         private void ScanCachePaths(List<string> cachePaths, JunkCategoryModel category, IProgress<ScanProgressReport> progressReport, ScanProgressReport accumulatedReport, CancellationToken cancellationToken)
         {
+            var visitedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (string path in cachePaths)
             {
                 if (cancellationToken.IsCancellationRequested)
@@ -399,7 +400,7 @@ namespace QuaveTro.DiskCleaner.Services
                     break;
                 }
 
-                if (!Directory.Exists(path))
+                if (!Directory.Exists(path) || !visitedPaths.Add(path.TrimEnd('\\')))
                 {
                     continue;
                 }
