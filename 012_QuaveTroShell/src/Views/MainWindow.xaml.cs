@@ -231,6 +231,7 @@ namespace QuaveTro.Shell.Views
                 return;
             }
             Hide();  // 隐藏主窗口，但应用程序继续运行（托盘应用程序）
+            notfyicon.Visibility = Visibility.Visible;  // 显示托盘图标
         }
 
         /// <summary>
