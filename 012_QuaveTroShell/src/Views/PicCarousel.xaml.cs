@@ -61,6 +61,7 @@ namespace QuaveTro.Shell.Views
             this.currentRound = 0;
             this.RoundAll = count;
 
+            CloseFullscreenWindow();
             timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(10);
             timer.Tick += Timer_Tick;
