@@ -158,10 +158,9 @@ namespace QuaveTro.Shell.Views
             // still runs.
             if (msg == WM_DPICHANGED)
             {
-                ApplyDpiSize();
-                // Marking the message handled stops WPF's default DPI resizing from overriding the
-                // size set just above.
-                handled = true;
+                // Deferred so that WPF applies the new DPI first and the transform is current when
+                // the size is recomputed.
+                Dispatcher.BeginInvoke(new Action(ApplyDpiSize));
             }
             return IntPtr.Zero;
         }
@@ -217,10 +216,10 @@ namespace QuaveTro.Shell.Views
         /// </summary>
         private void EnsureWindowWithinBounds()
         {
-            // Left and Top are logical units but go into Screen.FromPoint as integer pixel
-            // coordinates. The fractional part is truncated.
-            var screen = System.Windows.Forms.Screen.FromPoint(
-                new System.Drawing.Point((int)Left, (int)Top));
+            // The screen is chosen from the window handle, so no logical-to-physical conversion
+            // of Left and Top is needed.
+            var screen = System.Windows.Forms.Screen.FromHandle(
+                new WindowInteropHelper(this).Handle);
             var bounds = QuaveTro.Infrastructure.Utils.DpiHelper.GetLogicalBounds(screen);
 
             // Each edge is clamped separately. Left and Top come first, then the right and bottom
