@@ -86,8 +86,9 @@ namespace QuaveTro.Shell.Views
                     }
                     else
                     {
-                        // 如果实例已存在，只更新内容
+                        // 如果实例已存在，更新内容并重新开始滚动
                         _instance.UpdateConfig(playText, playTimes, fontColor, fontSize, fontFamily);
+                        _instance.RestartAnimation();
                     }
                 }
             });
