@@ -315,9 +315,11 @@ namespace QuaveTro.Shell.Views
         private System.Drawing.Bitmap GetScreenshot()
         {
             var screenBounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-            // The height excludes the taskbar height found at class load, but CopyFromScreen
-            // copies the full screen size into this shorter bitmap.
-            var bitmap = new System.Drawing.Bitmap(screenBounds.Width, screenBounds.Height - TaskHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            // The height excludes the taskbar height found at class load, unless the taskbar spans
+            // the full screen height, but CopyFromScreen copies the full screen size into this bitmap.
+            int bitmapHeight = screenBounds.Height - TaskHeight;
+            if (bitmapHeight <= 0) bitmapHeight = screenBounds.Height;
+            var bitmap = new System.Drawing.Bitmap(screenBounds.Width, bitmapHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             using (var g = System.Drawing.Graphics.FromImage(bitmap))
             {
                 g.CopyFromScreen(0, 0, 0, 0, screenBounds.Size);
