@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -53,24 +54,25 @@ namespace SecurityManger.model
         {
             try
             {
-                byte[] buffer = new byte[1024];
-                int bytesRead;
-
-                // Each Receive is taken as one whole JSON message; a message split across reads or
-                // two glued into one fails to parse and ends the connection.
-                while ((bytesRead = clientSocket.Receive(buffer)) > 0)
+                // JSON values are read from the stream one after another, so a message split across
+                // reads or several arriving together are each parsed whole.
+                using (NetworkStream stream = new NetworkStream(clientSocket, false))
+                using (StreamReader streamReader = new StreamReader(stream, Encoding.UTF8))
+                using (JsonTextReader jsonReader = new JsonTextReader(streamReader) { SupportMultipleContent = true })
                 {
-                    string message = Encoding.UTF8.GetString(buffer, 0, bytesRead);
-                    Console.WriteLine("收到消息: " + message);
+                    JsonSerializer serializer = new JsonSerializer();
+                    while (jsonReader.Read())
+                    {
+                        // 尝试将接收到的 JSON 数据解析为对象
+                        CommandData commandData = serializer.Deserialize<CommandData>(jsonReader);
+                        Console.WriteLine("收到消息: " + JsonConvert.SerializeObject(commandData));
 
-                    // 尝试将接收到的 JSON 数据解析为对象
-                    CommandData commandData = JsonConvert.DeserializeObject<CommandData>(message);
+                        // 打印解析后的数据
+                        Console.WriteLine($"解析后的数据 - Code: {commandData.Code}, Message: {commandData.Message}");
 
-                    // 打印解析后的数据
-                    Console.WriteLine($"解析后的数据 - Code: {commandData.Code}, Message: {commandData.Message}");
-
-                    // 执行命令
-                    dosomething(commandData.Code);
+                        // 执行命令
+                        dosomething(commandData.Code);
+                    }
                 }
             }
             catch (Exception ex)
@@ -79,9 +81,15 @@ namespace SecurityManger.model
             }
             finally
             {
-                // Shutdown can throw on an already reset socket, and that exception escapes the
-                // finally on the client thread.
-                clientSocket.Shutdown(SocketShutdown.Both);
+                // Shutdown can throw on an already reset socket; that is caught so Close still runs.
+                try
+                {
+                    clientSocket.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException ex)
+                {
+                    Console.WriteLine("Shutdown Exception: " + ex.Message);
+                }
                 clientSocket.Close();
                 Console.WriteLine("客户端连接已关闭。");
             }
