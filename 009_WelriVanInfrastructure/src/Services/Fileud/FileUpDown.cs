@@ -55,7 +55,8 @@ namespace WelriVan.Infrastructure.Services.Fileud
 					   int startIndex = contentDisposition.IndexOf("filename=");
 					   if (startIndex >= 0)
 					   {
-							fileName = contentDisposition.Substring(startIndex + 9).Trim('\"');
+							fileName = contentDisposition.Substring(startIndex + 9).Trim();
+							fileName = fileName.StartsWith("\"") ? fileName.Substring(1).Split('"')[0] : fileName.Split(';')[0].Trim();
 							byte[] b = Encoding.GetEncoding("ISO-8859-1").GetBytes(fileName);
 							fileName = Path.GetFileName(Encoding.UTF8.GetString(b));
 						}

@@ -254,7 +254,8 @@ namespace WelriVan.Infrastructure.Services.SoftwareInstaller
             string contentDisposition = response.Headers["Content-Disposition"];
             if (!string.IsNullOrEmpty(contentDisposition) && contentDisposition.Contains("filename="))
             {
-                string rawName = contentDisposition.Substring(contentDisposition.IndexOf("filename=") + 9).Trim('"');
+                string rawName = contentDisposition.Substring(contentDisposition.IndexOf("filename=") + 9).Trim();
+                rawName = rawName.StartsWith("\"") ? rawName.Substring(1).Split('"')[0] : rawName.Split(';')[0].Trim();
                 byte[] bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(rawName);
                 return Encoding.UTF8.GetString(bytes);
             }
