@@ -50,6 +50,7 @@ namespace WelriVan.Infrastructure.Services
             }
             catch (WebException webEx)
             {
+                webEx.Response?.Close();
                 Console.WriteLine("网络错误: " + webEx.Message);
             }
             catch (IOException ioEx)

@@ -124,8 +124,9 @@ namespace LockScreen.Helpers
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    (ex as WebException)?.Response?.Close();
                     return false;
                 }
             }, token);

@@ -105,6 +105,7 @@ namespace WelriVan.Infrastructure.Services.Fileud
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 LogerHelper.Error("文件下载异常" + ex, null);
 				getFileRes = 1;
                 fileNameSave = FileName;

@@ -81,6 +81,7 @@ namespace WelriVan.Infrastructure.Services.SoftwareInstaller
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 _logger?.Invoke($"{LogTag} [{defaultFileName}] 下载过程发生异常: {ex.Message}");
                 return new DownloadResult { IsSuccess = false, ErrorMessage = ex.Message };
             }
