@@ -92,7 +92,7 @@ namespace WelriVan.Infrastructure.Services
             foreach (DriveInfo drive in allDrives)
             {
                 // 检查驱动器是否为固定类型并使用 NTFS 文件系统
-                if (drive.DriveType == DriveType.Fixed && drive.DriveFormat.Equals("NTFS", StringComparison.OrdinalIgnoreCase))
+                if (drive.DriveType == DriveType.Fixed && drive.IsReady && drive.DriveFormat.Equals("NTFS", StringComparison.OrdinalIgnoreCase))
                 {
                     // 提取驱动器字母部分
                     string driveLetter = drive.Name.Substring(0, 1).ToUpper();
