@@ -111,8 +111,9 @@ namespace QuaveTro.Tests.UiInfrastructure
             Assert.False(TimeRangeEvaluator.IsWithinAnyTimeRange($"{start:yyyy-MM-dd HH:mm:ss}&F1&120", 4)); // the plans' 3-part form
             string cron = $"{start.Second} {start.Minute} {start.Hour} * * ?&120";
             Assert.False(TimeRangeEvaluator.IsWithinAnyTimeRange(cron, 5));
-            if (start.Date == start.AddSeconds(120).Date) // the cron check does not wrap past midnight
-                Assert.True(TimeRangeEvaluator.IsWithinAnyTimeRange(cron, 2));
+            Assert.True(TimeRangeEvaluator.IsWithinAnyTimeRange(cron, 2));
+            // A weekly plan whose window runs on past midnight.
+            Assert.True(TimeRangeEvaluator.IsWithinAnyTimeRange($"{start.Second} {start.Minute} {start.Hour} ? * {(int)start.DayOfWeek}&{(int)(start.Date.AddDays(1) - start).TotalSeconds + 60}", 2));
         }
 
         [Fact]
@@ -120,7 +121,7 @@ namespace QuaveTro.Tests.UiInfrastructure
         {
             const string file = @"C:\MG\PCJK\UI\Data\files.txt";
             Environment.SetEnvironmentVariable("QT_SCAN_ROOT", @"D:\Data");
-            File.WriteAllText(file, "1，快速，日志文件，%QT_SCAN_ROOT%\\Logs\\*.log\n2，深度，缓存，$QT_SCAN_ROOT\\Cache\n3，深度，多余字段，%QT_SCAN_ROOT%\\x，y\n");
+            File.WriteAllText(file, "1，快速，日志文件，%QT_SCAN_ROOT%\\Logs\\*.log\n\n2，深度，缓存，$QT_SCAN_ROOT\\Cache\n3，深度，多余字段，%QT_SCAN_ROOT%\\x，y\n");
             try
             {
                 GetFilepath.allfilePaths.Clear();

@@ -35,6 +35,8 @@ namespace QuaveTro.Tests.SecurityManger
                 // far as loading PresentationFramework.
                 Assert.Contains("显示安全管理", output.ToString());
                 Assert.Contains("PresentationFramework", output.ToString());
+                Send("{\"Code\":101,", "\"Message\":\"openSecurity\"}"); // one message over two reads
+                Assert.Equal(2, output.ToString().Split(new[] { "显示安全管理" }, StringSplitOptions.None).Length - 1);
             }
             finally
             {
@@ -43,8 +45,8 @@ namespace QuaveTro.Tests.SecurityManger
             }
         }
 
-        /// <summary>Sends like the shell's tray and waits until the server has closed the connection.</summary>
-        private static void Send(string json)
+        /// <summary>Sends like the shell's tray, the parts 200 ms apart, and waits until the server has closed the connection.</summary>
+        private static void Send(params string[] parts)
         {
             using (var client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
             {
@@ -53,7 +55,11 @@ namespace QuaveTro.Tests.SecurityManger
                     try { client.Connect("127.0.0.1", 56201); }
                     catch (SocketException) when (i < 50) { Thread.Sleep(100); }
                 }
-                client.Send(Encoding.UTF8.GetBytes(json));
+                foreach (string part in parts)
+                {
+                    client.Send(Encoding.UTF8.GetBytes(part));
+                    Thread.Sleep(200);
+                }
                 client.Shutdown(SocketShutdown.Send);
                 client.Receive(new byte[16]);
             }

@@ -13,6 +13,7 @@ using WelriVan.Infrastructure.Commons;
 using WelriVan.Infrastructure.Models;
 using WelriVan.Infrastructure.Services;
 using WelriVan.Infrastructure.Services.Activation;
+using WelriVan.Infrastructure.Services.FileDownload;
 using WelriVan.Infrastructure.Services.GetPost;
 using WelriVan.Infrastructure.Services.IPC;
 using WelriVan.Infrastructure.Services.Queen;
@@ -139,6 +140,24 @@ namespace QuaveTro.Tests.ServerJobs
             Assert.Equal(data, File.ReadAllBytes(file));
             Assert.Equal("课件 1.mp4 YES YES", Row());
             Assert.Equal(new[] { "bytes=0-", $"bytes={part}-" }, _server.Received("api/v1/bizFile/down/{}").Select(r => r.Range));
+        }
+
+        [Fact]
+        public async Task UnfinishedTransfer_UnderItsOwnName_IsFetchedWholeAtStart()
+        {
+            var data = new byte[100000];
+            new Random(8).NextBytes(data);
+            string id;
+            lock (Store) id = Store.AddFile("作业.pdf", data);
+            string file = Path.Combine(Constant.FileStorageDir, "transmission", "作业.pdf");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, data.Take(30000).ToArray()); // broken off before its name was recorded
+            EngineDb.Exec("INSERT INTO FileDownloadRecord (fileId, category, totalBytes, isFinish) VALUES (@p0, 1, 0, 'NO')", id);
+
+            await FileDownloadManager.Instance.RestoreUnfinishedDownloadsAsync();
+
+            EngineDb.Until(() => "YES".Equals(EngineDb.Scalar("SELECT isFinish FROM FileDownloadRecord WHERE fileId = @p0", id)));
+            Assert.Equal(data, File.ReadAllBytes(file));
         }
 
         /// <summary>The engine's GlobalQueue4 consumer, for the next queued download.</summary>
