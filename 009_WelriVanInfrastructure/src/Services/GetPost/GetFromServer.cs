@@ -556,7 +556,7 @@ namespace WelriVan.Infrastructure.Services.GetPost
                 // null so that the checks below can skip them.
                 string thirdpartyassistant = data["assistant"]?.ToString() ?? "0";
                 string thirdpartylockScreen = data["lockScreen"]?.ToString() ?? "0";
-                string lockScreenPassword = data["lockScreenPassword"]?.ToString() ?? null; // H 迭代新增
+                string lockScreenPassword = data["lockScreenPassword"]?.ToString() ?? null; // 锁屏密码
                 string icePwd = data["icePwd"]?.ToString() ?? null; // 冰点密码
                 string managerExitPassword = data["managerExitPassword"]?.ToString() ?? null;// 管理员密码
                 string lockScreenNetworkEffect = data["lockScreenNetworkEffect"]?.ToString();
@@ -589,7 +589,7 @@ namespace WelriVan.Infrastructure.Services.GetPost
                     os(modeName.Name + "-" + modeName.Flag + "|" + modeName.Name + "Time-" + computedAddTime);
                 }
                 
-                // H 迭代新增密码/密码网络
+                // 密码/密码网络
                  if (!string.IsNullOrWhiteSpace(lockScreenPassword)) os("lockScreenPassword-" + lockScreenPassword);
                  if (!string.IsNullOrWhiteSpace(icePwd)) os("icePwd-" + icePwd); // 冰点设置
                  if (!string.IsNullOrWhiteSpace(lockScreenNetworkEffect)) os("lockScreenNetworkEffect-" + lockScreenNetworkEffect);
