@@ -111,7 +111,7 @@ namespace QuaveTro.CPanSouShen.ViewModels
         {
             //UI线程改变文件名及文件大小
             //更新界面VMODEL,使用带Dispatcher参数或者Application.Current.Dispatcher参数的Invoke方法
-            Application.Current.Dispatcher.Invoke((Action)(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 // The displayed path is cut to 45 characters so the label keeps a fixed width.
                 if (_clearRecycle.GetRecyclePathName().Length > 45)
@@ -135,7 +135,7 @@ namespace QuaveTro.CPanSouShen.ViewModels
                 }
                 _filesParamenter.Type = first;
             }
-            ));
+            );
 
         }
 

@@ -76,7 +76,7 @@ namespace QuaveTro.CPanSouShen.WorkControl
                 // size / clusterSize is integer division, so the fraction is gone before
                 // Math.Ceiling runs; the +1 below supplies the rounding up. With 5000 bytes and
                 // 4096-byte clusters, tempm is 1, tempn is 2 and size becomes 8192.
-                decimal tempm = (decimal)(size / clusterSize);
+                decimal tempm = size / clusterSize;
                 uint tempn = (uint)Convert.ToInt32(Math.Ceiling(tempm)) + 1;
                 size = clusterSize * tempn;
             }

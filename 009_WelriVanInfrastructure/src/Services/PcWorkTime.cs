@@ -134,7 +134,7 @@ namespace WelriVan.Infrastructure.Services
                         // period began.
                         if (lastnoworktime < idleTime)
                         {
-                            lastnoworktime = (long)idleTime;
+                            lastnoworktime = idleTime;
                             // noworktime only steps up to 1, 2 or 3 as the longest idle period
                             // passes 1, 2 or 3 hours; it never goes down until a new day.
                             if (lastnoworktime > (1 * 60 * 60 * 1000) && noworktime == 0)
@@ -164,8 +164,8 @@ namespace WelriVan.Infrastructure.Services
                             // overwritten once the new period grows, and zeros are skipped in the
                             // sum below.
                             listnoworktimes[listnoworktimes.Count - 1] = lastnoworktime;
-                            listnoworktimes.Add((long)0);
-                            lastnoworktime = (long)idleTime;
+                            listnoworktimes.Add(0);
+                            lastnoworktime = idleTime;
                         }
                         if (sqlnoworktime < noworktime)
                         {

@@ -79,7 +79,7 @@ namespace WelriVan.Infrastructure.Services.Fileud
 					  stream = new FileStream(filePath, FileMode.Create);
 				    byte[] bArr = new byte[1024 * 8];
 					int size = -1;
-				    while ((size = responseStream.Read(bArr, 0, (int)bArr.Length)) > 0)
+				    while ((size = responseStream.Read(bArr, 0, bArr.Length)) > 0)
                     {
                         stream.Write(bArr, 0, size);
                         stream.Flush();
