@@ -19,15 +19,15 @@ namespace QuaveTro.Infrastructure.Services
 
                 var schedule = CrontabSchedule.Parse(cronExpression, new CrontabSchedule.ParseOptions { IncludingSeconds = true });
 
-                var endTime = int.Parse(durationInSeconds);
-                var startTime = schedule.GetNextOccurrence(now.AddSeconds(-endTime));
-                var nextOccurrence = startTime.AddSeconds(endTime);
+                var duration = int.Parse(durationInSeconds);
+                var startTime = schedule.GetNextOccurrence(now.AddSeconds(-duration));
+                var endTime = startTime.AddSeconds(duration);
                 // 计算次数 —— 根据具体循环计划，判断当前时间是否为开始时间
                 //如果和开始时间所差时间大于1个小时则认为任务已经执行，返回false 且 跳过执行时间  （这样明天上午7点55就不会执行）
                 if (now > startTime.AddHours(1)) return false;
 
                 // Cron是唯一的开始时间，所以下次出现的时间就是开机执行
-                return now >= startTime && now <= nextOccurrence;
+                return now >= startTime && now <= endTime;
             }
             catch (Exception ex)
             {
@@ -44,9 +44,9 @@ namespace QuaveTro.Infrastructure.Services
                 // DateTime.Parse uses the current culture, so the stored format must match the
                 // machine locale.
                 var beginTime = DateTime.Parse(taskTimeExpression);
-                var endTime = int.Parse(durationInSeconds);
+                var duration = int.Parse(durationInSeconds);
 
-                var calculatedTime = beginTime.AddSeconds(endTime);
+                var calculatedTime = beginTime.AddSeconds(duration);
 
                 // 计算次数 —— 根据具体循环计划，判断当前时间是否为开始时间
                 //如果和开始时间所差时间大于1个小时则认为任务已经执行，返回false 且 跳过执行时间
