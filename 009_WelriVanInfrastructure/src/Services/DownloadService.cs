@@ -86,8 +86,7 @@ namespace WelriVan.Infrastructure.Services
             string contentDisposition = response.Headers["Content-Disposition"];
             if (!string.IsNullOrEmpty(contentDisposition) && contentDisposition.Contains("filename="))
             {
-                string rawFileName = contentDisposition.Substring(contentDisposition.IndexOf("filename=") + 9).Trim();
-                rawFileName = rawFileName.StartsWith("\"") ? rawFileName.Substring(1).Split('"')[0] : rawFileName.Split(';')[0].Trim();
+                string rawFileName = StringUtils.HeaderParameterValue(contentDisposition.Substring(contentDisposition.IndexOf("filename=") + 9));
                 byte[] bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(rawFileName);
                 string fileName = Path.GetFileName(Encoding.UTF8.GetString(bytes));
                 if (string.IsNullOrEmpty(fileName) || fileName == "." || fileName == "..")

@@ -14,5 +14,15 @@ namespace WelriVan.Infrastructure.Utils
             // throws.
             return input.Replace("'", "''");
         }
+
+        /// <summary>
+        /// The value at the start of a header parameter's text: up to its closing quote when it is
+        /// quoted, else up to the next ';': both <c>"a.txt"; size=3</c> and <c>a.txt; size=3</c> give a.txt.
+        /// </summary>
+        public static string HeaderParameterValue(string text)
+        {
+            text = text.Trim();
+            return text.StartsWith("\"") ? text.Substring(1).Split('"')[0] : text.Split(';')[0].Trim();
+        }
     }
 }

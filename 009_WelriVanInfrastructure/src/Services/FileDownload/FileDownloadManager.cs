@@ -370,9 +370,8 @@ namespace WelriVan.Infrastructure.Services.FileDownload
                     // 常规匹配 filename=...
                     if (contentDisposition.Contains("filename="))
                     {
-                        string fileNameWithQuotes = contentDisposition.Substring(contentDisposition.IndexOf("filename=") + 9).Trim();
-                        fileNameWithQuotes = fileNameWithQuotes.StartsWith("\"") ? fileNameWithQuotes.Substring(1).Split('"')[0] : fileNameWithQuotes.Split(';')[0].Trim();
-                        byte[] bytes = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(fileNameWithQuotes);
+                        string rawFileName = StringUtils.HeaderParameterValue(contentDisposition.Substring(contentDisposition.IndexOf("filename=") + 9));
+                        byte[] bytes = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(rawFileName);
                         string headerName = Path.GetFileName(System.Text.Encoding.UTF8.GetString(bytes));
                         return string.IsNullOrEmpty(headerName) ? null : headerName;
                     }

@@ -10,6 +10,7 @@ using System.Net.Http;
 using System.Text;
 using WelriVan.Infrastructure.Models;
 using WelriVan.Infrastructure.Services.Queen;
+using WelriVan.Infrastructure.Utils;
 
 namespace WelriVan.Infrastructure.Services.Fileud
 {
@@ -55,8 +56,7 @@ namespace WelriVan.Infrastructure.Services.Fileud
 					   int startIndex = contentDisposition.IndexOf("filename=");
 					   if (startIndex >= 0)
 					   {
-							fileName = contentDisposition.Substring(startIndex + 9).Trim();
-							fileName = fileName.StartsWith("\"") ? fileName.Substring(1).Split('"')[0] : fileName.Split(';')[0].Trim();
+							fileName = StringUtils.HeaderParameterValue(contentDisposition.Substring(startIndex + 9));
 							byte[] b = Encoding.GetEncoding("ISO-8859-1").GetBytes(fileName);
 							fileName = Path.GetFileName(Encoding.UTF8.GetString(b));
 						}

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using WelriVan.Infrastructure.Models;
+using WelriVan.Infrastructure.Utils;
 
 namespace WelriVan.Infrastructure.Services.SoftwareInstaller
 {
@@ -255,8 +256,7 @@ namespace WelriVan.Infrastructure.Services.SoftwareInstaller
             string contentDisposition = response.Headers["Content-Disposition"];
             if (!string.IsNullOrEmpty(contentDisposition) && contentDisposition.Contains("filename="))
             {
-                string rawName = contentDisposition.Substring(contentDisposition.IndexOf("filename=") + 9).Trim();
-                rawName = rawName.StartsWith("\"") ? rawName.Substring(1).Split('"')[0] : rawName.Split(';')[0].Trim();
+                string rawName = StringUtils.HeaderParameterValue(contentDisposition.Substring(contentDisposition.IndexOf("filename=") + 9));
                 byte[] bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(rawName);
                 return Encoding.UTF8.GetString(bytes);
             }
