@@ -171,39 +171,39 @@ namespace WelriVan.Infrastructure.Services
                         {
                             sqlnoworktime = noworktime;
                         }
-                        // Session wall time in ms; every recorded idle period over 10 s is
-                        // subtracted from it. Example: 8 h session with idle periods of 1 h and 30
-                        // min gives 6.5 h worked, stored as 390 minutes.
-                        worktime = (GlobalStatics.DataTimestamp - GlobalStatics.DataTimestampStart);
-                        long w = worktime;
-                        Console.WriteLine("当前时间" + GlobalStatics.DataTimestamp + " 减去软件开机时间：" + GlobalStatics.DataTimestampStart + " worktime总工作时间= " + worktime);
-                        foreach (long ll in listnoworktimes)
+                    }
+                    // Session wall time in ms; every recorded idle period over 10 s is
+                    // subtracted from it. Example: 8 h session with idle periods of 1 h and 30
+                    // min gives 6.5 h worked, stored as 390 minutes.
+                    worktime = (GlobalStatics.DataTimestamp - GlobalStatics.DataTimestampStart);
+                    long w = worktime;
+                    Console.WriteLine("当前时间" + GlobalStatics.DataTimestamp + " 减去软件开机时间：" + GlobalStatics.DataTimestampStart + " worktime总工作时间= " + worktime);
+                    foreach (long ll in listnoworktimes)
+                    {
+                        if (ll > 10000)
                         {
-                            if (ll > 10000)
-                            {
-                                worktime = worktime - ll;
-                            }
+                            worktime = worktime - ll;
                         }
+                    }
 
-                        if (worktime > 0)
-                        {
-                            sqlworktimes = worktime / 60000;
-                            // Shadows the static int of the same name and holds hours, e.g.
-                            // 5,400,000 ms idle gives 1.5.
-                            double sqlnoworktime = 0;
-                            sqlnoworktime = (w - worktime) / 3600000.0;
+                    if (worktime > 0)
+                    {
+                        sqlworktimes = worktime / 60000;
+                        // Shadows the static int of the same name and holds hours, e.g.
+                        // 5,400,000 ms idle gives 1.5.
+                        double sqlnoworktime = 0;
+                        sqlnoworktime = (w - worktime) / 3600000.0;
 
 
-                            var insertSql2 = string.Format("SELECT COUNT(*) FROM PcWorkTime WHERE Date = '" + GlobalStatics.todayDate + "'");
-                            var datas = string.Format("update PcWorkTime set WorkTimes = {0},NoWorkTimes={1} where Date ='{2}';",
-                                (sqlworktimes + Memorysqlworktimes),
-               (sqlnoworktime + Memorysqlnoworktime),
-               GlobalStatics.todayDate);
-                            // Count query, insert and update are joined with '#'; the sync job
-                            // receives them as a single string.
-                            var sendsql = insertSql2 + "#" + insertSql + "#" + datas;
-                            SqlJobs.IFInSertUpdataNetData(sendsql);
-                        }
+                        var insertSql2 = string.Format("SELECT COUNT(*) FROM PcWorkTime WHERE Date = '" + GlobalStatics.todayDate + "'");
+                        var datas = string.Format("update PcWorkTime set WorkTimes = {0},NoWorkTimes={1} where Date ='{2}';",
+                            (sqlworktimes + Memorysqlworktimes),
+           (sqlnoworktime + Memorysqlnoworktime),
+           GlobalStatics.todayDate);
+                        // Count query, insert and update are joined with '#'; the sync job
+                        // receives them as a single string.
+                        var sendsql = insertSql2 + "#" + insertSql + "#" + datas;
+                        SqlJobs.IFInSertUpdataNetData(sendsql);
                     }
                 }
                 else
