@@ -86,23 +86,25 @@ namespace QuaveTro.Shell.Views
 
                 // The process start and wait run off the UI thread, so the panel stays responsive
                 // for up to the 4 second wait.
-                await Task.Run(() =>
+                bool succeeded = await Task.Run(() =>
                 {
                     using (Process p = Process.Start(psi))
                     {
-                        if (p != null)
-                        {
-                            // A timeout here is not treated as failure: the script may still be
-                            // running, yet the state below is set and success is reported.
-                            p.WaitForExit(4000); // 最多等待 4 秒
-                        }
+                        // A script still running after the wait, or one that exits with an error
+                        // code, has not done its work.
+                        return p != null && p.WaitForExit(4000) && p.ExitCode == 0; // 最多等待 4 秒
                     }
                 });
+                if (!succeeded)
+                {
+                    _isDialogShowing = true;
+                    MessageBox.Show("脚本未在 4 秒内成功执行完毕：\n" + batFilePath, "执行失败", MessageBoxButton.OK, MessageBoxImage.Error);
+                    _isDialogShowing = false;
+                    return;
+                }
 
                 // --- 脚本执行成功后，更新静态状态 ---
                 _isEngineActive = (argument == "on");
-                // The state comes only from the argument, not from the script's exit code, so a
-                // script that fails quietly still shows as enabled or disabled.
                 UpdateStatusUI();
 
                 string statusMsg = (argument == "on") ? "已成功启用" : "已成功停用";
