@@ -99,6 +99,9 @@ namespace QuaveTro.Shell.Views
                 tokenSource.CancelAfter(5000);
 
                 string responseStr = await WelriVan.Infrastructure.Utils.HttpRequest.SendPostAsync(url, jsonParam, tokenSource.Token);
+                // A late reply for a month the user has already left is dropped, so it cannot
+                // overwrite the month now shown.
+                if (startDate != _currentMonth) return;
                 Console.WriteLine("接口返回教学日程：" + responseStr);
 
                 var response = JsonConvert.DeserializeObject<ScheduleApiResponse>(responseStr);
@@ -125,6 +128,7 @@ namespace QuaveTro.Shell.Views
             }
             catch (Exception ex)
             {
+                if (startDate != _currentMonth) return;
                 RenderPlaceholder("请求失败，请检查您的网络连接！\n\n异常提示：" + ex.Message, "Assets/Images/network_error.png");
             }
         }
