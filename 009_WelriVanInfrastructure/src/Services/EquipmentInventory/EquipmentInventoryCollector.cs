@@ -552,6 +552,8 @@ namespace WelriVan.Infrastructure.Services.EquipmentInventory
                 }
                 // 定义设定的阈值
                 int[] thresholds = { 720, 1080, 3840 };
+                // 各阈值所需的最小宽度：1080p 宽 1920，4k 宽 3840
+                int[] minWidths = { 720, 1920, 3840 };
 
                 // Maps the widest resolution to the highest threshold it reaches. For example,
                 // 1920 maps to 1080, 3840 maps to 3840 and 1280 maps to 720. An entry without an
@@ -560,7 +562,7 @@ namespace WelriVan.Infrastructure.Services.EquipmentInventory
                     .Select(res => int.Parse(res.Split('x')[0], CultureInfo.InvariantCulture)) // 取宽度部分
                     .Where(width => thresholds.Any(t => width >= t)) // 符合条件的宽度
                     .DefaultIfEmpty(0)
-                    .Max(width => thresholds.LastOrDefault(t => width >= t)); // 找到最高的阈值
+                    .Max(width => thresholds.Where((t, i) => width >= minWidths[i]).LastOrDefault()); // 找到最高的阈值
 
                 Console.WriteLine("最大摄像头分辨率" + maxCameraResolution);
                 return maxCameraResolution;
