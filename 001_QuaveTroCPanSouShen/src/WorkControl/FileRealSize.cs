@@ -83,16 +83,16 @@ namespace QuaveTro.CPanSouShen.WorkControl
         }
 
         /// <summary>
-        /// Returns only the low 32 bits; the high word is read but dropped.
+        /// Returns the compressed size with both 32-bit halves joined.
         /// </summary>
-        public static uint GetFileSize2(string filePath)
+        public static ulong GetFileSize2(string filePath)
         {
             uint high = 0;
             uint lowsize = GetCompressedFileSize(filePath, ref high);
             if (lowsize == uint.MaxValue)
                 throw new IOException("文件读取失败。", new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error()));
 
-            return lowsize;
+            return ((ulong)high << 32) + lowsize;
         }
 
         public enum FileTypes { Recycle = 0, sum = 1 }
